@@ -15,7 +15,7 @@ namespace ZALLENIX.MelnoFen
         /// <param name="time">ZeitDatum</param>
         /// <returns>Zeitstamp für Oracle</returns>
         [DebuggerStepThrough()]
-        public static string OraZeitStr(DateTime time)
+        public static string OraZeitStr(System.DateTime time)
         {
             // The value is formatted as day.month.year with 24-hour time, and the format mask must
             // keep the same field order. A different order would parse, but the fields would be
@@ -29,7 +29,7 @@ namespace ZALLENIX.MelnoFen
         /// <param name="time">ZeitDatum</param>
         /// <returns>Zeitstamp für SQL-Datenbanken</returns>
         [DebuggerStepThrough()]
-        public static string SQLZeitStr(DateTime time)
+        public static string SQLZeitStr(System.DateTime time)
         {
             // Style 120 expects yyyy-mm-dd hh:mi:ss, which is exactly the format string used here.
             // Seconds are kept and fractions of a second are dropped.
@@ -125,9 +125,8 @@ namespace ZALLENIX.MelnoFen
                     else
                     {
                         // When the length is an exact multiple of 16, this removes the trailing
-                        // line break of the last full row. It assumes NewLine is two characters
-                        // long.
-                        sb.Remove(sb.Length - 2, 2);
+                        // line break of the last full row.
+                        sb.Length -= Environment.NewLine.Length;
                     }
                 }
             }
@@ -196,7 +195,7 @@ namespace ZALLENIX.MelnoFen
                     {
                         // This is the same trimming of the trailing line break as in the overload
                         // above.
-                        sb.Remove(sb.Length - 2, 2);
+                        sb.Length -= Environment.NewLine.Length;
                     }
                 }
             }

@@ -16,7 +16,7 @@ namespace ZALLENIX.MelnoFen.Caching
         static CommonCache()
         {
             m_Cache = MemoryCache.Default;
-            m_dtOffSet = new DateTimeOffset(DateTime.Now.AddSeconds(60));
+            m_dtOffSet = new DateTimeOffset(System.DateTime.Now.AddSeconds(60));
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace ZALLENIX.MelnoFen.Caching
             // The value is wrapped in Lazy so that the factory runs only for the entry the cache
             // actually keeps. AddOrGetExisting returns null when the new Lazy was added.
             var newValue = new Lazy<T>(valueFactory);
-            m_dtOffSet = new DateTimeOffset(DateTime.Now.AddSeconds(60));
+            m_dtOffSet = new DateTimeOffset(System.DateTime.Now.AddSeconds(60));
             var value = m_Cache.AddOrGetExisting(key, newValue, m_dtOffSet) as Lazy<T>;
             try
             {

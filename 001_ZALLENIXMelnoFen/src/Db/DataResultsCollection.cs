@@ -12,7 +12,7 @@ namespace ZALLENIX.MelnoFen.Db
         /// Initializes a new instance of the <see cref="DataResultsCollection{T}"/> class.
         /// </summary>
         public DataResultsCollection()
-           : base(newDataItem: () => new T())
+           : base(() => new T())
         {
         }
 

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using System.IO.Ports;
-using static TransducerLib.Transducers.TransducerBase;
 
 namespace TransducerLib.Transducers
 {

@@ -79,7 +79,7 @@ namespace TransducerLib.Transducers
                 ExecuteCommand("IR_78002", ref resultText, 4);
                 // The buffer is sized to length but filled from word 0, so offset + length must
                 // not exceed length or this index runs past the end.
-                buffer[(i - EEPROM_READ_OFFSET) * 2] = byte.Parse(resultText[..2], System.Globalization.NumberStyles.HexNumber);
+                buffer[(i - EEPROM_READ_OFFSET) * 2] = byte.Parse(resultText.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
                 buffer[(i - EEPROM_READ_OFFSET) * 2 + 1] = byte.Parse(resultText.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
 
                 // On cancellation the loop stops after the current word; later bytes stay zero and
@@ -244,7 +244,7 @@ namespace TransducerLib.Transducers
             ExecuteCommand("IR_78002", ref text, 4);
             // The register arrives as four hex digits, high byte first: "8C12" gives 0x8C * 256 +
             // 0x12 = 35858.
-            int read = byte.Parse(text[..2], System.Globalization.NumberStyles.HexNumber) * 256;
+            int read = byte.Parse(text.Substring(0, 2), System.Globalization.NumberStyles.HexNumber) * 256;
             read += byte.Parse(text.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
 
             // Mask 0x70FF clears bit 15 (polarity) and bits 10 and 11 (amplification); bits 8 and
@@ -306,7 +306,7 @@ namespace TransducerLib.Transducers
                 {
                     // Four hex digits parsed as Int16, so "FFFF" is -1 and values from 0x8000 up
                     // are negative.
-                    var rawValue = Int16.Parse(text[..4], System.Globalization.NumberStyles.HexNumber);
+                    var rawValue = Int16.Parse(text.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
                     float signalPercent;
                     if (m_RawDataMeasureMode)
                     {
@@ -435,7 +435,7 @@ namespace TransducerLib.Transducers
                     while (result[0] == 0)
                     {
                         m_Logger.Log(LogLevel.Debug, "Removed leading \\0 from response.");
-                        result = result[1..];
+                        result = result.Substring(1);
                     }
 
                     // Any first character other than 0x06 is read as an error line holding a

@@ -195,7 +195,7 @@ namespace TransducerLib.Transducers
         /// Recomputes the checksum words stored in buffer from the byte ranges around them;
         /// CheckCRCs must use the same ranges.
         /// </summary>
-        internal override void SetCRCs([NotNull] ref byte[] buffer)
+        internal override void SetCRCs(ref byte[] buffer)
         {
             // The first block's checksum chains over four ranges, starting from byte 0 and
             // skipping the bytes in between.
@@ -220,7 +220,7 @@ namespace TransducerLib.Transducers
         /// Throws TransducerMemoryChecksumException for the first stored checksum that does not
         /// match.
         /// </summary>
-        internal override void CheckCRCs([NotNull] byte[] buffer)
+        internal override void CheckCRCs(byte[] buffer)
         {
             var crc = CalculateCRC(buffer[0], 1, 15, buffer);
             crc = CalculateCRC(crc, 18, 45, buffer);
@@ -392,7 +392,7 @@ namespace TransducerLib.Transducers
         /// Builds a write request: STX, 's', address high, address low, length, data, checksum
         /// high, checksum low, ETX.
         /// </summary>
-        private byte[] CreateWriteRequestMessage(int sourceOffset, int destinationOffset, int length, [NotNull] ref byte[] data)
+        private byte[] CreateWriteRequestMessage(int sourceOffset, int destinationOffset, int length, ref byte[] data)
         {
             byte[] message = new byte[] { 0x02 }; //Header;
             // length + 5 bytes holds header, command, address, length and data before the checksum
