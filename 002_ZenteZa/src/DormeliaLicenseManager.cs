@@ -310,7 +310,7 @@ namespace ZenteZa
             string path = new Uri(Assembly.GetExecutingAssembly().Location).LocalPath;
             // DormeliaProducts.xml is read from the folder of the executing assembly on every call. A
             // missing file throws.
-            var fi = new FileInfo(Path.GetDirectoryName(path) + "\\DormeliaProducts.xml");
+            var fi = new FileInfo(Path.Combine(Path.GetDirectoryName(path), "DormeliaProducts.xml"));
             string xmlResponse = "";
             using (var sr = fi.OpenText())
             {
@@ -520,7 +520,7 @@ namespace ZenteZa
                     // Any path that contains "x86" after its first character gets the " (x86)"
                     // suffix. This includes paths under a "Program Files (x86)" folder.
                     if (exeFile.FullName.IndexOf("x86") > 0)
-                        list.Add(string.Concat(exeFile.FullName.AsSpan(exeFile.FullName.IndexOf(@"Works\") + 6), " (x86)"), exeVersion.FileVersion);
+                        list.Add(exeFile.FullName.Substring(exeFile.FullName.IndexOf(@"Works\") + 6) + " (x86)", exeVersion.FileVersion);
                     else
                     {
                         // The key is the path after "Works\". Example: "C:\Program Files\Contoso
@@ -547,9 +547,15 @@ namespace ZenteZa
             // comparison ignores case.
             string fullPath = Path.GetFullPath(Path.Combine(baseDir, activationKey + ".cxl"));
             string fileDir = Path.GetDirectoryName(fullPath);
-            if (fileDir is null || !string.Equals(Path.TrimEndingDirectorySeparator(fileDir), Path.TrimEndingDirectorySeparator(baseDir), StringComparison.OrdinalIgnoreCase))
+            if (fileDir is null || !string.Equals(TrimEndingDirectorySeparator(fileDir), TrimEndingDirectorySeparator(baseDir), StringComparison.OrdinalIgnoreCase))
                 throw new ZenteZaException(string.Format("Invalid activation Key: {0}", activationKey));
             return fullPath;
+        }
+
+        // Path.TrimEndingDirectorySeparator is not in net48.
+        private static string TrimEndingDirectorySeparator(string p)
+        {
+            return p.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         }
 
         private static void RemoveUtf8Bom(ref byte[] buffer)
