@@ -11,10 +11,6 @@ namespace ToolServiceInterface.Tests
         [Fact]
         public void LicenceFileInStorageGivesNoFeatureAndNoLicence()
         {
-            // The runner shadow-copies ZenteZa.dll; the product list it reads ships beside it in bin.
-            var products = Path.Combine(Path.GetDirectoryName(typeof(MimevexLicenseManager).Assembly.Location), "DormeliaProducts.xml");
-            if (!File.Exists(products))
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DormeliaProducts.xml"), products);
             var manager = new MimevexLicenseManager();
             var file = Path.Combine(manager.TrustedStorageLocation, Path.GetRandomFileName() + ".cxl");
             File.WriteAllText(file, "<QuickLicenseManager><productName>Teldevia</productName><activationKey>K1</activationKey></QuickLicenseManager>");
