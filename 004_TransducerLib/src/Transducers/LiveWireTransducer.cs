@@ -104,9 +104,9 @@ namespace TransducerLib.Transducers
 
         public LiveWireTransducer(ILogger log, string comPort, bool logHexDumps) : this(log, logHexDumps)
         {
-            // Takes the port number from the text after the first three characters, so "COM7"
-            // gives 7; a name without a number there throws.
-            short comPortNumber = Convert.ToInt16(comPort.Substring(3));
+            // Takes the port number from the trailing digits of the name, so "COM7" gives 7 and
+            // "/dev/ttyUSB0" gives 0; a name without trailing digits throws.
+            short comPortNumber = Convert.ToInt16(System.Text.RegularExpressions.Regex.Match(comPort, @"\d+$").Value);
 
             m_Logger.Log(LogLevel.Debug, $"Set COM port to {comPortNumber}...");
 
