@@ -744,40 +744,37 @@ namespace ToolServiceInterface
                                     {
                                         switch (definition.DataType)
                                         {
-                                            case TrdMemoryDataType.DataTypeString:
+                                            case TrdMemoryDataType.String:
                                                 var trimString = dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value?.ToString();
                                                 value.Value.Value = trimString?.Trim() ?? "";
                                                 break;
-                                            case TrdMemoryDataType.DataTypeFloat:
+                                            case TrdMemoryDataType.Float:
                                                 // Only floats are parsed with invariant culture; the
                                                 // integer and date conversions below parse with the
                                                 // current culture.
                                                 value.Value.Value = Convert.ToSingle(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value, CultureInfo.InvariantCulture);
                                                 break;
-                                            case TrdMemoryDataType.DataTypeUInt:
-                                            // Hex-edit types are converted exactly like the plain
-                                            // ones. Text out of range throws OverflowException,
-                                            // which the catch below reports.
-                                            case TrdMemoryDataType.DataTypeUIntHexEdit:
+                                            case TrdMemoryDataType.UInt32:
+                                                // Text out of range throws OverflowException,
+                                                // which the catch below reports.
                                                 value.Value.Value = Convert.ToUInt32(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value);
                                                 break;
-                                            case TrdMemoryDataType.DataTypeInt:
+                                            case TrdMemoryDataType.Int32:
                                                 value.Value.Value = Convert.ToInt32(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value);
                                                 break;
-                                            case TrdMemoryDataType.DataTypeUShort:
-                                            case TrdMemoryDataType.DataTypeUShortHexEdit:
+                                            case TrdMemoryDataType.UInt16:
                                                 value.Value.Value = Convert.ToUInt16(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value);
                                                 break;
-                                            case TrdMemoryDataType.DataTypeShort:
+                                            case TrdMemoryDataType.Int16:
                                                 value.Value.Value = Convert.ToInt16(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value);
                                                 break;
-                                            case TrdMemoryDataType.DataTypeUChar:
+                                            case TrdMemoryDataType.UInt8:
                                                 value.Value.Value = Convert.ToByte(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value);
                                                 break;
-                                            case TrdMemoryDataType.DataTypeDateTime:
+                                            case TrdMemoryDataType.UnixDateTime:
                                                 value.Value.Value = Convert.ToDateTime(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value);
                                                 break;
-                                            case TrdMemoryDataType.DataTypeCharArr:
+                                            case TrdMemoryDataType.Raw:
                                                 // Reverses the grid's byte format: "0A-FF" becomes
                                                 // {0x0A, 0xFF}.
                                                 var array = ((string)dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value).Split('-').Select(b => Convert.ToByte(b, 16)).ToArray();
@@ -1662,7 +1659,7 @@ namespace ToolServiceInterface
                                 if (!string.IsNullOrEmpty(value)) 
                                 {
                                     dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnDefaultValue)].Value = value.Trim();
-                                    if ( definition.DataType == TrdMemoryDataType.DataTypeDateTime)
+                                    if ( definition.DataType == TrdMemoryDataType.UnixDateTime)
                                     {
                                         uint seconds = Convert.ToUInt32(value.Trim(), CultureInfo.InvariantCulture);
                                         // Seconds since 1970-01-01 are shown as grid text without
@@ -1722,7 +1719,7 @@ namespace ToolServiceInterface
                                     if (!string.IsNullOrEmpty(value))
                                     {
                                         dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value = value.Trim();
-                                        if (definition.DataType == TrdMemoryDataType.DataTypeDateTime)
+                                        if (definition.DataType == TrdMemoryDataType.UnixDateTime)
                                         {
                                             uint seconds = Convert.ToUInt32(value.Trim(),CultureInfo.InvariantCulture);
                                             DateTime time = new DateTime(1970, 01, 01).AddSeconds(seconds);
@@ -1850,18 +1847,18 @@ namespace ToolServiceInterface
                             {
                                 switch (definition.DataType)
                                 {
-                                    case TrdMemoryDataType.DataTypeString:
+                                    case TrdMemoryDataType.String:
                                         valueObj = dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnOriginalValue)].Value.ToString();
                                         break;
-                                    case TrdMemoryDataType.DataTypeFloat:
+                                    case TrdMemoryDataType.Float:
                                         valueObj = Convert.ToSingle(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnOriginalValue)].Value, CultureInfo.InvariantCulture);
                                         break;
-                                    case TrdMemoryDataType.DataTypeUChar:
-                                    case TrdMemoryDataType.DataTypeUShort:
-                                    case TrdMemoryDataType.DataTypeUInt:
+                                    case TrdMemoryDataType.UInt8:
+                                    case TrdMemoryDataType.UInt16:
+                                    case TrdMemoryDataType.UInt32:
                                         valueObj = Convert.ToUInt32(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnOriginalValue)].Value);
                                         break;
-                                    case TrdMemoryDataType.DataTypeDateTime:
+                                    case TrdMemoryDataType.UnixDateTime:
                                         valueObj = Convert.ToUInt32((Convert.ToDateTime(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnOriginalValue)].Value) -
                                                                      new DateTime(1970, 1, 1)).TotalSeconds);
                                         break;
@@ -1892,7 +1889,7 @@ namespace ToolServiceInterface
                             {
                                 switch (definition.DataType)
                                 {
-                                    case TrdMemoryDataType.DataTypeUInt:
+                                    case TrdMemoryDataType.UInt32:
                                         valueObj = Convert.ToUInt32(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnOriginalValue)].Value);
                                         break;
                                     default:

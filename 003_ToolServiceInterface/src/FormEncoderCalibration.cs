@@ -220,7 +220,7 @@ namespace ToolServiceInterface
                 ValueName = @"servo KO MOT ID",
                 ValueID = SERVO_KO_MOT_ID,
                 DataLength = 4,
-                DataType = TrdMemoryDataType.IntegerSigned32,
+                DataType = TrdMemoryDataType.Int32,
                 Chip = null
             };
 
@@ -252,7 +252,7 @@ namespace ToolServiceInterface
                     ValueName = @"servo KO status",
                     ValueID = SERVO_KO_STATUS,
                     DataLength = 4,
-                    DataType = TrdMemoryDataType.IntegerSigned32,
+                    DataType = TrdMemoryDataType.Int32,
                     Chip = null
                 };
 
@@ -265,7 +265,7 @@ namespace ToolServiceInterface
                 ValueName = @"servo KO error word 1",
                 ValueID = SERVO_KO_ERROR_WORD_1,
                 DataLength = 4,
-                DataType = TrdMemoryDataType.IntegerSigned32,
+                DataType = TrdMemoryDataType.Int32,
                 Chip = null
             };
 
@@ -277,7 +277,7 @@ namespace ToolServiceInterface
                 ValueName = @"servo KO error word 2",
                 ValueID = SERVO_KO_ERROR_WORD_2,
                 DataLength = 4,
-                DataType = TrdMemoryDataType.IntegerSigned32,
+                DataType = TrdMemoryDataType.Int32,
                 Chip = null
             };
 
@@ -1019,7 +1019,7 @@ namespace ToolServiceInterface
                             case TrdMemoryDataType.String:
                                 field.Value.Value = trdToFqEntry.DefaultValue.Trim();
                                 break;
-                            case TrdMemoryDataType.IntegerSigned32:
+                            case TrdMemoryDataType.Int32:
                                 if (trdToFqEntry.DefaultValue.Trim() != "")
                                 {
                                     field.Value.Value = Convert.ToUInt32(trdToFqEntry.DefaultValue.Trim());
@@ -1710,11 +1710,11 @@ namespace ToolServiceInterface
 
             if (materialNo != "")
             {
-                m_Log.Log(@"Default values from material nr: {MatNo} will be used to calibrate", LogLevelEnum.Info);
+                m_Log.Log($@"Default values from material nr: {materialNo} will be used to calibrate", LogLevelEnum.Info);
 
                 if (snString != "")
                 {
-                    m_Log.Log(@"Motor with serial nr :{SerialNo} will be calibrated.", LogLevelEnum.Info);
+                    m_Log.Log($@"Motor with serial nr :{snString} will be calibrated.", LogLevelEnum.Info);
                     try
                     {
                         // The defaults are fetched before the tool is touched, so a material

@@ -300,7 +300,7 @@ namespace ToolServiceInterface
                 {
                     // Lists only features named Teldevia... that expire within 28 days. A licence
                     // without an expiry date compares false and is skipped.
-                    if (featInfo.ExpirationDate < DateTime.Now.AddDays(28) && featInfo.FeatureName.Substring(0, 3) == "Teldevia")
+                    if (featInfo.ExpirationDate < DateTime.Now.AddDays(28) && featInfo.FeatureName.StartsWith("Teldevia"))
                     {
                         msgLicense += string.Format(Properties.Resources._0__will_expire_on__1__, featInfo.FeatureName, featInfo.ExpirationDate.Value.ToShortDateString());
                         msgLicense += "\r\n";
@@ -936,7 +936,6 @@ namespace ToolServiceInterface
                 this.Cursor = Cursors.Default;
                 this.ButtonsEnable(FormMain.EnumButtonsEnable.Standard);
             }
-            m_AsyncExecCancelSource.TryReset();
 
             return Result?.Count ?? 0;
         }

@@ -52,7 +52,7 @@ namespace ToolServiceInterface
                         var str = item.IgnoreVerificationFieldList;
                         if (str != null)
                         {
-                            var split = str.Split(",", StringSplitOptions.None);
+                            var split = str.Split(',');
                             for (var i = 0; i < split.Length; i++)
                             {
                                 split[i] = split[i].Trim();
@@ -107,7 +107,7 @@ namespace ToolServiceInterface
                         var str = item.OverviewTableFieldList;
                         if (str != null)
                         {
-                            var split = str.Split(",", StringSplitOptions.None);
+                            var split = str.Split(',');
                             for (var i = 0; i < split.Length; i++)
                             {
                                 split[i] = split[i].Trim();
@@ -263,7 +263,7 @@ namespace ToolServiceInterface
                         var str = item.SetDefaultOnlyIfEmptyFieldList;
                         if (str != null)
                         {
-                            var split = str.Split(",", StringSplitOptions.None);
+                            var split = str.Split(',');
                             for (var i = 0; i < split.Length; i++)
                             {
                                 split[i] = split[i].Trim();

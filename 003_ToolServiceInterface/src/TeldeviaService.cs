@@ -648,7 +648,7 @@ namespace ToolServiceInterface
                         string? list = item.LdrcResetFieldList;
                         if (list is not null)
                         {
-                            string[] newSnArr = list.Split(",");
+                            string[] newSnArr = list.Split(',');
                             for (int i = 0; i < newSnArr.Length; i++)
                             {
                                 newSnArr[i] = newSnArr[i].Trim();
@@ -715,7 +715,7 @@ namespace ToolServiceInterface
                         string? list = item.SpecialFunctionFieldList;
                         if (list is not null)
                         {
-                            string[] newSnArr = list.Split(",");
+                            string[] newSnArr = list.Split(',');
                             for (int i = 0; i < newSnArr.Length; i++)
                             {
                                 newSnArr[i] = newSnArr[i].Trim();
@@ -774,7 +774,7 @@ namespace ToolServiceInterface
                         string? list = item.OverallCounterResetFieldList;
                         if (list is not null)
                         {
-                            string[] newSnArr = list.Split(",");
+                            string[] newSnArr = list.Split(',');
                             for (int i = 0; i < newSnArr.Length; i++)
                             {
                                 newSnArr[i] = newSnArr[i].Trim();

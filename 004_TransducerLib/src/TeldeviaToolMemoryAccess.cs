@@ -31,13 +31,13 @@ namespace TransducerLib
         /// Initializes a new instance of the <see cref="TeldeviaToolMemoryAccess" /> class.
         /// </summary>
         /// <param name="logWrapper">An implementation of the ILogger.</param>
-        /// <param name="hostNameOrIp">The host name or IP for the TELDEVIA Server.</param>
+        /// <param name="host">The host name or IP for the TELDEVIA Server.</param>
         /// <param name="port">The TCP based port for the TELDEVIA Server.</param>
-        public TeldeviaToolMemoryAccess(ILogger logWrapper, string hostNameOrIp, ushort port)
+        public TeldeviaToolMemoryAccess(ILogger logWrapper, string host, ushort port)
         {
             // One TeldeviaClient per instance, so reads and writes share one socket and one message id
             // sequence and must not run concurrently.
-            m_TeldeviaClient = new TeldeviaClient(logWrapper, hostNameOrIp, port);
+            m_TeldeviaClient = new TeldeviaClient(logWrapper, host, port);
             m_Logger = logWrapper;
 
         }
@@ -58,7 +58,7 @@ namespace TransducerLib
         public Dictionary<int, ToolMemoryField> ReadMemory(List<DataFieldDefinition> definitions,
                                                             CancellationToken cancellationToken, 
                                                             IProgress<int> percentDone,
-                                                            bool throwExceptionOnCrcError)
+                                                            bool throwExceptionOnCrcError = false)
         {
             var readMemory = new Dictionary<int, ToolMemoryField>();
             int fieldCounter = 0;
