@@ -1009,8 +1009,8 @@ namespace ToolServiceInterface
         {
             List<TransducerLib.Models.DataFieldDefinition> definitions = new List<TransducerLib.Models.DataFieldDefinition>();
 
-            ICollection<DataFieldDefinition> data = m_ApiClient.DataFieldDefinitionAsync(Environment.UserName, groupId).Result;
-            foreach (DataFieldDefinition sourceOrTargetData in data)
+            ICollection<ApiDataFieldDefinition> data = m_ApiClient.DataFieldDefinitionAsync(Environment.UserName, groupId).Result;
+            foreach (ApiDataFieldDefinition sourceOrTargetData in data)
             {
                 if (sourceOrTargetData.DataType != null)
                 {
