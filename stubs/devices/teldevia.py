@@ -8,7 +8,8 @@ write, so a test may change it while the server runs (replace it whole, e.g. wri
    "counter": {"<item>": 12},
    "timko":   {"<module>": {"<obj>": 0}},
    "sdo":     {"<koNo>": 0},
-   "eeprom":  {"<chip>": "00FF..."}}
+   "eeprom":  {"<chip>": "00FF..."},
+   "servoFault": {"112": 0, "113": 0}}
 
   python3 teldevia.py --image FILE [--port 9900] [--refuse-login]
 
@@ -18,7 +19,8 @@ it (TeldeviaAuthentication), else it is answered with status "error" and no data
 --refuse-login answers the log-in with status "refused" and no key.
 Servo (SDO) behaviour: writing KO 48 executes and clears its flags 0x8000000 (load defaults)
 and 0x10000 (clear errors; also clears the error/warning bits 0x20000/0x10000 of KO 50 and the
-error words KO 112/113); writing 1 to KO 26 runs the motor identification at once: KO 26 returns
+error words KO 112/113, but a lasting "servoFault" puts its words back and sets 0x20000 again);
+writing 1 to KO 26 runs the motor identification at once: KO 26 returns
 to 0 and the busy bit 0x8000000 of KO 50 is cleared. Timko module "tim" object 0 is the save
 command. Missing items are answered with status "error" and no data.
 """
@@ -82,8 +84,9 @@ def handle(req, reply, image):
             val = req["val"]
             if ko == 48:
                 if val & 0x10000:
-                    sdo["50"] = sdo.get("50", 0) & ~0x30000
-                    sdo["112"] = sdo["113"] = 0
+                    fault = image.get("servoFault", {})  # a lasting fault is set again at once
+                    sdo["112"], sdo["113"] = fault.get("112", 0), fault.get("113", 0)
+                    sdo["50"] = sdo.get("50", 0) & ~0x30000 | (0x20000 if fault else 0)
                 val &= ~0x8010000
             elif ko == 26 and val == 1:
                 sdo["50"] = sdo.get("50", 0) & ~0x8000000
