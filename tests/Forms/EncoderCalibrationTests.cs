@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using ToolServiceInterface.Properties;
@@ -109,12 +108,6 @@ namespace ToolServiceInterface.Tests.Forms
             typeof(FormMain).GetField("m_ApiClient", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ZallenixPdClient(api.Url, new HttpClient()));
             var main = ui.Invoke(() =>
             {
-                // Mono's WindowsFormsSynchronizationContext posts every await continuation to a
-                // static control made on the first UI thread of the process: give it this one's.
-                RuntimeHelpers.RunClassConstructor(typeof(WindowsFormsSynchronizationContext).TypeHandle);
-                var invoker = new Control();
-                invoker.CreateControl();
-                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, invoker);
                 var f = new FormMain();
                 f.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), f, typeof(FormMain).GetMethod("FormMain_Load", PRIVATE));
                 typeof(FormMain).GetField("m_UserLevel", PRIVATE).SetValue(f, FormMain.EnumUserLevel.UserLevel2);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -28,6 +29,10 @@ namespace ToolServiceInterface.Tests.Forms
             {
                 m_Invoker = new Control();
                 m_Invoker.CreateControl();
+                // Mono's WindowsFormsSynchronizationContext posts every await continuation to a
+                // static control made on the first UI thread of the process: give it this one.
+                RuntimeHelpers.RunClassConstructor(typeof(WindowsFormsSynchronizationContext).TypeHandle);
+                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, m_Invoker);
                 ready.Set();
                 Application.Run();
             });
