@@ -6,6 +6,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using ToolServiceInterface.Tests.Devices;
@@ -49,6 +51,25 @@ namespace ToolServiceInterface.Tests.Forms
         }
 
         /// <summary>
+        /// Sends each request to the Web API stand-in that the WebApiUrl setting names at the time.
+        /// FormMain keeps its client in a static field made once per process, so without this a
+        /// later test's FormMain would still call the stopped stand-in of an earlier one.
+        /// </summary>
+        private sealed class CurrentWebApi : DelegatingHandler
+        {
+            public CurrentWebApi() : base(new HttpClientHandler())
+            {
+            }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                var url = new Uri((string)Properties.Settings.Default["WebApiUrl"]);
+                request.RequestUri = new UriBuilder(request.RequestUri) { Host = url.Host, Port = url.Port }.Uri;
+                return base.SendAsync(request, cancellationToken);
+            }
+        }
+
+        /// <summary>
         /// Web API and TELDEVIA stand-ins and a FormMain in the state the licence check would
         /// leave (level and group list; FormMain_Load is taken off so the refusing check does not
         /// run), with group 6 chosen when a tool is given. Dispose restores the saved settings.
@@ -70,8 +91,7 @@ namespace ToolServiceInterface.Tests.Forms
                 try
                 {
                     Api = new WebApiStandIn();
-                    // FormMain keeps its client in a static field made once per process.
-                    typeof(FormMain).GetField("m_ApiClient", Any).SetValue(null, new ZallenixPdClient(Api.Url, new HttpClient()));
+                    typeof(FormMain).GetField("m_ApiClient", Any).SetValue(null, new ZallenixPdClient(Api.Url, new HttpClient(new CurrentWebApi())));
                     if (tool != null)
                     {
                         Device = DeviceStandIn.Teldevia(tool);
