@@ -277,6 +277,13 @@ namespace ToolServiceInterface.Tests.Forms
             ignored[63] = new ToolMemoryField((ushort)1, "Gain");
             read[63] = new ToolMemoryField((ushort)2, "Gain");
             Assert.False(FormMain.CompareObject(ignored, read, false));
+
+            // Verifying written data reports each difference in its own message.
+            using (var ui = new UiThread())
+            {
+                Assert.False(ui.Invoke(() => FormMain.CompareObject(Fields("SN-1", 7u), Fields("SN-1", 8u), true)));
+                Assert.Equal(new[] { "Difference: \r\nField 2: expected: 7, actual: 8" }, ui.Messages);
+            }
         }
 
         [Fact]
