@@ -1,0 +1,196 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using ToolServiceInterface.Tests.Devices;
+using Xunit;
+
+namespace ToolServiceInterface.Tests.Forms
+{
+    /// <summary>
+    /// Trigger calibration (group 6) as FormMain opens it, against the TELDEVIA and Web API
+    /// stand-ins. FormMain starts behind the licence check: user level and group list are set as
+    /// the check would leave them.
+    /// </summary>
+    public class TriggerCalibrationTests
+    {
+        private const BindingFlags ANY = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        [Fact]
+        public void CalibrationRunsToItsEndAndWritesTheLimits()
+        {
+            using var bench = new Bench("61EA6001");
+            bench.ReadSource();
+            bench.Press(bench.Main, "btnTriggerCalibration");
+            var cal = bench.Ui.WaitForForm<FormTriggerCalibration>();
+            bench.Ui.WaitFor(() => Get<Button>(cal, "btnOK").Enabled);
+            bench.Press(cal, "btnOK"); // begin: button state checked, trigger polling starts
+
+            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Released", 3200, 1000, 2900, 2900);
+            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Pressed", 1500, 2000, 2900, 2900);
+            bench.Measure(cal, "txtLiveValue3", "txtPushB1Released", 1500, 2000, 2800, 2900);
+            bench.Measure(cal, "txtLiveValue3", "txtPushB1Pressed", 1500, 2000, 2000, 2900);
+            bench.Measure(cal, "txtLiveValue4", "txtPushB2Released", 1500, 2000, 2000, 2800);
+            bench.Measure(cal, "txtLiveValue4", "txtPushB2Pressed", 1500, 2000, 2000, 2000);
+            Assert.Equal("Calibration is completed. Save?", Get<TextBox>(cal, "txtInstruction").Text);
+
+            bench.Press(cal, "btnOK"); // write, read back, compare
+            bench.Ui.WaitFor(() => !cal.Visible);
+
+            Assert.Equal("Calibration is successfully completed", bench.Ui.Invoke(() => Get<TextBox>(cal, "txtInstruction").Text));
+            Assert.Contains("Close calibration.", bench.Ui.Messages);
+            var limits = JObject.Parse(File.ReadAllText(bench.Tool.Image))["timko"]["switch"];
+            // 15-26 trigger 1 and 2 (released, middle, pressed), 3-6 button 1, 7-10 button 2
+            Assert.Equal(new[] { 3000, 3700, 2375, 2875, 1200, 2175, 500, 1389, 1390, 1410, 1411, 2500, 2240, 3300, 1500, 2200, 2240, 3300, 1500, 2200 },
+                new[] { 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 3, 4, 5, 6, 7, 8, 9, 10 }.Select(n => (int)limits[n.ToString()]));
+            // Every close reports Cancel: FormMain is back at its initial state.
+            Assert.Equal(FormMain.EnumToolRead.Source, bench.Ui.Invoke(() => (FormMain.EnumToolRead)Field(bench.Main, "m_State")));
+            Assert.False(bench.Ui.Invoke(() => Get<Button>(bench.Main, "btnTriggerCalibration").Enabled));
+        }
+
+        [Fact]
+        public void ToolExchangedBetweenTheReadsCancelsWithItsMessage()
+        {
+            using var bench = new Bench("61EA6001");
+            bench.ReadSource();
+            bench.SetImage(image => image["eelib"]["tim"]["61.1"]["data"] = Hex("SN-4712"));
+
+            bench.Press(bench.Main, "btnTriggerCalibration");
+            bench.Ui.WaitFor(() => bench.Ui.Messages.Count > 0);
+
+            Assert.Equal(new[] { "The tool has been exchanged. Calibration is canceled." }, bench.Ui.Messages);
+            Assert.Empty(bench.Ui.Invoke(() => Application.OpenForms.OfType<FormTriggerCalibration>().ToList()));
+            Assert.Equal(FormMain.EnumToolRead.Source, bench.Ui.Invoke(() => (FormMain.EnumToolRead)Field(bench.Main, "m_State")));
+        }
+
+        private static string Hex(string text) => BitConverter.ToString(Encoding.UTF8.GetBytes(text)).Replace("-", "");
+
+        private static T Get<T>(object owner, string name) => (T)Field(owner, name);
+
+        private static object Field(object owner, string name) => owner.GetType().GetField(name, ANY).GetValue(owner);
+
+        /// <summary>
+        /// Web API and TELDEVIA stand-ins, the UI thread and FormMain with group 6 chosen and the
+        /// stand-in's host and port entered.
+        /// </summary>
+        private sealed class Bench : IDisposable
+        {
+            private readonly WebApiStandIn m_Api;
+
+            public DeviceStandIn Tool { get; }
+            public UiThread Ui { get; }
+            public FormMain Main { get; }
+
+            public Bench(string matNo)
+            {
+                m_Api = new WebApiStandIn();
+                Tool = DeviceStandIn.Teldevia(ToolImage(matNo));
+                Ui = new UiThread();
+                // FormMain's client is static: point it at this test's Web API stand-in.
+                typeof(FormMain).GetField("m_ApiClient", ANY).SetValue(null, new ZallenixPdClient(m_Api.Url, new HttpClient()));
+                Properties.Settings.Default.LastUsedHost = "127.0.0.1";
+                Properties.Settings.Default.LastUsedPortNumber = ushort.Parse(Tool.Address);
+                Main = Ui.Invoke(() =>
+                {
+                    var form = new FormMain();
+                    // What FormMain_Load leaves behind the licence check, at level 2.
+                    typeof(FormMain).GetField("m_UserLevel", ANY).SetValue(form, FormMain.EnumUserLevel.UserLevel2);
+                    typeof(FormMain).GetField("m_DataGridSourceBackColor", ANY).SetValue(form, Get<DataGridView>(form, "dgvSource").BackgroundColor);
+                    typeof(FormMain).GetField("m_DataGridTargetBackColor", ANY).SetValue(form, Get<DataGridView>(form, "dgvTarget").BackgroundColor);
+                    var groups = Get<ComboBox>(form, "cmbGroup");
+                    groups.Items.Add("6 - Trigger calibration tools");
+                    groups.SelectedIndex = 0;
+                    return form;
+                });
+            }
+
+            private static string ToolImage(string matNo)
+            {
+                var tim = new JObject
+                {
+                    ["61.1"] = Item("string", Hex("SN-4711")),
+                    ["61.2"] = Item("long", "1700000000"),
+                    ["61.3"] = Item("string", Hex(matNo)),
+                    ["61.4"] = Item("string", Hex("4623")),
+                    ["62.1"] = Item("char", "2"),
+                    ["62.2"] = Item("long", "1710000000"),
+                    ["62.3"] = Item("string", Hex("service")),
+                    ["62.4"] = Item("string", Hex("1024")),
+                    ["1.1"] = Item("float", "8.5"),
+                    ["1.2"] = Item("short", "1500"),
+                };
+                var switches = new JObject { ["0"] = 20, ["31"] = 1 };
+                foreach (var n in Enumerable.Range(3, 8).Concat(Enumerable.Range(15, 12)))
+                {
+                    switches[n.ToString()] = 100 + n;
+                }
+                return new JObject
+                {
+                    ["eelib"] = new JObject { ["tim"] = tim },
+                    ["counter"] = new JObject { ["1"] = 5000, ["2"] = 4000, ["3"] = 1000 },
+                    ["timko"] = new JObject { ["switch"] = switches, ["adc"] = new JObject { ["0"] = 3200, ["1"] = 1000, ["2"] = 2900, ["3"] = 2900 } },
+                }.ToString();
+            }
+
+            private static JObject Item(string type, string data) => new JObject { ["type"] = type, ["data"] = data };
+
+            /// <summary>
+            /// Changes the tool as the stand-in serves it; the file is replaced whole.
+            /// </summary>
+            public void SetImage(Action<JObject> change)
+            {
+                var image = JObject.Parse(File.ReadAllText(Tool.Image));
+                change(image);
+                File.WriteAllText(Tool.Image + ".new", image.ToString());
+                File.Replace(Tool.Image + ".new", Tool.Image, null);
+            }
+
+            public void Press(Form form, string button)
+            {
+                Ui.Invoke(() => form.GetType().GetMethod(button + "_Click", ANY).Invoke(form, new object[] { Get<Button>(form, button), EventArgs.Empty }));
+            }
+
+            public void ReadSource()
+            {
+                Ui.Invoke(() => Main.GetType().GetMethod("btnRead_ClickAsync", ANY).Invoke(Main, new object[] { Get<Button>(Main, "btnRead"), EventArgs.Empty }));
+                Ui.WaitFor(() => Get<Button>(Main, "btnTriggerCalibration").Enabled);
+                Ui.Messages.Clear();
+            }
+
+            /// <summary>
+            /// Puts the start switches and buttons where the step wants them (the four adc
+            /// values), waits until the live value shows it, presses OK and waits for the result.
+            /// </summary>
+            public void Measure(FormTriggerCalibration cal, string live, string result, params int[] adc)
+            {
+                SetImage(image =>
+                {
+                    for (var i = 0; i < adc.Length; i++)
+                        image["timko"]["adc"][i.ToString()] = adc[i];
+                });
+                var shown = adc[live == "txtLiveValue1" ? 0 : live == "txtLiveValue3" ? 2 : 3].ToString();
+                Ui.WaitFor(() => Get<TextBox>(cal, live).Text == shown && Get<Button>(cal, "btnOK").Enabled);
+                System.Threading.Thread.Sleep(1000);
+                Press(cal, "btnOK");
+                Ui.WaitFor(() => Get<TextBox>(cal, result).Text != "" && Get<Button>(cal, "btnOK").Enabled);
+            }
+
+            public void Dispose()
+            {
+                Ui.Invoke(() =>
+                {
+                    foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                        form.Close();
+                    Main.Dispose();
+                });
+                Ui.Dispose();
+                Tool.Dispose();
+                m_Api.Dispose();
+            }
+        }
+    }
+}
