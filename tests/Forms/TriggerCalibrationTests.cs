@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Drawing;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -24,32 +25,20 @@ namespace ToolServiceInterface.Tests.Forms
         public void CalibrationRunsToItsEndAndWritesTheLimits()
         {
             using var bench = new Bench("61EA6001");
-            bench.ReadSource();
-            bench.Press(bench.Main, "btnTriggerCalibration");
-            var cal = bench.Ui.WaitForForm<FormTriggerCalibration>();
-            bench.Ui.WaitFor(() => Get<Button>(cal, "btnOK").Enabled);
+            var cal = bench.OpenCalibration();
             bench.Press(cal, "btnOK"); // begin: button state checked, trigger polling starts
-
-            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Released", 3200, 1000, 2900, 2900);
-            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Pressed", 1500, 2000, 2900, 2900);
-            bench.Measure(cal, "txtLiveValue3", "txtPushB1Released", 1500, 2000, 2800, 2900);
-            bench.Measure(cal, "txtLiveValue3", "txtPushB1Pressed", 1500, 2000, 2000, 2900);
-            bench.Measure(cal, "txtLiveValue4", "txtPushB2Released", 1500, 2000, 2000, 2800);
-            bench.Measure(cal, "txtLiveValue4", "txtPushB2Pressed", 1500, 2000, 2000, 2000);
-            Assert.Equal("Calibration is completed. Save?", Get<TextBox>(cal, "txtInstruction").Text);
+            bench.MeasureAll(cal);
+            Assert.Equal("Calibration is completed. Save?", bench.Ui.Invoke(() => Get<TextBox>(cal, "txtInstruction").Text));
 
             bench.Press(cal, "btnOK"); // write, read back, compare
             bench.Ui.WaitFor(() => !cal.Visible);
 
             Assert.Equal("Calibration is successfully completed", bench.Ui.Invoke(() => Get<TextBox>(cal, "txtInstruction").Text));
-            Assert.Contains("Close calibration.", bench.Ui.Messages);
-            var limits = JObject.Parse(File.ReadAllText(bench.Tool.Image))["timko"]["switch"];
+            Assert.Equal(new[] { "Close calibration." }, bench.Ui.Messages);
             // 15-26 trigger 1 and 2 (released, middle, pressed), 3-6 button 1, 7-10 button 2
-            Assert.Equal(new[] { 3000, 3700, 2375, 2875, 1200, 2175, 500, 1389, 1390, 1410, 1411, 2500, 2240, 3300, 1500, 2200, 2240, 3300, 1500, 2200 },
-                new[] { 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 3, 4, 5, 6, 7, 8, 9, 10 }.Select(n => (int)limits[n.ToString()]));
+            Assert.Equal(new[] { 3000, 3700, 2375, 2875, 1200, 2175, 500, 1389, 1390, 1410, 1411, 2500, 2240, 3300, 1500, 2200, 2240, 3300, 1500, 2200 }, bench.Limits());
             // Every close reports Cancel: FormMain is back at its initial state.
-            Assert.Equal(FormMain.EnumToolRead.Source, bench.Ui.Invoke(() => (FormMain.EnumToolRead)Field(bench.Main, "m_State")));
-            Assert.False(bench.Ui.Invoke(() => Get<Button>(bench.Main, "btnTriggerCalibration").Enabled));
+            bench.AssertMainAtInitialState();
         }
 
         [Fact]
@@ -64,7 +53,84 @@ namespace ToolServiceInterface.Tests.Forms
 
             Assert.Equal(new[] { "The tool has been exchanged. Calibration is canceled." }, bench.Ui.Messages);
             Assert.Empty(bench.Ui.Invoke(() => Application.OpenForms.OfType<FormTriggerCalibration>().ToList()));
-            Assert.Equal(FormMain.EnumToolRead.Source, bench.Ui.Invoke(() => (FormMain.EnumToolRead)Field(bench.Main, "m_State")));
+            bench.AssertMainAtInitialState();
+        }
+
+        [Fact]
+        public void ToolExchangedDuringTheCalibrationWritesNothing()
+        {
+            using var bench = new Bench("61EA6001");
+            var cal = bench.OpenCalibration();
+            bench.Press(cal, "btnOK");
+            bench.MeasureAll(cal);
+            bench.SetImage(image => image["timko"]["switch"]["15"] = 999);
+
+            bench.Press(cal, "btnOK");
+            bench.Ui.WaitFor(() => !cal.Visible);
+
+            Assert.Equal(new[] { "The tool has been exchanged. Calibration failed.", "Close calibration." }, bench.Ui.Messages);
+            Assert.Equal("Calibration NOT successfully completed", bench.Ui.Invoke(() => Get<TextBox>(cal, "txtInstruction").Text));
+            Assert.Equal(116, bench.Limits()[1]);
+        }
+
+        /// <summary>
+        /// A tool of no known type: the pistol type chosen, the middle position measured, and step
+        /// 2 repeated after its released measurement.
+        /// </summary>
+        [Fact]
+        public void PistolWithMiddleMeasurementAndRepeatedStep()
+        {
+            using var bench = new Bench("TR-600003");
+            var cal = bench.OpenCalibration();
+            bench.Ui.Invoke(() =>
+            {
+                cal.GetType().GetMethod("rdoPistol_MouseClick", ANY).Invoke(cal, new object[] { Get<RadioButton>(cal, "rdoPistol"), new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+                Get<CheckBox>(cal, "chkMiddle").Checked = true;
+            });
+            bench.Press(cal, "btnOK");
+
+            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Released", 3200, 1000, 3300, 3400);
+            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Middle", 2600, 1400, 3300, 3400);
+            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Pressed", 2000, 2000, 3300, 3400);
+            bench.Measure(cal, "txtLiveValue3", "txtPushB1Released", 2000, 2000, 3300, 3400);
+            bench.Press(cal, "btnRepeat2");
+            Assert.Equal("", bench.Ui.Invoke(() => Get<TextBox>(cal, "txtPushB1Released").Text));
+            bench.Measure(cal, "txtLiveValue3", "txtPushB1Released", 2000, 2000, 3400, 3400);
+            bench.Measure(cal, "txtLiveValue3", "txtPushB1Pressed", 2000, 2000, 3000, 3400);
+            bench.Measure(cal, "txtLiveValue4", "txtPushB2Released", 2000, 2000, 3000, 3400);
+            bench.Measure(cal, "txtLiveValue4", "txtPushB2Pressed", 2000, 2000, 3000, 3000);
+            bench.Press(cal, "btnOK");
+            bench.Ui.WaitFor(() => !cal.Visible);
+
+            Assert.Equal("Calibration of Start Switch / Buttons (...EP... Tool)", bench.Ui.Invoke(() => cal.Text));
+            Assert.Equal(new[] { 3020, 3700, 2420, 2780, 1700, 2300, 500, 1389, 1390, 1410, 1411, 2500, 3120, 3900, 2500, 3100, 3120, 3900, 2500, 3100 }, bench.Limits());
+        }
+
+        /// <summary>
+        /// Last saved values shows what the tool holds now and, on OK, makes it the baseline;
+        /// Cancel then ends the calibration and FormMain is back at its initial state.
+        /// </summary>
+        [Fact]
+        public void LastSavedValuesBecomeTheBaselineAndCancelEnds()
+        {
+            using var bench = new Bench("61EA6001");
+            var cal = bench.OpenCalibration();
+            bench.Press(cal, "btnOK");
+            bench.Ui.WaitFor(() => Get<Button>(cal, "btnLastSavedV").Enabled);
+            bench.SetImage(image => image["timko"]["switch"]["3"] = 777);
+
+            bench.Ui.Invoke(() => cal.BeginInvoke(new Action(() => Get<Button>(cal, "btnLastSavedV").PerformClick())));
+            var values = bench.Ui.WaitForForm<FormTriggerCalibrationValue>();
+            bench.Ui.WaitFor(() => Get<Button>(values, "btnOK").Enabled);
+            var row = bench.Ui.Invoke(() => Get<DataGridView>(values, "dgvValues").Rows.Cast<DataGridViewRow>().Single(r => (int)r.Cells[0].Value == 3));
+            Assert.Equal(new object[] { 103u, 777u, Color.Yellow }, bench.Ui.Invoke(() => new object[] { row.Cells[2].Value, row.Cells[3].Value, row.DefaultCellStyle.BackColor }));
+            bench.Ui.Invoke(() => Get<Button>(values, "btnOK").PerformClick());
+            bench.Ui.WaitFor(() => !values.Visible);
+            Assert.Equal(777u, bench.Ui.Invoke(() => Get<System.Collections.Generic.Dictionary<int, TransducerLib.Models.ToolMemoryField>>(cal, "m_SwitchLimitRead")[3].Value));
+
+            bench.Press(cal, "btnCancel");
+            bench.Ui.WaitFor(() => !cal.Visible);
+            bench.AssertMainAtInitialState();
         }
 
         private static string Hex(string text) => BitConverter.ToString(Encoding.UTF8.GetBytes(text)).Replace("-", "");
@@ -90,6 +156,14 @@ namespace ToolServiceInterface.Tests.Forms
                 m_Api = new WebApiStandIn();
                 Tool = DeviceStandIn.Teldevia(ToolImage(matNo));
                 Ui = new UiThread();
+                // Mono posts every await continuation to one static control, made on the first
+                // UI thread of the process: make it on this one.
+                Ui.Invoke(() =>
+                {
+                    var invoker = new Control();
+                    invoker.CreateControl();
+                    typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", ANY)?.SetValue(null, invoker);
+                });
                 // FormMain's client is static: point it at this test's Web API stand-in.
                 typeof(FormMain).GetField("m_ApiClient", ANY).SetValue(null, new ZallenixPdClient(m_Api.Url, new HttpClient()));
                 Properties.Settings.Default.LastUsedHost = "127.0.0.1";
@@ -152,6 +226,44 @@ namespace ToolServiceInterface.Tests.Forms
             public void Press(Form form, string button)
             {
                 Ui.Invoke(() => form.GetType().GetMethod(button + "_Click", ANY).Invoke(form, new object[] { Get<Button>(form, button), EventArgs.Empty }));
+            }
+
+            public FormTriggerCalibration OpenCalibration()
+            {
+                ReadSource();
+                Press(Main, "btnTriggerCalibration");
+                var cal = Ui.WaitForForm<FormTriggerCalibration>();
+                Ui.WaitFor(() => Get<Button>(cal, "btnOK").Enabled);
+                return cal;
+            }
+
+            /// <summary>
+            /// The six measurements of a normal tool without middle position: start switches
+            /// released and pressed, then buttons 1 and 2 released and pressed.
+            /// </summary>
+            public void MeasureAll(FormTriggerCalibration cal)
+            {
+                Measure(cal, "txtLiveValue1", "txtTrigger1Released", 3200, 1000, 2900, 2900);
+                Measure(cal, "txtLiveValue1", "txtTrigger1Pressed", 1500, 2000, 2900, 2900);
+                Measure(cal, "txtLiveValue3", "txtPushB1Released", 1500, 2000, 2800, 2900);
+                Measure(cal, "txtLiveValue3", "txtPushB1Pressed", 1500, 2000, 2000, 2900);
+                Measure(cal, "txtLiveValue4", "txtPushB2Released", 1500, 2000, 2000, 2800);
+                Measure(cal, "txtLiveValue4", "txtPushB2Pressed", 1500, 2000, 2000, 2000);
+            }
+
+            /// <summary>
+            /// The tool's switch limits in the order of TriggerCaliDefinitions: 15-26, then 3-10.
+            /// </summary>
+            public int[] Limits()
+            {
+                var limits = JObject.Parse(File.ReadAllText(Tool.Image))["timko"]["switch"];
+                return Enumerable.Range(15, 12).Concat(Enumerable.Range(3, 8)).Select(n => (int)limits[n.ToString()]).ToArray();
+            }
+
+            public void AssertMainAtInitialState()
+            {
+                Assert.Equal(FormMain.EnumToolRead.Source, Ui.Invoke(() => (FormMain.EnumToolRead)Field(Main, "m_State")));
+                Assert.False(Ui.Invoke(() => Get<Button>(Main, "btnTriggerCalibration").Enabled));
             }
 
             public void ReadSource()
