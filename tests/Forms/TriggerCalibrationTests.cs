@@ -49,11 +49,10 @@ namespace ToolServiceInterface.Tests.Forms
             bench.SetImage(image => image["eelib"]["tim"]["61.1"]["data"] = Hex("SN-4712"));
 
             bench.Press(bench.Main, "btnTriggerCalibration");
-            bench.Ui.WaitFor(() => bench.Ui.Messages.Count > 0);
+            bench.AssertMainAtInitialState();
 
             Assert.Equal(new[] { "The tool has been exchanged. Calibration is canceled." }, bench.Ui.Messages);
             Assert.Empty(bench.Ui.Invoke(() => Application.OpenForms.OfType<FormTriggerCalibration>().ToList()));
-            bench.AssertMainAtInitialState();
         }
 
         [Fact]
@@ -260,9 +259,12 @@ namespace ToolServiceInterface.Tests.Forms
                 return Enumerable.Range(15, 12).Concat(Enumerable.Range(3, 8)).Select(n => (int)limits[n.ToString()]).ToArray();
             }
 
+            /// <summary>
+            /// Waits until FormMain is back at reading the source, with the calibration button off.
+            /// </summary>
             public void AssertMainAtInitialState()
             {
-                Assert.Equal(FormMain.EnumToolRead.Source, Ui.Invoke(() => (FormMain.EnumToolRead)Field(Main, "m_State")));
+                Ui.WaitFor(() => (FormMain.EnumToolRead)Field(Main, "m_State") == FormMain.EnumToolRead.Source, 10);
                 Assert.False(Ui.Invoke(() => Get<Button>(Main, "btnTriggerCalibration").Enabled));
             }
 
