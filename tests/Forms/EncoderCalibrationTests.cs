@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -104,8 +103,6 @@ namespace ToolServiceInterface.Tests.Forms
         {
             Settings.Default.LastUsedHost = "127.0.0.1";
             Settings.Default.LastUsedPortNumber = ushort.Parse(device.Address);
-            // FormMain's client is static: point it at this test's stand-in
-            typeof(FormMain).GetField("m_ApiClient", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ZallenixPdClient(api.Url, new HttpClient()));
             var main = ui.Invoke(() =>
             {
                 var f = new FormMain();

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using ToolServiceInterface.Tests.Devices;
@@ -51,25 +48,6 @@ namespace ToolServiceInterface.Tests.Forms
         }
 
         /// <summary>
-        /// Sends each request to the Web API stand-in that the WebApiUrl setting names at the time.
-        /// FormMain keeps its client in a static field made once per process, so without this a
-        /// later test's FormMain would still call the stopped stand-in of an earlier one.
-        /// </summary>
-        private sealed class CurrentWebApi : DelegatingHandler
-        {
-            public CurrentWebApi() : base(new HttpClientHandler())
-            {
-            }
-
-            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-            {
-                var url = new Uri((string)Properties.Settings.Default["WebApiUrl"]);
-                request.RequestUri = new UriBuilder(request.RequestUri) { Host = url.Host, Port = url.Port }.Uri;
-                return base.SendAsync(request, cancellationToken);
-            }
-        }
-
-        /// <summary>
         /// Web API and TELDEVIA stand-ins and a FormMain in the state the licence check would
         /// leave (level and group list; FormMain_Load is taken off so the refusing check does not
         /// run), with group 6 chosen when a tool is given. Dispose restores the saved settings.
@@ -91,7 +69,6 @@ namespace ToolServiceInterface.Tests.Forms
                 try
                 {
                     Api = new WebApiStandIn();
-                    typeof(FormMain).GetField("m_ApiClient", Any).SetValue(null, new ZallenixPdClient(Api.Url, new HttpClient(new CurrentWebApi())));
                     if (tool != null)
                     {
                         Device = DeviceStandIn.Teldevia(tool);
@@ -109,10 +86,6 @@ namespace ToolServiceInterface.Tests.Forms
                         foreach (var group in Get<ICollection<MaterialGroup>>("m_Groups"))
                             Form.cmbGroup.Items.Add($"{group.Id} - {group.GroupName}");
                         Form.Show();
-                        // Mono's WindowsFormsSynchronizationContext posts every continuation to one
-                        // static control made on the first UI thread of the process; this thread's
-                        // handlers await, so point it here.
-                        typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", Any).SetValue(null, Form);
                         if (tool != null)
                             Form.cmbGroup.SelectedIndex = Form.cmbGroup.Items.Cast<string>().ToList().FindIndex(g => g.StartsWith("6 -"));
                     });

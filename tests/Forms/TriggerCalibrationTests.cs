@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Drawing;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -155,16 +154,6 @@ namespace ToolServiceInterface.Tests.Forms
                 m_Api = new WebApiStandIn();
                 Tool = DeviceStandIn.Teldevia(ToolImage(matNo));
                 Ui = new UiThread();
-                // Mono posts every await continuation to one static control, made on the first
-                // UI thread of the process: make it on this one.
-                Ui.Invoke(() =>
-                {
-                    var invoker = new Control();
-                    invoker.CreateControl();
-                    typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", ANY)?.SetValue(null, invoker);
-                });
-                // FormMain's client is static: point it at this test's Web API stand-in.
-                typeof(FormMain).GetField("m_ApiClient", ANY).SetValue(null, new ZallenixPdClient(m_Api.Url, new HttpClient()));
                 Properties.Settings.Default.LastUsedHost = "127.0.0.1";
                 Properties.Settings.Default.LastUsedPortNumber = ushort.Parse(Tool.Address);
                 Main = Ui.Invoke(() =>

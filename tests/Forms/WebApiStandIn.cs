@@ -1,12 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Http;
+using System.Reflection;
 
 namespace ToolServiceInterface.Tests.Forms
 {
     /// <summary>
     /// Runs stubs/webapi/server.py on a free port with a temp copy of its data file and points
-    /// the program's WebApiUrl setting at it. Dispose stops it.
+    /// the program's WebApiUrl setting and FormMain's client at it. Dispose stops it.
     /// </summary>
     internal sealed class WebApiStandIn : IDisposable
     {
@@ -35,12 +37,15 @@ namespace ToolServiceInterface.Tests.Forms
             var line = m_Process.StandardOutput.ReadLine() ?? throw new InvalidOperationException("server.py did not start");
             Url = $"http://127.0.0.1:{line.Split(' ')[1]}/";
             Properties.Settings.Default["WebApiUrl"] = Url;
+            // FormMain keeps its client in a static field made once per process: point it here.
+            typeof(FormMain).GetField("m_ApiClient", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ZallenixPdClient(Url, new HttpClient()));
         }
 
         public void Dispose()
         {
             m_Process.Kill();
             m_Process.WaitForExit();
+            Directory.Delete(Path.GetDirectoryName(DataFile), true);
         }
     }
 }
