@@ -9,38 +9,45 @@ using System.Windows.Forms;
 namespace ToolServiceInterface.Tests.Forms
 {
     /// <summary>
-    /// A Windows Forms thread with its message loop, for driving the program's forms from a
+    /// The Windows Forms thread with its message loop, for driving the program's forms from a
     /// test. Message boxes that open on it are answered by Answer (OK where it returns None) and
-    /// their texts kept in Messages.
+    /// their texts kept in Messages. One thread serves the whole run: Mono's X11 driver does not
+    /// stand a UI thread that ends while others go on, so Dispose only closes the test's forms.
     /// </summary>
     internal sealed class UiThread : IDisposable
     {
-        private readonly Thread m_Thread;
+        private static readonly Lazy<Control> s_Invoker = new Lazy<Control>(StartThread);
         private readonly System.Threading.Timer m_Timer;
-        private Control m_Invoker;
+        private readonly Control m_Invoker = s_Invoker.Value;
 
         public List<string> Messages { get; } = new List<string>();
         public Func<string, DialogResult> Answer { get; set; } = text => DialogResult.None;
 
         public UiThread()
         {
+            m_Timer = new System.Threading.Timer(_ => AnswerMessageBoxes(), null, 200, 200);
+        }
+
+        private static Control StartThread()
+        {
+            Control invoker = null;
             var ready = new ManualResetEventSlim();
-            m_Thread = new Thread(() =>
+            var thread = new Thread(() =>
             {
-                m_Invoker = new Control();
-                m_Invoker.CreateControl();
+                invoker = new Control();
+                invoker.CreateControl();
                 // Mono's WindowsFormsSynchronizationContext posts every await continuation to a
                 // static control made on the first UI thread of the process: give it this one.
                 RuntimeHelpers.RunClassConstructor(typeof(WindowsFormsSynchronizationContext).TypeHandle);
-                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, m_Invoker);
+                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, invoker);
                 ready.Set();
                 Application.Run();
             });
-            m_Thread.SetApartmentState(ApartmentState.STA);
-            m_Thread.IsBackground = true;
-            m_Thread.Start();
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
             ready.Wait();
-            m_Timer = new System.Threading.Timer(_ => AnswerMessageBoxes(), null, 200, 200);
+            return invoker;
         }
 
         public T Invoke<T>(Func<T> function) => (T)m_Invoker.Invoke(function);
@@ -75,34 +82,38 @@ namespace ToolServiceInterface.Tests.Forms
 
         private void AnswerMessageBoxes()
         {
-            try
+            m_Invoker.BeginInvoke(new Action(() =>
             {
-                m_Invoker.BeginInvoke(new Action(() =>
+                foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible && f.Tag == null).ToList())
                 {
-                    foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible && f.Tag == null).ToList())
+                    var text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    form.Tag = text;
+                    lock (Messages)
                     {
-                        var text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                        form.Tag = text;
-                        lock (Messages)
-                        {
-                            Messages.Add(text);
-                        }
-                        var answer = Answer(text);
-                        form.DialogResult = answer == DialogResult.None ? DialogResult.OK : answer;
+                        Messages.Add(text);
                     }
-                }));
-            }
-            catch (InvalidOperationException)
-            {
-                // The thread is ending.
-            }
+                    var answer = Answer(text);
+                    form.DialogResult = answer == DialogResult.None ? DialogResult.OK : answer;
+                }
+            }));
         }
 
+        /// <summary>
+        /// Closes what the test left open: a modal dialog is cancelled, every other form disposed.
+        /// </summary>
         public void Dispose()
         {
             m_Timer.Dispose();
-            Invoke(() => Application.ExitThread());
-            m_Thread.Join(5000);
+            Invoke(() =>
+            {
+                foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (form.Modal)
+                        form.DialogResult = DialogResult.Cancel;
+                    else
+                        form.Dispose();
+                }
+            });
         }
     }
 }
