@@ -8,6 +8,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -42,7 +44,7 @@ namespace ToolServiceInterface.Tests.Forms
                 var invoker = new Control();
                 invoker.CreateControl();
                 typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, invoker);
-                Set(null, "m_ApiClient", new ZallenixPdClient(api.Url, new HttpClient()));
+                Set(null, "m_ApiClient", new ZallenixPdClient("http://127.0.0.1/", new HttpClient(new CurrentWebApi())));
                 var form = new FormMain();
                 form.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, typeof(FormMain).GetMethod("FormMain_Load", All));
                 form.Show();
@@ -60,6 +62,22 @@ namespace ToolServiceInterface.Tests.Forms
                 }
                 return form;
             });
+        }
+
+        /// <summary>
+        /// FormMain's static client keeps the URL of the first stand-in of the process; this
+        /// handler sends each request to the stand-in the setting names now, so a later test's
+        /// FormMain does not meet a stopped one ("Cannot access the database" and Environment.Exit).
+        /// </summary>
+        private sealed class CurrentWebApi : DelegatingHandler
+        {
+            public CurrentWebApi() : base(new HttpClientHandler()) { }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+            {
+                request.RequestUri = new Uri(new Uri(Properties.Settings.Default.WebApiUrl), request.RequestUri.PathAndQuery);
+                return base.SendAsync(request, token);
+            }
         }
 
         private static void SelectGroup(FormMain form, int groupId) =>
@@ -290,6 +308,7 @@ namespace ToolServiceInterface.Tests.Forms
                     });
                     Properties.Settings.Default.Reload();
                     var saved = Properties.Settings.Default;
+                    saved["WebApiUrl"] = api.Url;
                     Assert.Equal((group, com, "127.0.0.1", (ushort)9901), (saved.LastMaterialNumber, saved.LastUsedCom, saved.LastUsedHost, saved.LastUsedPortNumber));
 
                     // The next start runs FormMain_Load: the licence stand-in refuses, lists no
