@@ -212,6 +212,7 @@ namespace ToolServiceInterface.Tests.Forms
                 Read(ui, form, State.DestFirst);
                 var revision = Recorded(api, ui).Single();
                 Assert.Equal(("EN-1600001", "SN-0001"), ((string)revision["matNo"], (string)revision["serialNo"]));
+                Assert.Equal("EN-1600001", ui.Invoke(() => form.dgvSource[2, 0].Value));
 
                 File.WriteAllText(device.Image, Tool16("EN-1600002", "SN-0002", 5));
                 Read(ui, form, State.DestSecond);
