@@ -92,6 +92,9 @@ def post_assigned(data, revision, assigned_path):
 
 
 class Handler(BaseHTTPRequestHandler):
+    # Keep-alive with Content-Length on every answer, as the client (Mono's HttpClient) expects
+    protocol_version = "HTTP/1.1"
+
     def answer(self, status, body):
         text = json.dumps(body).encode("utf-8")
         self.send_response(status)

@@ -5,11 +5,9 @@ using System.Drawing;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -39,12 +37,6 @@ namespace ToolServiceInterface.Tests.Forms
         {
             return ui.Invoke(() =>
             {
-                // Mono's WindowsFormsSynchronizationContext posts every continuation through one
-                // static control, made on the first UI thread of the process; point it at this one.
-                var invoker = new Control();
-                invoker.CreateControl();
-                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, invoker);
-                Set(null, "m_ApiClient", new ZallenixPdClient("http://127.0.0.1/", new HttpClient(new CurrentWebApi())));
                 var form = new FormMain();
                 form.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, typeof(FormMain).GetMethod("FormMain_Load", All));
                 form.Show();
@@ -62,22 +54,6 @@ namespace ToolServiceInterface.Tests.Forms
                 }
                 return form;
             });
-        }
-
-        /// <summary>
-        /// FormMain's static client keeps the URL of the first stand-in of the process; this
-        /// handler sends each request to the stand-in the setting names now, so a later test's
-        /// FormMain does not meet a stopped one ("Cannot access the database" and Environment.Exit).
-        /// </summary>
-        private sealed class CurrentWebApi : DelegatingHandler
-        {
-            public CurrentWebApi() : base(new HttpClientHandler()) { }
-
-            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
-            {
-                request.RequestUri = new Uri(new Uri(Properties.Settings.Default.WebApiUrl), request.RequestUri.PathAndQuery);
-                return base.SendAsync(request, token);
-            }
         }
 
         private static void SelectGroup(FormMain form, int groupId) =>

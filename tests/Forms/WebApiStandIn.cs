@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
+using System.Threading;
 
 namespace ToolServiceInterface.Tests.Forms
 {
@@ -43,6 +44,9 @@ namespace ToolServiceInterface.Tests.Forms
 
         public void Dispose()
         {
+            // A recording that the test's last handler started may still be on its way: let it
+            // land here rather than fail against the stopped stand-in in the next test.
+            Thread.Sleep(500);
             m_Process.Kill();
             m_Process.WaitForExit();
             Directory.Delete(Path.GetDirectoryName(DataFile), true);
