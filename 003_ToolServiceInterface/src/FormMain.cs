@@ -339,7 +339,9 @@ namespace ToolServiceInterface
             {
                 String str = String.Format(Properties.Resources.No_license__0_Please_install_a_license_with_the_DORMELIA_License_Manager_first_, "\r\n");
                    MessageBox.Show(str, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                Close();
+                // Closed once FormMain_Load has run: under Mono a Close inside Load disposes the
+                // form at once, and the rest of FormMain_Load then fails on its controls.
+                BeginInvoke(new Action(Close));
             }
             cmbGroup.Items.Clear();
             if (m_SpecialSettings != null)
