@@ -84,8 +84,9 @@ namespace ToolServiceInterface.Tests.Forms
         /// <summary>
         /// Runs ToolServiceInterface.exe as its own process from a copy of the test output whose
         /// config points WebApiUrl at url, with a temp home for its log, and presses Return on each
-        /// message box (its window is named by the caption alone) until the program ends.
-        /// Returns the exit code, the names of the program's windows seen and its log.
+        /// message box (its window is named by the caption alone) until the program ends. Windows
+        /// open before the start belong to others. Returns the exit code, the names of the
+        /// program's windows seen and its log.
         /// </summary>
         private static (int ExitCode, string[] Windows, string Log) RunProgram(string url)
         {
@@ -105,6 +106,7 @@ namespace ToolServiceInterface.Tests.Forms
                 start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
                 start.EnvironmentVariables.Remove("XDG_DATA_HOME");
                 var windows = new HashSet<string>();
+                var before = Xdotool("search --name \"Tool Service Interface\"");
                 using (var program = Process.Start(start))
                 {
                     var end = DateTime.Now.AddSeconds(60);
@@ -115,9 +117,15 @@ namespace ToolServiceInterface.Tests.Forms
                             program.Kill();
                             throw new TimeoutException("The program did not end. Windows: " + string.Join(" | ", windows));
                         }
-                        windows.UnionWith(Xdotool("search --name \"Tool Service Interface\" getwindowname %@"));
-                        foreach (var box in Xdotool("search --name \"^Tool Service Interface$\""))
-                            Xdotool($"windowfocus --sync {box} key Return");
+                        foreach (var window in Xdotool("search --name \"Tool Service Interface\"").Except(before))
+                        {
+                            var name = Xdotool($"getwindowname {window}").FirstOrDefault();
+                            if (name == null)
+                                continue;
+                            windows.Add(name);
+                            if (name == "Tool Service Interface")
+                                Xdotool($"windowfocus --sync {window} key Return");
+                        }
                     }
                     var log = string.Concat(Directory.GetFiles(folder, "Log_*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
                     return (program.ExitCode, windows.ToArray(), log);
