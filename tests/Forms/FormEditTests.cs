@@ -42,6 +42,8 @@ namespace ToolServiceInterface.Tests.Forms
             public Edit(int groupId, ushort userLevel, Action<Dictionary<int, ToolMemoryField>> source = null, Action<Dictionary<int, ToolMemoryField>> target = null)
             {
                 Directory.CreateDirectory(Folder);
+                // Mono's file dialog may open on the desktop folder and complain where there is none
+                Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory, Environment.SpecialFolderOption.DoNotVerify));
                 var client = new ZallenixPdClient(Api.Url, new HttpClient());
                 var user = Environment.UserName;
                 var groups = client.MaterialGroupAsync(user).Result;
