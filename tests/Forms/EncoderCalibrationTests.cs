@@ -105,15 +105,9 @@ namespace ToolServiceInterface.Tests.Forms
             Settings.Default.LastUsedPortNumber = ushort.Parse(device.Address);
             var main = ui.Invoke(() =>
             {
-                var f = new FormMain();
-                f.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), f, typeof(FormMain).GetMethod("FormMain_Load", PRIVATE));
-                typeof(FormMain).GetField("m_UserLevel", PRIVATE).SetValue(f, FormMain.EnumUserLevel.UserLevel2);
-                typeof(FormMain).GetField("m_DataGridSourceBackColor", PRIVATE).SetValue(f, f.dgvSource.BackgroundColor);
-                typeof(FormMain).GetField("m_DataGridTargetBackColor", PRIVATE).SetValue(f, f.dgvTarget.BackgroundColor);
-                f.cmbGroup.Items.Add("16 - Encoder calibration tools");
-                f.Show();
+                var f = BehindLicence.OpenFormMain();
                 ((TextBox)typeof(FormMain).GetField("txtHost", PRIVATE).GetValue(f)).Text = "127.0.0.1:" + device.Address;
-                f.cmbGroup.SelectedIndex = 0;
+                BehindLicence.SelectGroup(f, 16);
                 f.btnRead.PerformClick();
                 return f;
             });

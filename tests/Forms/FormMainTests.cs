@@ -37,27 +37,15 @@ namespace ToolServiceInterface.Tests.Forms
         {
             return ui.Invoke(() =>
             {
-                var form = new FormMain();
-                form.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, typeof(FormMain).GetMethod("FormMain_Load", All));
-                form.Show();
-                Set(form, "m_UserLevel", level);
-                Set(form, "m_DataGridSourceBackColor", form.dgvSource.BackgroundColor);
-                Set(form, "m_DataGridTargetBackColor", form.dgvTarget.BackgroundColor);
+                var form = BehindLicence.OpenFormMain(level);
                 form.cmbComPort.Items.AddRange(SerialPort.GetPortNames());
-                foreach (var group in Get<ICollection<MaterialGroup>>(form, "m_Groups"))
-                {
-                    form.cmbGroup.Items.Add($"{group.Id} - {group.GroupName}");
-                }
                 if (groupId != 0)
                 {
-                    SelectGroup(form, groupId);
+                    BehindLicence.SelectGroup(form, groupId);
                 }
                 return form;
             });
         }
-
-        private static void SelectGroup(FormMain form, int groupId) =>
-            form.cmbGroup.SelectedIndex = form.cmbGroup.Items.Cast<string>().ToList().FindIndex(g => g.StartsWith(groupId + " - "));
 
         private static void Connect(UiThread ui, FormMain form, DeviceStandIn device) => ui.Invoke(() =>
         {
@@ -118,13 +106,13 @@ namespace ToolServiceInterface.Tests.Forms
                     Assert.True(form.cmbComPort.Visible);
                     Assert.False(Get<TextBox>(form, "txtHost").Visible || form.btnTriggerCalibration.Visible || form.btnMotorCalibration.Visible);
 
-                    SelectGroup(form, 6);
+                    BehindLicence.SelectGroup(form, 6);
                     Assert.Equal(34, Get<List<DataFieldDefinition>>(form, "m_Definitions").Count);
                     Assert.True(Get<TextBox>(form, "txtHost").Visible && form.btnTriggerCalibration.Visible);
                     Assert.Equal(form.cmbComPort.Location, Get<TextBox>(form, "txtHost").Location);
                     Assert.False(form.cmbComPort.Visible || form.btnMotorCalibration.Visible);
 
-                    SelectGroup(form, 16);
+                    BehindLicence.SelectGroup(form, 16);
                     Assert.True(form.btnMotorCalibration.Visible);
                     Assert.False(form.btnTriggerCalibration.Visible);
                 });
@@ -133,7 +121,7 @@ namespace ToolServiceInterface.Tests.Forms
                 var data = JObject.Parse(File.ReadAllText(api.DataFile));
                 data["materialGroups"].Children().Single(g => (int)g["id"] == 2)["fieldDefinitions"] = new JArray();
                 File.WriteAllText(api.DataFile, data.ToString());
-                ui.Invoke(() => SelectGroup(form, 2));
+                ui.Invoke(() => BehindLicence.SelectGroup(form, 2));
                 Assert.Equal(new[] { string.Format(Properties.Resources.No_Definitions_found_for_Group__0__, 2) }, ui.Messages);
             }
         }

@@ -76,19 +76,9 @@ namespace ToolServiceInterface.Tests.Forms
                         Properties.Settings.Default.LastUsedPortNumber = ushort.Parse(Device.Address);
                     }
                     Ui = new UiThread();
-                    Form = Ui.Invoke(() => new FormMain());
-                    Ui.Invoke(() =>
-                    {
-                        Form.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), Form, typeof(FormMain).GetMethod("FormMain_Load", Any));
-                        Set("m_UserLevel", level);
-                        Set("m_DataGridSourceBackColor", Form.dgvSource.BackgroundColor);
-                        Set("m_DataGridTargetBackColor", Form.dgvTarget.BackgroundColor);
-                        foreach (var group in Get<ICollection<MaterialGroup>>("m_Groups"))
-                            Form.cmbGroup.Items.Add($"{group.Id} - {group.GroupName}");
-                        Form.Show();
-                        if (tool != null)
-                            Form.cmbGroup.SelectedIndex = Form.cmbGroup.Items.Cast<string>().ToList().FindIndex(g => g.StartsWith("6 -"));
-                    });
+                    Form = Ui.Invoke(() => BehindLicence.OpenFormMain(level));
+                    if (tool != null)
+                        Ui.Invoke(() => BehindLicence.SelectGroup(Form, 6));
                 }
                 catch
                 {
@@ -98,8 +88,6 @@ namespace ToolServiceInterface.Tests.Forms
             }
 
             public T Get<T>(string name) => (T)typeof(FormMain).GetField(name, Any).GetValue(Form);
-
-            public void Set(string name, object value) => typeof(FormMain).GetField(name, Any).SetValue(Form, value);
 
             public FormMain.EnumToolRead State => Get<FormMain.EnumToolRead>("m_State");
 

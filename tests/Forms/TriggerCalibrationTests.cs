@@ -158,14 +158,8 @@ namespace ToolServiceInterface.Tests.Forms
                 Properties.Settings.Default.LastUsedPortNumber = ushort.Parse(Tool.Address);
                 Main = Ui.Invoke(() =>
                 {
-                    var form = new FormMain();
-                    // What FormMain_Load leaves behind the licence check, at level 2.
-                    typeof(FormMain).GetField("m_UserLevel", ANY).SetValue(form, FormMain.EnumUserLevel.UserLevel2);
-                    typeof(FormMain).GetField("m_DataGridSourceBackColor", ANY).SetValue(form, Get<DataGridView>(form, "dgvSource").BackgroundColor);
-                    typeof(FormMain).GetField("m_DataGridTargetBackColor", ANY).SetValue(form, Get<DataGridView>(form, "dgvTarget").BackgroundColor);
-                    var groups = Get<ComboBox>(form, "cmbGroup");
-                    groups.Items.Add("6 - Trigger calibration tools");
-                    groups.SelectedIndex = 0;
+                    var form = BehindLicence.OpenFormMain();
+                    BehindLicence.SelectGroup(form, 6);
                     return form;
                 });
             }
