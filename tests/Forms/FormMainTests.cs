@@ -127,7 +127,7 @@ namespace ToolServiceInterface.Tests.Forms
         }
 
         [Fact]
-        public void ReadingASerialToolFillsTheSourceAndRecordsIt()
+        public void ReadingASerialToolFillsTheSourceAndRecordsItAndWritingItAfterwards()
         {
             var image = new byte[40];
             Encoding.ASCII.GetBytes("EL-300001").CopyTo(image, 0);
@@ -156,6 +156,17 @@ namespace ToolServiceInterface.Tests.Forms
                         Assert.Equal(Color.SeaGreen, form.dgvSource.BackgroundColor);
                     });
                     Assert.Empty(ui.Messages);
+
+                    // The same transducer writes a second tool after its port was closed.
+                    image[13] = (byte)'9';
+                    File.WriteAllBytes(device.Image, image);
+                    Read(ui, form, State.DestSecond);
+                    ui.Answer = text => text == "Written successfully!" ? DialogResult.OK : DialogResult.No;
+                    ui.Invoke(() => form.btnWrite.PerformClick());
+                    ui.WaitFor(() => ui.Messages.Contains("Written successfully!") && Get<State>(form, "m_State") == State.Source);
+                    Assert.Single(ui.Messages);
+                    // The write raised the tool's service counter.
+                    Assert.Equal(1, File.ReadAllBytes(device.Image)[26]);
                 }
                 finally
                 {

@@ -292,6 +292,15 @@ namespace TransducerLib.Transducers
         }
 
         /// <summary>
+        /// Closes the serial port; the next operation opens it and initializes again.
+        /// </summary>
+        public override void CloseConnection()
+        {
+            Initialized = false;
+            base.CloseConnection();
+        }
+
+        /// <summary>
         /// Runs on a thread-pool thread every 200 ms while measure mode is on; the timer is stopped
         /// during the poll so polls cannot overlap.
         /// </summary>
