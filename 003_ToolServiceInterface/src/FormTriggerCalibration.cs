@@ -475,9 +475,11 @@ namespace ToolServiceInterface
                             return;
 
                         // ReadMemory and the textbox updates run on the UI thread through Invoke.
-                        // The task only drives the loop and checks m_Mark1.
+                        // The task drives the loop; m_Mark1 is checked again inside, as it may
+                        // be cleared while the read is queued.
                         Invoke(new Action(() =>
                         {
+                            if (!m_Mark1) return;
                             var onNewProgress = new Progress<int>(newVal => { });
                             m_AsyncExecCancelSource = new CancellationTokenSource();
                             var cToken = m_AsyncExecCancelSource.Token;
@@ -540,6 +542,7 @@ namespace ToolServiceInterface
                         // as the trigger loop.
                         Invoke(new Action(() =>
                         {
+                            if (!m_Mark2) return;
                             var onNewProgress = new Progress<int>(newVal => { });
                             m_AsyncExecCancelSource = new CancellationTokenSource();
                             var cToken = m_AsyncExecCancelSource.Token;
@@ -594,6 +597,7 @@ namespace ToolServiceInterface
                         // as the trigger loop.
                         Invoke(new Action(() =>
                         {
+                            if (!m_Mark3) return;
                             var onNewProgress = new Progress<int>(newVal => { });
                             m_AsyncExecCancelSource = new CancellationTokenSource();
                             var cToken = m_AsyncExecCancelSource.Token;

@@ -105,8 +105,8 @@ namespace ToolServiceInterface.Tests.Forms
         }
 
         /// <summary>
-        /// Last saved values shows what the tool holds now and, on OK, makes it the baseline;
-        /// Cancel then ends the calibration and FormMain is back at its initial state.
+        /// Last saved values shows what the tool holds now and, on OK, makes it the baseline; its
+        /// Cancel ends the calibration and FormMain is back at its initial state.
         /// </summary>
         [Fact]
         public void LastSavedValuesBecomeTheBaselineAndCancelEnds()
@@ -126,9 +126,15 @@ namespace ToolServiceInterface.Tests.Forms
             bench.Ui.WaitFor(() => !values.Visible);
             Assert.Equal(777u, bench.Ui.Invoke(() => Get<System.Collections.Generic.Dictionary<int, TransducerLib.Models.ToolMemoryField>>(cal, "m_SwitchLimitRead")[3].Value));
 
-            bench.Press(cal, "btnCancel");
+            // Cancel in the dialog ends the calibration with no message, though the live-value
+            // loop still reads.
+            bench.Ui.Invoke(() => cal.BeginInvoke(new Action(() => Get<Button>(cal, "btnLastSavedV").PerformClick())));
+            values = bench.Ui.WaitForForm<FormTriggerCalibrationValue>();
+            bench.Ui.Invoke(() => Get<Button>(values, "btnCancel").PerformClick());
             bench.Ui.WaitFor(() => !cal.Visible);
             bench.AssertMainAtInitialState();
+            System.Threading.Thread.Sleep(1000);
+            Assert.Empty(bench.Ui.Messages);
         }
 
         private static string Hex(string text) => BitConverter.ToString(Encoding.UTF8.GetBytes(text)).Replace("-", "");
