@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ToolServiceInterface.Tests.Devices;
@@ -304,6 +305,24 @@ namespace ToolServiceInterface.Tests.Forms
                         next.FormClosing -= keep;
                         next.Close();
                     });
+
+                    // The program's own config, in its own process: the first start ends at "No
+                    // license!" and saves; the host and port saved after it come back at the
+                    // second start, which saves them again at its close.
+                    XElement Value(XDocument config, string name) =>
+                        config.Descendants("setting").Single(s => (string)s.Attribute("name") == name).Element("value");
+                    var runs = new List<(string, string)>();
+                    StartTests.RunProgram(api.Url, home =>
+                    {
+                        var file = Directory.GetFiles(home, "user.config", SearchOption.AllDirectories).Single();
+                        var config = XDocument.Load(file);
+                        runs.Add((Value(config, "LastUsedHost").Value, Value(config, "LastUsedPortNumber").Value));
+                        Value(config, "LastUsedHost").Value = "127.0.0.1";
+                        Value(config, "LastUsedPortNumber").Value = "9901";
+                        config.Save(file);
+                        return runs.Count == 1;
+                    });
+                    Assert.Equal(("127.0.0.1", "9901"), runs[1]);
                 }
                 finally
                 {

@@ -86,9 +86,11 @@ namespace ToolServiceInterface.Tests.Forms
         /// config points WebApiUrl at url, with a temp home for its log, and presses Return on each
         /// message box (its window is named by the caption alone) until the program ends. Windows
         /// open before the start belong to others. Returns the exit code, the names of the
-        /// program's windows seen and its log.
+        /// program's windows seen and its log, of the last run: afterRun is called with the folder
+        /// after each run and starts the program again, with the same folder and home, while it
+        /// returns true.
         /// </summary>
-        private static (int ExitCode, string[] Windows, string Log) RunProgram(string url)
+        internal static (int ExitCode, string[] Windows, string Log) RunProgram(string url, Func<string, bool> afterRun = null)
         {
             var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
@@ -105,31 +107,39 @@ namespace ToolServiceInterface.Tests.Forms
                 start.EnvironmentVariables["HOME"] = folder;
                 start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
                 start.EnvironmentVariables.Remove("XDG_DATA_HOME");
-                var windows = new HashSet<string>();
-                var before = Xdotool("search --name \"Tool Service Interface\"");
-                using (var program = Process.Start(start))
+                (int, string[], string) Run()
                 {
-                    var end = DateTime.Now.AddSeconds(60);
-                    while (!program.WaitForExit(500))
+                    var windows = new HashSet<string>();
+                    var before = Xdotool("search --name \"Tool Service Interface\"");
+                    using (var program = Process.Start(start))
                     {
-                        if (DateTime.Now > end)
+                        var end = DateTime.Now.AddSeconds(60);
+                        while (!program.WaitForExit(500))
                         {
-                            program.Kill();
-                            throw new TimeoutException("The program did not end. Windows: " + string.Join(" | ", windows));
+                            if (DateTime.Now > end)
+                            {
+                                program.Kill();
+                                throw new TimeoutException("The program did not end. Windows: " + string.Join(" | ", windows));
+                            }
+                            foreach (var window in Xdotool("search --name \"Tool Service Interface\"").Except(before))
+                            {
+                                var name = Xdotool($"getwindowname {window}").FirstOrDefault();
+                                if (name == null)
+                                    continue;
+                                windows.Add(name);
+                                if (name == "Tool Service Interface")
+                                    Xdotool($"windowfocus --sync {window} key Return");
+                            }
                         }
-                        foreach (var window in Xdotool("search --name \"Tool Service Interface\"").Except(before))
-                        {
-                            var name = Xdotool($"getwindowname {window}").FirstOrDefault();
-                            if (name == null)
-                                continue;
-                            windows.Add(name);
-                            if (name == "Tool Service Interface")
-                                Xdotool($"windowfocus --sync {window} key Return");
-                        }
+                        var log = string.Concat(Directory.GetFiles(folder, "Log_*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
+                        return (program.ExitCode, windows.ToArray(), log);
                     }
-                    var log = string.Concat(Directory.GetFiles(folder, "Log_*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
-                    return (program.ExitCode, windows.ToArray(), log);
                 }
+
+                var run = Run();
+                while (afterRun != null && afterRun(folder))
+                    run = Run();
+                return run;
             }
             finally
             {
