@@ -20,14 +20,15 @@ namespace ToolServiceInterface.Tests
             logger.LogInformation("info line");
             logger.LogDebug("debug line");
             logger.LogCritical("critical line");
-            logger.LogError("error line");
+            logger.LogError(new System.InvalidOperationException("port closed"), "error line");
 
             var files = Directory.GetFiles(folder, "Log_*.log");
             Assert.Single(files);
             var text = File.ReadAllText(files[0]);
             Assert.Contains("INFO    info line", text);
-            Assert.Contains("WARNING critical line", text);
+            Assert.Contains("ERROR   critical line", text);
             Assert.Contains("ERROR   error line", text);
+            Assert.Contains("ERROR   System.InvalidOperationException: port closed", text);
             Assert.DoesNotContain("debug line", text);
         }
 

@@ -404,7 +404,7 @@ namespace ZALLENIX.MelnoFen
             // The buffer from abBuffer at iOffset must hold SizeOf(@struct) bytes.
             p = Marshal.AllocHGlobal(Marshal.SizeOf(@struct));
             // Strukturinhalt in Speicher kopieren.
-            Marshal.StructureToPtr(@struct, p, true);
+            Marshal.StructureToPtr(@struct, p, false);
 
             Marshal.Copy(p, abBuffer, iOffset, Marshal.SizeOf(@struct));
             // Speicher wieder freigeben

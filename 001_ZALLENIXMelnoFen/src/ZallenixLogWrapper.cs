@@ -83,8 +83,8 @@ namespace ZALLENIX.MelnoFen
             }
 
             var message = formatter(state, exception);
-            // An empty message is still written if an exception is given, but the exception itself
-            // is only passed on in the default branch.
+            // An empty message is still written if an exception is given, and the exception is
+            // written after the message at the same level.
             if (!string.IsNullOrEmpty(message) || exception != null)
             {
                 switch (logLevel)
@@ -92,20 +92,24 @@ namespace ZALLENIX.MelnoFen
                     case LogLevel.Trace:
                     case LogLevel.Debug:
                         m_LogProvider.m_LogBuch.Log(message, LogLevelEnum.LogDebug);
+                        m_LogProvider.m_LogBuch.Log(exception, LogLevelEnum.LogDebug);
                         break;
 
+                    // Critical has no level of its own and is written as an error.
                     case LogLevel.Error:
+                    case LogLevel.Critical:
                         m_LogProvider.m_LogBuch.Log(message, LogLevelEnum.LogError);
+                        m_LogProvider.m_LogBuch.Log(exception, LogLevelEnum.LogError);
                         break;
 
                     case LogLevel.Information:
                         m_LogProvider.m_LogBuch.Log(message, LogLevelEnum.LogInfo);
+                        m_LogProvider.m_LogBuch.Log(exception, LogLevelEnum.LogInfo);
                         break;
 
-                    // Critical has no level of its own and is written as a warning.
                     case LogLevel.Warning:
-                    case LogLevel.Critical:
                         m_LogProvider.m_LogBuch.Log(message, LogLevelEnum.LogWarning);
+                        m_LogProvider.m_LogBuch.Log(exception, LogLevelEnum.LogWarning);
                         break;
 
                     // This branch only runs for levels outside the known ones, for example

@@ -90,6 +90,7 @@ namespace ZALLENIX.MelnoFen.Caching
             XmlFilesValidation.Reset();
             XmlDiagramsProcessed.Reset();
             MqttOverallCounter.Reset();
+            MqttMessageCounter = 0;
             MqttMessagesQueued = 0;
             MqttMaxMessagesQueued = 0;
             MqttPublishTime = TimeSpan.FromSeconds(0);
@@ -176,9 +177,8 @@ namespace ZALLENIX.MelnoFen.Caching
             if (MesswerteAltNeu.Hits > 0)
             {
                 // MesswertGesamtMax holds the summed search length in Hits and the maximum in
-                // Misses. Both Hits values are int, so the average is truncated before it is
-                // formatted.
-                actionNotification.Log($@"Result search length Avg. / Max: {MesswertGesamtMax.Hits / MesswerteAltNeu.Hits:F} / {MesswertGesamtMax.Misses}", ELogLevels.Info);
+                // Misses. Both Hits values are int, so the sum is cast to float before dividing.
+                actionNotification.Log($@"Result search length Avg. / Max: {(float)MesswertGesamtMax.Hits / MesswerteAltNeu.Hits:F} / {MesswertGesamtMax.Misses}", ELogLevels.Info);
             }
             actionNotification.Log($@"Trace NOK: {GrafikNOK}", ELogLevels.Info);
             // CPU percent needs two samples taken some time apart. A single sample cannot give a
@@ -212,6 +212,11 @@ namespace ZALLENIX.MelnoFen.Caching
             var handleCounter = new PerformanceCounter("Process", "Handle Count", statProc.ProcessName);
             actionNotification.Log($@"Thread Count {threadCounter.NextValue()}", ELogLevels.Debug);
             actionNotification.Log($@"Handle Count {handleCounter.NextValue()}", ELogLevels.Debug);
+            threadCounter.Dispose();
+            handleCounter.Dispose();
+            systemCpuCounter.Dispose();
+            memCounter.Dispose();
+            statProc.Dispose();
 
             actionNotification.Log(@"==========================================================================", ELogLevels.Info);
             return totalExecutions;

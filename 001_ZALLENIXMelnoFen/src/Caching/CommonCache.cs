@@ -114,8 +114,8 @@ namespace ZALLENIX.MelnoFen.Caching
             // The value is wrapped in Lazy so that the factory runs only for the entry the cache
             // actually keeps. AddOrGetExisting returns null when the new Lazy was added.
             var newValue = new Lazy<T>(valueFactory);
-            m_dtOffSet = new DateTimeOffset(System.DateTime.Now.AddSeconds(60));
-            var value = m_Cache.AddOrGetExisting(key, newValue, m_dtOffSet) as Lazy<T>;
+            var dtOffSet = new DateTimeOffset(System.DateTime.Now.AddSeconds(60));
+            var value = m_Cache.AddOrGetExisting(key, newValue, dtOffSet) as Lazy<T>;
             try
             {
                 // Lazy keeps the exception it threw. Removing the entry lets the next call run the

@@ -118,8 +118,9 @@ namespace ZALLENIX.MelnoFen.Db {
                 m_dataTypeInfo = dataItem.DataTypeInfo;
             }
 
-            public SimpleExpression(ulong fieldId, ESimpleOperation simpleOperation, DbDataItem dataItem, string constExpressionValue)
+            public SimpleExpression(ulong fieldId, ESimpleOperation simpleOperation, DbDataItem dataItem, string constExpressionValue, bool isStringData)
                 : this(fieldId, simpleOperation, dataItem, (object)constExpressionValue) {
+                m_isStringData = isStringData;
             }
 
             public SimpleExpression (ulong fieldId, ESimpleOperation simpleOperation, DbDataItem dataItem, object constExpressionValue)
@@ -178,7 +179,7 @@ namespace ZALLENIX.MelnoFen.Db {
                         sqlParamId = "'" + m_constExpressionValue + "'";
                     } else if (m_constExpressionValue is string) {
                         var s = ((string)m_constExpressionValue);
-                        if (s.Contains("TO_DATE") || s.Contains("DATETIME")) {
+                        if (!m_isStringData && (s.Contains("TO_DATE") || s.Contains("DATETIME"))) {
                             sqlParamId = s;
                         } else {
                             sqlParamId = "'" + EscapeDbString(m_constExpressionValue.ToString()) + "'";
@@ -208,7 +209,8 @@ namespace ZALLENIX.MelnoFen.Db {
                         sqlParamId = null;
                     }
                         break;
-                    case ESimpleOperation.In: {
+                    case ESimpleOperation.In:
+                    case ESimpleOperation.NotIn: {
                         var expressions = string.Empty;
                         var ens = m_expressionValue as IEnumerable;
                         if (ens != null) {
@@ -219,7 +221,7 @@ namespace ZALLENIX.MelnoFen.Db {
                                 expressions += expValue.ToString();
                             }
                         }
-                        simpleOperation = string.Format("IN ({0})", expressions);
+                        simpleOperation = string.Format(simpleLocalOperation == ESimpleOperation.NotIn ? "NOT IN ({0})" : "IN ({0})", expressions);
                         sqlParamId = null;
                     }
                         break;
@@ -255,6 +257,13 @@ namespace ZALLENIX.MelnoFen.Db {
                 if (string.IsNullOrEmpty(sqlParamId)) {
                     result = string.Format("{0} {1}", fieldName, simpleOperation);
                 } else {
+                    if (parameters != null && m_constExpressionValue == null) {
+                        // another condition on the same field with another value gets its own parameter
+                        var baseParamId = sqlParamId;
+                        for (var index = 1; parameters.ContainsKey(sqlParamId) && !Equals(parameters[sqlParamId], m_expressionValue); index++) {
+                            sqlParamId = baseParamId + index;
+                        }
+                    }
                     result = string.Format("{0} {1} {2}", fieldName, simpleOperation, sqlParamId);
 
                     if (parameters != null && m_constExpressionValue == null) {
@@ -316,6 +325,7 @@ namespace ZALLENIX.MelnoFen.Db {
             private readonly object m_constExpressionValue;
             private readonly DataTypeInfo m_dataTypeInfo;
             private readonly object m_expressionValue;
+            private readonly bool m_isStringData;
             private readonly ulong m_fieldId;
             private readonly ESimpleOperation m_simpleOperation;
             private TableNamesBuilder m_tableNamesBuilder;
@@ -406,7 +416,7 @@ namespace ZALLENIX.MelnoFen.Db {
                 var dataItemDescription = dataItem.DataTypeInfo.MapByFieldId[fieldId];
                 var dataValue = dataItemDescription.PropertyInfo.GetValue(dataItem, null);
                 var dataValueString = m_dbConvertor(dataValue);
-                simpleExpression = new SimpleExpression(fieldId, simpleOperation, dataItem, dataValueString);
+                simpleExpression = new SimpleExpression(fieldId, simpleOperation, dataItem, dataValueString, dataValue is string);
             }
             simpleExpression.TableNamesBuilder = m_tableNamesBuilder;
 
