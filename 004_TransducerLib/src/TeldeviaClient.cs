@@ -22,7 +22,7 @@ namespace TransducerLib
         /// <summary>
         /// TcpClient to connect to TELDEVIA server.
         /// </summary>
-        private readonly System.Net.Sockets.TcpClient m_TcpClient;
+        private System.Net.Sockets.TcpClient m_TcpClient;
 
         /// <summary>
         /// The hostname or IP for the TELDEVIA Server.
@@ -88,7 +88,13 @@ namespace TransducerLib
         {
             // The connect attempt is bounded separately because TcpClient has no connect timeout
             // of its own.
-            var millisecondsTimeout = 1000; // connect timeout; receive and send timeout are set in constructor
+            var millisecondsTimeout = 1000; // connect timeout; receive and send timeout are set with the TcpClient
+            // A TcpClient connects only once and Close disposes it, so every connect, also after
+            // Disconnect or a dropped link, takes a new one with the same timeouts.
+            m_TcpClient.Close();
+            m_TcpClient = new TcpClient();
+            m_TcpClient.ReceiveTimeout = 5000;
+            m_TcpClient.SendTimeout = 1000;
             // Wait returns false on timeout but the ConnectAsync task keeps running; a failed
             // connect surfaces here as an AggregateException, not a TimeoutException.
             if (!m_TcpClient.ConnectAsync(m_HostName, m_Port).Wait(millisecondsTimeout))
@@ -104,9 +110,9 @@ namespace TransducerLib
             request.request.Add(new TeldeviaMessages.CommandRequestBase { cmd = "read", dev = "log", id = GetNextMessageID() });
             SendRequest(request);
             ReplyContainer <TeldeviaMessages.CommandReplyBase>? authenticationResponse = ReceiveReply<TeldeviaMessages.CommandReplyBase>();
-            // A null reply yields Convert.ToUInt64(null), which is 0, so the key is then derived
-            // from zero rather than failing here.
-            var key = Convert.ToUInt64(authenticationResponse?.reply[0].data);
+            // A missing or unparseable key fails here (ulong.Parse throws for null, unlike
+            // Convert.ToUInt64), rather than deriving the context from zero.
+            var key = ulong.Parse(authenticationResponse?.reply[0].data);
             // The value sent as context in every later request; it is derived from the server's
             // reply, so it is valid only for this connection.
             AuthenticationKey = TeldeviaAuthentication.CalculateAuthentication(key) + 4711;
@@ -131,8 +137,7 @@ namespace TransducerLib
         {
             if (Connected)
             {
-                // Close disposes the TcpClient, so this instance cannot connect again afterwards;
-                // a new TeldeviaClient is needed.
+                // Close disposes the TcpClient; the next Connect takes a new one.
                 m_TcpClient.Close();
                 m_Log.LogDebug($"Disconnected from {m_HostName}:{m_Port}");
             }
@@ -150,8 +155,9 @@ namespace TransducerLib
             string doc = Newtonsoft.Json.JsonConvert.SerializeObject(req, settings);
             byte[] buffer = Encoding.UTF8.GetBytes(doc);
 
-            // Reconnecting here also reruns the key exchange, which itself calls SendRequest; that
-            // inner call finds the socket connected and does not recurse further.
+            // Typed requests have reconnected already, before their context was set. Reconnecting
+            // here also reruns the key exchange, which itself calls SendRequest; that inner call
+            // finds the socket connected and does not recurse further.
             if (!Connected)
                 Connect();
 
@@ -173,7 +179,9 @@ namespace TransducerLib
             // prepare request container for command:
             var req = new RequestContainer();
             // Must be set on every command, so all typed requests go through this overload rather
-            // than the container overload.
+            // than the container overload. A reconnect renews the key, so it comes first.
+            if (!Connected)
+                Connect();
             cmd.context = AuthenticationKey.ToString();
             req.request.Add(cmd);
             SendRequest(req);
@@ -190,15 +198,22 @@ namespace TransducerLib
         /// </returns>
         private ReplyContainer<T>? ReceiveReply<T>()
         {
-            // A single Receive of at most 10000 bytes is taken as the whole reply; a reply split
-            // over several TCP segments or longer than the buffer would be cut short and fail to
-            // deserialize.
+            // The reply has no framing, so receiving goes on until the text is one complete JSON
+            // document; it may come in several TCP segments or be longer than the buffer.
             var buffer = new byte[10000];
+            var received = new System.IO.MemoryStream();
+            string reply;
+            int count;
 
-            m_TcpClient.Client.Receive(buffer, buffer.Length, SocketFlags.None);
-            // Trimming the zero bytes left in the unused part of the buffer; a reply of zero bytes
-            // becomes an empty string and deserializes to null.
-            var reply = Encoding.UTF8.GetString(buffer).Trim('\0');
+            do
+            {
+                count = m_TcpClient.Client.Receive(buffer, buffer.Length, SocketFlags.None);
+                received.Write(buffer, 0, count);
+                // Trimming zero bytes; a reply of zero bytes (link closed) becomes an empty string
+                // and deserializes to null.
+                reply = Encoding.UTF8.GetString(received.ToArray()).Trim('\0');
+            }
+            while (count > 0 && !IsCompleteJson(reply));
 
             m_Log.LogDebug("<< " + reply);
 
@@ -207,6 +222,22 @@ namespace TransducerLib
             var replyContainer = (ReplyContainer<T>?)teldeviaPacket;
 
             return replyContainer;
+        }
+
+        /// <summary>
+        /// Returns whether the text is one complete JSON document, not the beginning of one.
+        /// </summary>
+        private static bool IsCompleteJson(string text)
+        {
+            try
+            {
+                Newtonsoft.Json.Linq.JToken.Parse(text);
+                return true;
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+                return false;
+            }
         }
 
        

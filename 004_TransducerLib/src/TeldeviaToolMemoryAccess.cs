@@ -96,12 +96,11 @@ namespace TransducerLib
                             ($"Value from Tool for ValueID {definition.ValueID} ({definition.ValueName}) is empty!");
                     }
                     
-                        // A null value with a known itemType still reaches the conversions;
-                        // Convert.ToSingle and friends return 0 for null, so a missing value is
-                        // stored as zero.
+                        // A null or empty value (warned about above) is stored as null and not
+                        // converted, so it is neither read as zero nor aborts the read.
                         object? convertedValue = itemType switch
                         {
-                           
+                            not "string" when string.IsNullOrEmpty(value) => null,
                             "float" => Convert.ToSingle(value, CultureInfo.InvariantCulture),
                             "long" => definition.DataType == TrdMemoryDataType.UnixDateTime ?
                                             new DateTime(1970, 1, 1).AddSeconds(
@@ -153,9 +152,8 @@ namespace TransducerLib
                         m_Logger.LogWarning
                             ($"Value from stmd for koNo {definition.MemoryAddress} is NULL!");
 
-                    // SDO values are keyed by MemoryAddress, not ValueID, so they can collide with
-                    // ValueIDs of other fields.
-                    readMemory.Add(definition.MemoryAddress, new ToolMemoryField(value,definition.ValueName));
+                    // Keyed by ValueID like every other kind, so WriteMemory finds the value again.
+                    readMemory.Add(definition.ValueID, new ToolMemoryField(value,definition.ValueName));
                 }
                 else if (definition is { GroupNr: null, ItemNr: null }
                     && definition.Chip != null)

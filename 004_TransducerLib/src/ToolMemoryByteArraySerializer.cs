@@ -281,9 +281,9 @@ internal static class ToolMemoryByteArraySerializer
 
     private static string GetString(int offset, int length, byte[] buffer)
     {
-        // Whitespace is trimmed first, then NULs. Padding is removed, and so are leading and
+        // NULs are trimmed first, then whitespace. Padding is removed, and so are leading and
         // trailing spaces.
-        string ret = Encoding.ASCII.GetString(buffer, offset, length).Trim().Trim('\0');
+        string ret = Encoding.ASCII.GetString(buffer, offset, length).Trim('\0').Trim();
         return ret;
     }
 

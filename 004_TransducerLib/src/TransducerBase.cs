@@ -165,11 +165,12 @@ public abstract class TransducerBase : ITransducerInterface, IToolMemoryInterfac
         // ReSharper disable once ConvertToConstant.Local
         var prefix = send ? ">>" : "<<";
 
-        // Nothing is logged unless LogCommunicationAsHexDump is set.
+        // Nothing is logged unless LogCommunicationAsHexDump is set. The dump shows length bytes
+        // from offset.
         if (LogCommunicationAsHexDump)
         {
             m_Logger.Log(LogLevel.Debug, $"{prefix} {length} bytes:");
-            m_Logger.Log(LogLevel.Debug, HexStringConverter.Dump(data, length, 16, false, true, true));
+            m_Logger.Log(LogLevel.Debug, HexStringConverter.Dump(data.Skip(offset).ToArray(), length, 16, false, true, true));
         }
     }
 

@@ -5,11 +5,15 @@ in 004_TransducerLib talk to them. It plays the device end of a pseudo-terminal;
 is the image file (read for every request, rewritten after every write).
 
   python3 serialdev.py --kind tegen1|tegen2|eldator --image FILE [--link /dev/ttyUSB_tsi0]
-                       [--nak] [--bad-checksum]
+                       [--nak] [--bad-checksum] [--error-code N] [--skew N]
 
 --link    symlink to the pty slave, so that Mono's SerialPort.GetPortNames lists it (needs root)
 --nak     answer every TeGen frame with NAK (02 15 03), every EldaTor line with error 041
 --bad-checksum  TeGen read answers carry a wrong frame checksum
+--error-code    TeGen2 error code read (0x67) answers this code, low byte first (default 0)
+--skew    TeGen2 measure mode: N stray bytes come before the first measurement frame
+TeGen2 measure mode streams a frame 01 st tqH tqL anH anL ckH ckL every 5 ms; the torque counts
+up from 32768 by one per frame, so a lost frame shows as a gap.
 Prints "ready <pty path>" when it serves. Mono's SerialPort opens the pty only with ptyfix.so
 preloaded.
 """
@@ -19,6 +23,7 @@ import pty
 import select
 import signal
 import sys
+import time
 import tty
 
 NAK = b"\x02\x15\x03"
@@ -69,9 +74,27 @@ def tegen_frame(frame, args):
         if body[0] == 0x01:  # shunt on/off: no answer
             return b""
         if body[0] in (0x00, 0x10):  # measure mode, baud rate
+            if body[0] == 0x00:
+                args.measuring, args.frame = body[4] == 1, 0
+                args.stray = args.skew if args.measuring else 0
             ck = checksum(cmd, b"\x00")
             return bytes([0x02, 0x70, 0x00, ck >> 8, ck & 0xFF, 0x03])
+    if cmd == 0x67 and args.kind == "tegen2":  # error code: len, 4 bytes low byte first
+        data = bytes([4]) + args.error_code.to_bytes(4, "little")
+        ck = checksum(cmd, data)
+        return bytes([0x02, cmd]) + data + bytes([ck >> 8, ck & 0xFF, 0x03])
     return NAK
+
+
+def measurement(args):
+    """The next measurement frame; the stray bytes of --skew come first."""
+    tq = (32768 + args.frame) & 0xFFFF
+    args.frame += 1
+    data = bytes([tq >> 8, tq & 0xFF, 0, 0])
+    ck = checksum(0, data)
+    frame = bytes([0x01, 0]) + data + bytes([ck >> 8, ck & 0xFF])
+    stray, args.stray = bytes(args.stray), 0
+    return stray + frame
 
 
 def tegen(buf, args, send):
@@ -81,7 +104,7 @@ def tegen(buf, args, send):
             continue
         if len(buf) < 5:
             return
-        length = {0x6C: 8, 0x70: 10, 0x73: 8 + buf[4]}.get(buf[1])
+        length = {0x67: 6, 0x6C: 8, 0x70: 10, 0x73: 8 + buf[4]}.get(buf[1])
         if length is None:  # unknown command: the rest cannot be framed
             send(NAK)
             buf.clear()
@@ -152,7 +175,10 @@ def main():
     p.add_argument("--link")
     p.add_argument("--nak", action="store_true")
     p.add_argument("--bad-checksum", action="store_true")
+    p.add_argument("--error-code", type=lambda v: int(v, 0), default=0)
+    p.add_argument("--skew", type=int, default=0)
     args = p.parse_args()
+    args.measuring = False
 
     master, slave = pty.openpty()
     tty.setraw(slave)  # the slave stays open here, so the master never sees a hang-up
@@ -162,13 +188,16 @@ def main():
         os.symlink(os.ttyname(slave), args.link)
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     handler = EldaTor(args) if args.kind == "eldator" else tegen
-    buf = bytearray()
+    buf, next_frame = bytearray(), 0
     print("ready", os.ttyname(slave), flush=True)
     try:
         while True:
-            select.select([master], [], [])
-            buf += os.read(master, 4096)
-            handler(buf, args, lambda reply: os.write(master, reply))
+            if select.select([master], [], [], 0.005 if args.measuring else None)[0]:
+                buf += os.read(master, 4096)
+                handler(buf, args, lambda reply: os.write(master, reply))
+            if args.measuring and time.monotonic() >= next_frame:
+                os.write(master, measurement(args))
+                next_frame = time.monotonic() + 0.005
     finally:
         if args.link and os.path.islink(args.link):
             os.remove(args.link)

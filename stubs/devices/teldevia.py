@@ -11,12 +11,13 @@ write, so a test may change it while the server runs (replace it whole, e.g. wri
    "eeprom":  {"<chip>": "00FF..."},
    "servoFault": {"112": 0, "113": 0}}
 
-  python3 teldevia.py --image FILE [--port 9900] [--refuse-login]
+  python3 teldevia.py --image FILE [--port 9900] [--refuse-login] [--split]
 
 --port 0 takes a free port. Prints "listening <port>" when it serves. The log-in
 ({"dev": "log"}) answers a random key; every later request must carry the context derived from
 it (TeldeviaAuthentication), else it is answered with status "error" and no data.
 --refuse-login answers the log-in with status "refused" and no key.
+--split sends every reply in two TCP segments, the second 50 ms after the first.
 Servo (SDO) behaviour: writing KO 48 executes and clears its flags 0x8000000 (load defaults)
 and 0x10000 (clear errors; also clears the error/warning bits 0x20000/0x10000 of KO 50 and the
 error words KO 112/113, but a lasting "servoFault" puts its words back and sets 0x20000 again);
@@ -30,6 +31,7 @@ import os
 import random
 import socket
 import threading
+import time
 
 AUTH_KEY = 14906449837026721327
 MASK = (1 << 64) - 1
@@ -141,7 +143,12 @@ def serve(conn, args):
                         with open(args.image + ".tmp", "w") as f:
                             json.dump(image, f, indent=1)
                         os.replace(args.image + ".tmp", args.image)
-            conn.sendall(json.dumps({"reply": [reply]}).encode("utf-8"))
+            out = json.dumps({"reply": [reply]}).encode("utf-8")
+            half = len(out) // 2 if args.split else 0
+            if half:
+                conn.sendall(out[:half])
+                time.sleep(0.05)
+            conn.sendall(out[half:])
 
 
 def main():
@@ -149,6 +156,7 @@ def main():
     p.add_argument("--image", required=True)
     p.add_argument("--port", type=int, default=9900)
     p.add_argument("--refuse-login", action="store_true")
+    p.add_argument("--split", action="store_true")
     args = p.parse_args()
     server = socket.create_server(("127.0.0.1", args.port))
     print("listening", server.getsockname()[1], flush=True)

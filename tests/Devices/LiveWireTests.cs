@@ -43,6 +43,22 @@ namespace ToolServiceInterface.Tests.Devices
         }
 
         [Fact]
+        public void WritesRawBytesAtADestinationOffset()
+        {
+            var image = Path.GetTempFileName();
+            File.WriteAllBytes(image, new byte[256]);
+            Environment.SetEnvironmentVariable("TMASVC_IMAGE", image);
+            var tool = new LiveWireTransducer(NullLogger.Instance, "/dev/ttyUSB_tsi7", true);
+            var buffer = new byte[256];
+            new byte[] { 1, 2, 3, 4 }.CopyTo(buffer, 0);
+
+            tool.WriteMemoryRaw(buffer, 0, 10, 4, CancellationToken.None, new Progress<int>());
+
+            Assert.Equal(new byte[] { 0, 1, 2, 3, 4, 0 }, File.ReadAllBytes(image).Skip(9).Take(6));
+            File.Delete(image);
+        }
+
+        [Fact]
         public void NoToolOnThePortFailsTheConstructor()
         {
             Environment.SetEnvironmentVariable("TMASVC_IMAGE", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));

@@ -107,6 +107,59 @@ namespace ToolServiceInterface.Tests.Devices
         }
 
         [Fact]
+        public void TeGen2ReadsTheErrorCode()
+        {
+            using var device = DeviceStandIn.Serial("tegen2", new byte[2816], "--error-code 0x24");
+            var tool = new TeGen2Transducer(NullLogger.Instance, device.Address, true, false);
+
+            var code = tool.ReadErrorCode();
+            tool.CloseConnection();
+            Assert.Equal(TeGen2Transducer.TeGen2Errors.MemoryCrcError | TeGen2Transducer.TeGen2Errors.LowerLimitAdcExceeded, code);
+        }
+
+        /// <summary>
+        /// The stream starts 3 bytes off a frame boundary: only the frame split at the end of the
+        /// first block is lost, after that the stream stays in step.
+        /// </summary>
+        [Fact]
+        public void TeGen2MeasurementStreamStaysInStepAfterSyncing()
+        {
+            using var device = DeviceStandIn.Serial("tegen2", new byte[2816], "--skew 3");
+            var tool = new TeGen2Transducer(NullLogger.Instance, device.Address, true, false);
+            var torque = new List<int>();
+            tool.MeasurementDataReceived += (s, e) => { lock (torque) torque.AddRange(e.Measurements.Select(m => m.TorqueDigits)); };
+
+            tool.SetMeasureMode(true);
+            Thread.Sleep(1500);
+            tool.SetMeasureMode(false);
+            tool.CloseConnection();
+
+            lock (torque)
+            {
+                Assert.True(torque.Count > 50, $"{torque.Count} frames");
+                Assert.Equal(1, torque.Last() - torque.First() + 1 - torque.Count);
+            }
+        }
+
+        [Fact]
+        public void EldaTorReadsAndWritesWordsAtAnOffset()
+        {
+            var image = new byte[40];
+            image[20] = 0xAB;
+            image[21] = 0xCD;
+            using var device = DeviceStandIn.Serial("eldator", image);
+            var tool = new EldaTorTransducer(NullLogger.Instance, device.Address, true);
+
+            var read = tool.ReadMemoryRaw(20, 4, CancellationToken.None, new Progress<int>());
+            tool.WriteMemoryRaw(new byte[] { 1, 2, 3, 4 }, 2, 36, 2, CancellationToken.None, new Progress<int>());
+            tool.CloseConnection();
+
+            Assert.Equal(new byte[] { 0xAB, 0xCD, 0, 0 }, read);
+            var written = File.ReadAllBytes(device.Image);
+            Assert.Equal(new byte[] { 0, 0, 3, 4 }, written.Take(2).Concat(written.Skip(36).Take(2)));
+        }
+
+        [Fact]
         public void EldaTorWritesTheOffsetWordAndReadsItBack()
         {
             using var device = DeviceStandIn.Serial("eldator", new byte[40]);

@@ -48,8 +48,8 @@ namespace TransducerLib.Transducers
         }
 
         /// <summary>
-        /// Reads whole words from word 0 up to offset + length, not from offset, and stores each
-        /// word's two bytes high byte first at buffer index 2 * word.
+        /// Reads whole words from word offset / 2 up to offset + length and stores each word's two
+        /// bytes high byte first at buffer index 2 * word - offset; offset is a word boundary.
         /// </summary>
         public override byte[] ReadMemoryRaw(int offset, int length, CancellationToken cancellationToken, IProgress<int> progress)
         {
@@ -67,32 +67,37 @@ namespace TransducerLib.Transducers
             var measureMode = MeasureMode;
             if (measureMode) SetMeasureMode(false);
 
-            string resultText = "";
-            // Progress runs from 30 (after initialization) to 100; with offset + length = 40 each
-            // of the 20 words adds 3.5.
-            float progressIncrements = 70f / ((offset + length) / 2f);
-
-            for (int i = EEPROM_READ_OFFSET; i < EEPROM_READ_OFFSET + (offset + length) / 2; i++)
+            try
             {
-                // Selects the word address, then IR_78002 returns that word as four hex digits.
-                ExecuteCommand("IW_7800" + i.ToString("X3"), ref resultText, 0);
-                ExecuteCommand("IR_78002", ref resultText, 4);
-                // The buffer is sized to length but filled from word 0, so offset + length must
-                // not exceed length or this index runs past the end.
-                buffer[(i - EEPROM_READ_OFFSET) * 2] = byte.Parse(resultText.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-                buffer[(i - EEPROM_READ_OFFSET) * 2 + 1] = byte.Parse(resultText.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                string resultText = "";
+                // Progress runs from 30 (after initialization) to 100; with offset + length = 40 each
+                // of the 20 words adds 3.5.
+                float progressIncrements = 70f / ((offset + length) / 2f);
 
-                // On cancellation the loop stops after the current word; later bytes stay zero and
-                // measure mode is still restored.
-                if (cancellationToken.IsCancellationRequested)
+                for (int i = EEPROM_READ_OFFSET + offset / 2; i < EEPROM_READ_OFFSET + (offset + length) / 2; i++)
                 {
-                    break;
+                    // Selects the word address, then IR_78002 returns that word as four hex digits.
+                    ExecuteCommand("IW_7800" + i.ToString("X3"), ref resultText, 0);
+                    ExecuteCommand("IR_78002", ref resultText, 4);
+                    // The buffer is sized to length and starts at byte offset.
+                    buffer[(i - EEPROM_READ_OFFSET) * 2 - offset] = byte.Parse(resultText.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    buffer[(i - EEPROM_READ_OFFSET) * 2 + 1 - offset] = byte.Parse(resultText.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+
+                    // On cancellation the loop stops after the current word; later bytes stay zero and
+                    // measure mode is still restored.
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        break;
+                    }
+
+                    progress.Report(30 + (int)((i - EEPROM_READ_OFFSET) * progressIncrements));
                 }
-
-                progress.Report(30 + (int)((i - EEPROM_READ_OFFSET) * progressIncrements));
             }
-
-            if (measureMode) SetMeasureMode(true);
+            finally
+            {
+                // Restored also when a read fails, so measuring does not silently stay off.
+                if (measureMode) SetMeasureMode(true);
+            }
 
             progress.Report(100);
             m_Logger.Log(LogLevel.Debug, "Read complete...");
@@ -100,8 +105,8 @@ namespace TransducerLib.Transducers
         }
 
         /// <summary>
-        /// Writes whole words from word 0 up to destinationOffset + length, taking data from buffer
-        /// starting at sourceOffset.
+        /// Writes whole words from word destinationOffset / 2 up to destinationOffset + length,
+        /// taking data from buffer starting at sourceOffset.
         /// </summary>
         public override int WriteMemoryRaw(byte[] buffer, int sourceOffset, int destinationOffset, int length, CancellationToken cancellationToken, IProgress<int> progress)
         {
@@ -121,40 +126,46 @@ namespace TransducerLib.Transducers
             var measureMode = MeasureMode;
             if (measureMode) SetMeasureMode(false);
 
-            // This command is sent before any word write here and in WriteValue.
-            ExecuteCommand("IW_7800" + 36 + "CF742", ref resultText, 0);
-            for (int i = EEPROM_WRITE_OFFSET; i < EEPROM_WRITE_OFFSET + (destinationOffset + length) / 2; i++)
+            try
             {
-                // Word 943 (byte offset 30 to 31) is not written from the buffer; instead the CRC
-                // word is read back and logged.
-                if (i != 943)
+                // This command is sent before any word write here and in WriteValue.
+                ExecuteCommand("IW_7800" + 36 + "CF742", ref resultText, 0);
+                for (int i = EEPROM_WRITE_OFFSET + destinationOffset / 2; i < EEPROM_WRITE_OFFSET + (destinationOffset + length) / 2; i++)
                 {
-                    var arr = new byte[2];
-                    // The two bytes are sent high byte first, matching how ReadMemoryRaw stores
-                    // them.
-                    Array.Copy(buffer, sourceOffset + 2 * (i - EEPROM_WRITE_OFFSET), arr, 0, arr.Length);
-                    string hexString = BitConverter.ToString(arr).Replace("-", "");
-                    ExecuteCommand($"IW_7800{i:X3}{hexString}", ref resultText, 0);
-                }
-                else
-                {
-                    ExecuteCommand("IW_78001C9", ref resultText, 0);
-                    ExecuteCommand("IR_78002", ref resultText, 4);
-                    m_Logger.Log(LogLevel.Debug, "CRC set to " + resultText);
-                }
+                    // Word 943 (byte offset 30 to 31) is not written from the buffer; instead the CRC
+                    // word is read back and logged.
+                    if (i != 943)
+                    {
+                        var arr = new byte[2];
+                        // The two bytes are sent high byte first, matching how ReadMemoryRaw stores
+                        // them.
+                        Array.Copy(buffer, sourceOffset + 2 * (i - EEPROM_WRITE_OFFSET) - destinationOffset, arr, 0, arr.Length);
+                        string hexString = BitConverter.ToString(arr).Replace("-", "");
+                        ExecuteCommand($"IW_7800{i:X3}{hexString}", ref resultText, 0);
+                    }
+                    else
+                    {
+                        ExecuteCommand("IW_78001C9", ref resultText, 0);
+                        ExecuteCommand("IR_78002", ref resultText, 4);
+                        m_Logger.Log(LogLevel.Debug, "CRC set to " + resultText);
+                    }
 
-                // Counts 2 for every word, including word 943, so the return value is two bytes
-                // per word handled.
-                written += 2;
-                if (cancellationToken.IsCancellationRequested)
-                {
-                    break;
-                }
+                    // Counts 2 for every word, including word 943, so the return value is two bytes
+                    // per word handled.
+                    written += 2;
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        break;
+                    }
 
-                progress.Report(30 + (int)((i - EEPROM_WRITE_OFFSET) * progressIncrements));
+                    progress.Report(30 + (int)((i - EEPROM_WRITE_OFFSET) * progressIncrements));
+                }
             }
-
-            if (measureMode) SetMeasureMode(true);
+            finally
+            {
+                // Restored also when a write fails, so measuring does not silently stay off.
+                if (measureMode) SetMeasureMode(true);
+            }
             progress.Report(100);
             m_Logger.Log(LogLevel.Debug, "Write complete...");
             return written;
@@ -369,7 +380,7 @@ namespace TransducerLib.Transducers
                 // With a 500 ms read timeout, a missing reply makes ReadLine throw
                 // TimeoutException.
                 m_SerialPort.ReadTimeout = 500;
-                m_SerialPort.NewLine = Environment.NewLine; //for EldaTor transducers we need to use \r\n because resetting wil result in an additional empty response line
+                m_SerialPort.NewLine = "\r\n"; //for EldaTor transducers we need to use \r\n because resetting wil result in an additional empty response line
                 m_SerialPort.Open();
                 m_Logger.Log(LogLevel.Debug, m_SerialPort.PortName + " opened.");
             }
@@ -445,6 +456,8 @@ namespace TransducerLib.Transducers
                     {
                         m_Logger.Log(LogLevel.Debug, "Removed leading \\0 from response.");
                         result = result.Substring(1);
+                        if (result.Length == 0)
+                            throw new TransducerCommunicationException($"Response for command {command} held only \\0 characters!");
                     }
 
                     // Any first character other than 0x06 is read as an error line holding a

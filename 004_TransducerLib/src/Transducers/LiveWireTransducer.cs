@@ -197,10 +197,12 @@ namespace TransducerLib.Transducers
             // Copy tool memory to new array
             byte[] toolmemory = new byte[result];
 
+            Monitor.Enter(this);
             for (int i = 0; i < result; i++)
             {
                 toolmemory[i] = GetByte((short)i);
             }
+            Monitor.Exit(this);
 
             LogCommunicationData(toolmemory, 0, result, false);
 
@@ -225,10 +227,12 @@ namespace TransducerLib.Transducers
             DateTime t0 = System.DateTime.Now;
 
             //write toolmemory that has been stored
+            Monitor.Enter(this);
             for (int i = destinationOffset; i < (destinationOffset + length); i++)
             {
-                SetByte((short)i, buffer[sourceOffset + i]);
+                SetByte((short)i, buffer[sourceOffset + i - destinationOffset]);
             }
+            Monitor.Exit(this);
 
             byte[] counterbuffer = new byte[4];
             // The counter is stored big-endian at bytes 152 to 155 and is reversed for
@@ -237,7 +241,11 @@ namespace TransducerLib.Transducers
             Buffer.BlockCopy(buffer, 152, counterbuffer, 0, 4);
             Array.Reverse(counterbuffer);
             var counter_int32 = BitConverter.ToInt32(counterbuffer, 0);
-            TMA_SetCounter(counter_int32);
+            Monitor.Enter(this);
+            short counterResult = TMA_SetCounter(counter_int32);
+            Monitor.Exit(this);
+
+            ThrowCommExceptionIfError(counterResult);
 
             //Write tool memory
             Monitor.Enter(this);
@@ -428,9 +436,11 @@ namespace TransducerLib.Transducers
 
                 if (!m_RawDataMeasureMode)
                 {
+                    Monitor.Enter(this);
                     SoftOffset = GetShort(138);        // read sw_offset
                     FineGain = GetShort(136);          // read min_stiffness
                     GainAdjustement = GetFloat(148);   // read fine gain
+                    Monitor.Exit(this);
                 }
 
                 // Example: offset 512, stiffness 130, gain 1 gives -382, so a factor of about

@@ -253,26 +253,25 @@ namespace TransducerLib.Transducers
         public override void WriteOffsetValue(int value)
         {
             m_Logger.Log(LogLevel.Debug, $"{nameof(WriteOffsetValue)}: {value}");
-            // The value is cast to ushort before the range check, so a negative value wraps to a
-            // large number and is rejected as above max.
-            WriteUInt16Value(57, (ushort)value, OffsetMin, OffsetMax);
+            // The range is checked on the full value, before it is stored in 16 bits.
+            WriteUInt16Value(57, value, OffsetMin, OffsetMax);
         }
         public override void WriteGainValue(int value)
         {
             m_Logger.Log(LogLevel.Debug, $"{nameof(WriteGainValue)}: {value}");
-            WriteUInt16Value(59, (ushort)value, GainMin, GainMax);
+            WriteUInt16Value(59, value, GainMin, GainMax);
         }
         public override void WriteShuntValue(int value)
         {
             m_Logger.Log(LogLevel.Debug, $"{nameof(WriteShuntValue)}: {value}");
-            WriteUInt16Value(61, (ushort)value, ShuntMin, ShuntMax);
+            WriteUInt16Value(61, value, ShuntMin, ShuntMax);
         }
 
         /// <summary>
         /// Writes the value into the cached raw data buffer and sends just those two bytes to the
         /// same address.
         /// </summary>
-        private void WriteUInt16Value(int address, ushort value, int min, int max)
+        private void WriteUInt16Value(int address, int value, int min, int max)
         {
             if (value < min || value > max) throw new ArgumentOutOfRangeException(nameof(value));
             ToolMemoryByteArraySerializer.SetUInt16(address, Convert.ToUInt16(value), ref m_RawDataBuffer, true);

@@ -279,9 +279,8 @@ namespace TransducerLib.Transducers
             if (rsume) SetMeasureMode(false);
 
             m_Logger.Log(LogLevel.Debug, $"{nameof(WriteOffsetValue)}: {value}");
-            // The cast truncates before the range check. For example, 70000 becomes 4464 and
-            // passes the check, so the range is only safe for values that already fit in 16 bits.
-            WriteInt16Value(2237, (short)value, OffsetMin, OffsetMax);
+            // The range is checked on the full value, before it is stored in 16 bits.
+            WriteInt16Value(2237, value, OffsetMin, OffsetMax);
 
             // Resumes only if the mode was running on entry.
             if (rsume) SetMeasureMode(true);
@@ -459,9 +458,10 @@ namespace TransducerLib.Transducers
 					    responseBuffer[1],	    // bits 15 -  8
 					    responseBuffer[0]	    // bits  7 -  0
                      };
-                // The device sends the code low byte first. The bytes are reversed into big-endian
-                // order before BitConverter, so the result is only correct on big-endian hosts.
+                // The device sends the code low byte first. The bytes are in big-endian order
+                // here, so they are reversed again for BitConverter on a little-endian host.
                 // Unknown bits are kept as numeric flag values.
+                if (BitConverter.IsLittleEndian) Array.Reverse(be);
                 errorCode = (TeGen2Errors)BitConverter.ToUInt32(be, 0);
             }
             else
@@ -535,7 +535,7 @@ namespace TransducerLib.Transducers
         /// </summary>
         /// <param name="address">Effective memory address in transducer memory</param>
         /// <param name="value">Value to write</param>
-        private void WriteInt16Value(int address, short value, int min, int max)
+        private void WriteInt16Value(int address, int value, int min, int max)
         {
             // validate value
             if ((!CounterClockwise && (value < min || value > max)) || (CounterClockwise && (value < max || value > min)))
@@ -759,7 +759,7 @@ namespace TransducerLib.Transducers
                         // back to sync?
                         if (i <= inputBuffer.Length - 8 && inputBuffer[i] == 0x01 && MeasurementCrcOk(inputBuffer, i, ref message))
                         {
-                            // Frames are decoded from offset i. A trailing partial frame of i
+                            // Frames are decoded from offset i. A trailing partial frame of 8 - i
                             // bytes remains in the local buffer and is dropped.
                             if (i != 0) m_Logger.Log(LogLevel.Debug, $"Synced input stream starting at byte {i}");
 
@@ -769,11 +769,12 @@ namespace TransducerLib.Transducers
                             // get back to sync if necessary
                             if (i < 8 && i > 0)
                             {
-                                // Reads the missing 8 - i bytes so that the next tick starts at a
-                                // frame boundary. For example, i = 3 reads 5 bytes.
-                                byte[] junk = new byte[8 - i];
-                                m_SerialPort.Read(junk, 0, 8 - i);
-                                m_Logger.LogDebug($"Discarded {8 - i} bytes from input buffer after syncing");
+                                // Reads the i bytes still missing from that split frame so that
+                                // the next tick starts at a frame boundary. For example, i = 3
+                                // reads 3 bytes.
+                                byte[] junk = new byte[i];
+                                m_SerialPort.Read(junk, 0, i);
+                                m_Logger.LogDebug($"Discarded {i} bytes from input buffer after syncing");
                             }
                         }
                         else
