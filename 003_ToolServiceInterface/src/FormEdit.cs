@@ -922,8 +922,19 @@ namespace ToolServiceInterface
                             MessageBox.Show(Properties.Resources.The_material_number_cannot_be_found_, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         }
                     }
+                    else
+                    {
+                        m_Log.Log(apiException.Message, LogLevelEnum.lvError);
+                        MessageBox.Show(apiException.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    }
                 }
-                else throw;
+                else
+                {
+                    // A failure without an answer, such as a network error, is shown as well:
+                    // a rethrow here would pass the handler below and end the program.
+                    m_Log.Log(ex.InnerException?.Message ?? ex.Message, LogLevelEnum.lvError);
+                    MessageBox.Show(ex.InnerException?.Message ?? ex.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
             }
             catch (Exception ex)
             {
@@ -997,7 +1008,7 @@ namespace ToolServiceInterface
                 else
                 {
                     // show FormServiceData
-                    var serviceDataForm = new FormServiceData(m_SpecialFunctionFieldList[8], serviceData);
+                    using var serviceDataForm = new FormServiceData(m_SpecialFunctionFieldList[8], serviceData);
                     if (serviceDataForm.ShowDialog() == DialogResult.OK)
                     {
                         for (var r = 0; r <= dataGridRows - 1; r++)
@@ -1185,6 +1196,11 @@ namespace ToolServiceInterface
                                     m_Log.Log("The material number cannot be found!", LogLevelEnum.lvError);
                                     MessageBox.Show(Properties.Resources.The_material_number_cannot_be_found_, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 }
+                            }
+                            else
+                            {
+                                m_Log.Log(apiException.Message, LogLevelEnum.lvError);
+                                MessageBox.Show(apiException.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                         }
                         else throw;
@@ -1584,7 +1600,7 @@ namespace ToolServiceInterface
                 if (jsonFile == null)
                 {
                     // read file of tsipar
-                    var file = new OpenFileDialog() { Title = "Please selcet a tsipar file", Filter = @"TELDEVIA Parameter(*.tsipar)|*.tsipar" };
+                    using var file = new OpenFileDialog() { Title = "Please selcet a tsipar file", Filter = @"TELDEVIA Parameter(*.tsipar)|*.tsipar" };
 
                     if (file.ShowDialog() == DialogResult.OK)
                     {
@@ -1792,18 +1808,20 @@ namespace ToolServiceInterface
             m_Log.Log("Button Save parameters clicked.", LogLevelEnum.lvInfo);
 
             // Get Parameters and save them into tsipar file
-            var file = new SaveFileDialog() { Title = "save a tsipar file", Filter = @"TELDEVIA Parameter(*.tsipar)|*.tsipar" };
+            using var file = new SaveFileDialog() { Title = "save a tsipar file", Filter = @"TELDEVIA Parameter(*.tsipar)|*.tsipar" };
             if (file.ShowDialog() == DialogResult.OK)
             {
                 // build a json object for writing to the file
                 var jsonpar = new JObject();
                 // The file is built from the Original Value column, so it holds the values read
-                // from the tool, not the grid edits. An existing file is overwritten.
-                BuildTsiparFile(ref jsonpar);
-
-                var path = file.FileName;
-                // write it back into a json file
-                File.WriteAllText(path, JsonConvert.SerializeObject(jsonpar, Formatting.Indented));
+                // from the tool, not the grid edits. An existing file is overwritten, but only
+                // when every row was built.
+                if (BuildTsiparFile(ref jsonpar))
+                {
+                    var path = file.FileName;
+                    // write it back into a json file
+                    File.WriteAllText(path, JsonConvert.SerializeObject(jsonpar, Formatting.Indented));
+                }
             }
         }
 
@@ -1811,9 +1829,10 @@ namespace ToolServiceInterface
         /// The inverse of the import. Each row becomes {type, chip, group, item, value}, with dates
         /// as whole seconds since 1970-01-01 ("1970-01-02 00:00:00" gives 86400). A null original
         /// gets a null value, which the import skips. Only the types in the switch are exported;
-        /// others show a message and are written with a null value.
+        /// others show a message and are written with a null value. A row that fails to convert
+        /// is shown and returns false, with no "rows" in obj.
         /// </summary>
-        private void BuildTsiparFile(ref JObject obj)
+        private bool BuildTsiparFile(ref JObject obj)
         {
             try
             {
@@ -1909,11 +1928,13 @@ namespace ToolServiceInterface
                 }
 
                 obj.Add("rows", row);
+                return true;
             }
             catch (Exception ex)
             {
                 m_Log.Log(ex.Message, LogLevelEnum.lvError);
                 MessageBox.Show(ex.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
             }
         }
 

@@ -867,7 +867,7 @@ namespace ToolServiceInterface
                     if ((m_ServoErrors[i].Error & value3) == m_ServoErrors[i].Error)
                     {
                         m_Log.Log($"Servo error [0x{m_ServoErrors[i].Number:X4}] - {m_ServoErrors[i].Text}", LogLevelEnum.Error);
-                        errorString += $"0x{m_ServoErrors[i].Number:X4} - {m_ServoErrors[i].Text}{(i == m_ServoErrors.Count() - 1 ? "" : " / ")}";
+                        errorString += $"{(errorString == "" ? "" : " / ")}0x{m_ServoErrors[i].Number:X4} - {m_ServoErrors[i].Text}";
                     }
                 }
             }
@@ -1728,7 +1728,7 @@ namespace ToolServiceInterface
                     }
                     catch (AggregateException ex)
                     {
-                        // An inner exception that is not an ApiException is rethrown.
+                        // Every failure is shown; a rethrow here would end the program.
                         // EncoderCalibration handles its own exceptions, so this handler mainly
                         // sees the lookup above.
                         if (ex.InnerException is ApiException apiException)
@@ -1749,9 +1749,17 @@ namespace ToolServiceInterface
                                     MessageBox.Show(Resources.The_material_number_cannot_be_found_, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 }
                             }
+                            else
+                            {
+                                m_Log.Log(apiException.Message, LogLevelEnum.Error);
+                                MessageBox.Show(apiException.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            }
                         }
                         else
-                            throw;
+                        {
+                            m_Log.Log(ex.InnerException?.Message ?? ex.Message, LogLevelEnum.Error);
+                            MessageBox.Show(ex.InnerException?.Message ?? ex.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        }
                     }
                 }
                 else

@@ -449,9 +449,19 @@ namespace ToolServiceInterface
                             MessageBox.Show(string.Format(Properties.Resources.No_Definitions_found_for_Group__0__, m_GroupId), MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                         }
+                        else
+                        {
+                            m_Log.Log(apiEx, LogLevelEnum.LOG_ERROR);
+                            MessageBox.Show(apiEx.ToString(), MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        }
                     }
                     else
-                        throw;
+                    {
+                        // A failure without an answer, such as a network error: a rethrow would
+                        // pass the handler below and end the program.
+                        m_Log.Log(ae, LogLevelEnum.LOG_ERROR);
+                        MessageBox.Show(ae.ToString(), MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -625,6 +635,8 @@ namespace ToolServiceInterface
 
                 if (m_Transducer != null)
                 {
+                    // Taken off first, so a second setup on the same transducer subscribes once.
+                    m_Transducer.MeasurementDataReceived -= this.OnMeasurementDataReceived;
                     m_Transducer.MeasurementDataReceived += this.OnMeasurementDataReceived;
                 }
             }
@@ -1921,7 +1933,7 @@ namespace ToolServiceInterface
         /// while the next step goes on, and its errors are reported here instead of reaching the
         /// caller. Nothing is sent unless both the serial and ident number are non-empty. HTTP 500
         /// is reported as an unknown ident number and 400 as an invalid serial number; other status
-        /// codes are rethrown.
+        /// codes are reported with the API's message.
         /// </summary>
         public static async void WriteCurrentDataToDbAsync(string targetSerialNr, string targetIdentNr, Dictionary<int, ToolMemoryField> dictionary)
         {
@@ -1990,7 +2002,10 @@ namespace ToolServiceInterface
                     MessageBox.Show(strMessage, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
                 else
-                    throw;
+                {
+                    m_Log.Log(aex, LogLevelEnum.LOG_ERROR);
+                    MessageBox.Show(Properties.Resources.The_assigned_data_was_unsuccessfully_written_to_the_DB_ + "\r\n" + aex.Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
             }
             catch (Exception ex)
             {

@@ -400,7 +400,7 @@ namespace ToolServiceInterface
 
         /// <summary>
         /// The exception text is logged as-is, and the user sees it followed by the localized
-        /// connection hints. Closing the message box closes the form.
+        /// connection hints. Closing the message box stops the polling loops and closes the form.
         /// </summary>
         private void ConnectionProblemHappened(Exception ex)
         {
@@ -416,7 +416,7 @@ namespace ToolServiceInterface
             msg += Resources.Calibration_is_off_;
 
             DialogResult message = MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            if (message == DialogResult.OK) { Close(); }
+            if (message == DialogResult.OK) { CancelOrClose(); }
         }
 
         /// <summary>
@@ -856,14 +856,15 @@ namespace ToolServiceInterface
                         m_Mark2 = false;
                         m_Mark3 = false;
 
+                        // OK is disabled before this handler returns and stays disabled until the
+                        // measurement succeeds (EnableButtons) or restarts the step, so a second
+                        // click or Enter cannot advance the state twice.
+                        DisableButtonsAfterOk();
+
                         // Waiting and checking happen off the UI thread so the live values keep
                         // updating. Controls are touched only through Invoke.
                         Task.Run(() =>
                         {
-                            // OK stays disabled until the measurement succeeds (EnableButtons) or
-                            // restarts the step, so the state cannot advance twice.
-                            Invoke(new Action(() => { DisableButtonsAfterOk(); }));
-
                             // During this pause the polling loop keeps overwriting the buffer
                             // before it is evaluated. The buffer always holds the last ten
                             // readings, whenever they were taken.
@@ -936,10 +937,9 @@ namespace ToolServiceInterface
                         m_Mark2 = false;
                         m_Mark3 = false;
 
+                        DisableButtonsAfterOk();
                         Task.Run(() =>
                         {
-                            Invoke(new Action(() => { DisableButtonsAfterOk(); }));
-
                             Thread.Sleep(1000);
 
                             if (!IfMeasuredValuesIsZero(m_LiveData1))
@@ -990,10 +990,9 @@ namespace ToolServiceInterface
                         m_Mark2 = false;
                         m_Mark3 = false;
 
+                        DisableButtonsAfterOk();
                         Task.Run(() =>
                         {
-                            Invoke(new Action(() => { DisableButtonsAfterOk(); }));
-
                             Thread.Sleep(1000);
 
                             if (!IfMeasuredValuesIsZero(m_LiveData1))
@@ -1081,10 +1080,9 @@ namespace ToolServiceInterface
                         m_Mark2 = true;
                         m_Mark3 = false;
 
+                        DisableButtonsAfterOk();
                         Task.Run(() =>
                         {
-                            Invoke(new Action(() => { DisableButtonsAfterOk(); }));
-
                             Thread.Sleep(1000);
 
                             if (!IfMeasuredValuesIsZero(m_LiveData3))
@@ -1135,10 +1133,9 @@ namespace ToolServiceInterface
                         m_Mark2 = true;
                         m_Mark3 = false;
 
+                        DisableButtonsAfterOk();
                         Task.Run(() =>
                         {
-                            Invoke(new Action(() => { DisableButtonsAfterOk(); }));
-
                             Thread.Sleep(1000);
 
                             if (!IfMeasuredValuesIsZero(m_LiveData3))
@@ -1221,10 +1218,9 @@ namespace ToolServiceInterface
                         m_Mark2 = false;
                         m_Mark3 = true;
 
+                        DisableButtonsAfterOk();
                         Task.Run(() =>
                         {
-                            Invoke(new Action(() => { DisableButtonsAfterOk(); }));
-
                             Thread.Sleep(1000);
 
                             if (!IfMeasuredValuesIsZero(m_LiveData4))
@@ -1274,10 +1270,9 @@ namespace ToolServiceInterface
                         m_Mark2 = false;
                         m_Mark3 = true;
 
+                        DisableButtonsAfterOk();
                         Task.Run(() =>
                         {
-                            Invoke(new Action(() => { DisableButtonsAfterOk(); }));
-
                             Thread.Sleep(1000);
 
                             if (!IfMeasuredValuesIsZero(m_LiveData4))
@@ -1416,7 +1411,8 @@ namespace ToolServiceInterface
 
         /// <summary>
         /// "Changed" means the switch-limit block read now differs from m_SwitchLimitRead, which
-        /// holds the values read at start or taken over from the last-saved dialog.
+        /// holds the values read at start or taken over from the last-saved dialog. A failed read
+        /// counts as changed, so nothing is written to a tool that was not checked.
         /// </summary>
         private bool CheckIfTheTargetToolChanged()
         {
@@ -1439,6 +1435,7 @@ namespace ToolServiceInterface
             {
                 Cursor = Cursors.Default;
                 ConnectionProblemHappened(ex);
+                ifChanged = true;
             }
 
             if (NewSwitchLimitCheck.Count != 0)
@@ -2113,7 +2110,7 @@ namespace ToolServiceInterface
         {
             m_Log.Log("Button Last Saved Values clicked.");
 
-            FormTriggerCalibrationValue lastCaliValue = new FormTriggerCalibrationValue(m_Log, m_TeldeviaInterface, m_ButtonStateRead, m_SwitchLimitRead);
+            using FormTriggerCalibrationValue lastCaliValue = new FormTriggerCalibrationValue(m_Log, m_TeldeviaInterface, m_ButtonStateRead, m_SwitchLimitRead);
             var ifOk = lastCaliValue.ShowDialog();
             if (ifOk == DialogResult.OK)
             {

@@ -654,7 +654,7 @@ namespace ToolServiceInterface
                                 newSnArr[i] = newSnArr[i].Trim();
                                 // Empty pieces from doubled or trailing commas are skipped. A
                                 // non-numeric piece makes int.Parse throw, and the catch then
-                                // keeps whatever numbers were parsed before it.
+                                // drops the numbers parsed before it, so no counter is reset.
                                 if (newSnArr[i] != "")
                                 {
                                     resetFieldList.Add(int.Parse(newSnArr[i]));
@@ -679,6 +679,7 @@ namespace ToolServiceInterface
                 m_Log.Log(msgType, LogLevelEnum.ERROR, "");
                 msgType = Properties.Resources.LdrcResetFieldList_is_incorrectly_defined_in_the_DB_for_this_group_ + "\r\n\r\n" + ex;
                 _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                resetFieldList.Clear();
             }
             return resetFieldList;
         }

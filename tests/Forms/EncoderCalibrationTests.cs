@@ -68,7 +68,7 @@ namespace ToolServiceInterface.Tests.Forms
             Click(form, "btnStart");
             ui.WaitFor(() => form.CmbDefaultValueMaterialNo.Enabled);
 
-            Assert.Equal(string.Format(Resources.Servo_has_errors___0_, "0x4010 - Angle not plausible / "), form.txtCalibrationState.Text);
+            Assert.Equal(string.Format(Resources.Servo_has_errors___0_, "0x4010 - Angle not plausible"), form.txtCalibrationState.Text);
             Assert.Equal(6, form.prgProgressbarCalibration.Value);
             Assert.Equal("0", (string)JObject.Parse(File.ReadAllText(device.Image))["eelib"]["servo"]["11.4"]["data"]);
             Click(form, "btnCancel");

@@ -212,6 +212,14 @@ namespace ToolServiceInterface.Tests.Forms
                 var none = string.Format(Properties.Resources.No_default_values_were_found_for_this_material_number___0_, "T1-100002");
                 var empty = Properties.Resources.The_material_number_is_not_available_ + "\r\n" + Properties.Resources.Please_select_the_material_number_;
                 Assert.Equal(new[] { none, none, Properties.Resources.The_material_number_cannot_be_found_, Properties.Resources.The_material_number_cannot_be_found_, empty, empty }, edit.Ui.Messages);
+
+                // The server cannot be reached: the failure is shown and the form stays open.
+                edit.Ui.Messages.Clear();
+                typeof(FormEdit).GetField("m_ApiClient", Private).SetValue(edit.Form, new ZallenixPdClient("http://127.0.0.1:1/", new HttpClient()));
+                edit.Ui.Invoke(() => edit.Form.CmbMaterialNo.Text = "T1-100001");
+                edit.Click("btnShowDefaultValue");
+                Assert.Single(edit.Ui.Messages);
+                Assert.True(edit.Form.Visible);
             }
         }
 
@@ -241,6 +249,17 @@ namespace ToolServiceInterface.Tests.Forms
                 Assert.Equal("1224", edit.Cell(6204, 3));
                 Assert.Equal(Environment.UserName, edit.Cell(6203, 3));
                 Assert.Empty(edit.Ui.Messages);
+            }
+
+            // A date before 1970 has no seconds since 1970: the error is shown and no file written.
+            using (var edit = new Edit(6, 2, source: s => s[6102].Value = new DateTime(1969, 12, 31)))
+            {
+                var file = Path.Combine(edit.Folder, "tool.tsipar");
+                var save = edit.ClickAsync("btnSaveParameters");
+                edit.AnswerFileDialog(file);
+                await save;
+                Assert.Single(edit.Ui.Messages);
+                Assert.False(File.Exists(file));
             }
         }
 

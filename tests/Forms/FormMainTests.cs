@@ -124,6 +124,13 @@ namespace ToolServiceInterface.Tests.Forms
                 File.WriteAllText(api.DataFile, data.ToString());
                 ui.Invoke(() => BehindLicence.SelectGroup(form, 2));
                 Assert.Equal(new[] { string.Format(Properties.Resources.No_Definitions_found_for_Group__0__, 2) }, ui.Messages);
+
+                // Any other failure of the API (here 401) is shown as well.
+                data["refusedUsers"] = new JArray(Environment.UserName);
+                File.WriteAllText(api.DataFile, data.ToString());
+                ui.Invoke(() => BehindLicence.SelectGroup(form, 3));
+                Assert.Equal(2, ui.Messages.Count);
+                Assert.Contains("HTTP 401", ui.Messages[1]);
             }
         }
 
@@ -203,6 +210,14 @@ namespace ToolServiceInterface.Tests.Forms
                     Assert.True(form.btnWrite.Enabled);
                 });
                 Assert.Empty(ui.Messages);
+
+                // A recording the API refuses with a status other than 400 or 500 is shown too.
+                var data = JObject.Parse(File.ReadAllText(api.DataFile));
+                data["refusedUsers"] = new JArray(Environment.UserName);
+                File.WriteAllText(api.DataFile, data.ToString());
+                ui.Invoke(() => FormMain.WriteCurrentDataToDbAsync("SN-0002", "EN-1600002", Get<Dictionary<int, ToolMemoryField>>(form, "m_TargetRead")));
+                ui.WaitFor(() => ui.Messages.Count == 1, 10);
+                Assert.Contains("HTTP 401", ui.Messages.Single());
             }
         }
 

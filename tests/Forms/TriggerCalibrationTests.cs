@@ -87,7 +87,8 @@ namespace ToolServiceInterface.Tests.Forms
             });
             bench.Press(cal, "btnOK");
 
-            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Released", 3200, 1000, 3300, 3400);
+            // OK double-clicked: the second click finds OK disabled and starts no other step.
+            bench.Measure(cal, "txtLiveValue1", "txtTrigger1Released", 3200, 1000, 3300, 3400, twice: true);
             bench.Measure(cal, "txtLiveValue1", "txtTrigger1Middle", 2600, 1400, 3300, 3400);
             bench.Measure(cal, "txtLiveValue1", "txtTrigger1Pressed", 2000, 2000, 3300, 3400);
             bench.Measure(cal, "txtLiveValue3", "txtPushB1Released", 2000, 2000, 3300, 3400);
@@ -266,10 +267,12 @@ namespace ToolServiceInterface.Tests.Forms
 
             /// <summary>
             /// Puts the start switches and buttons where the step wants them (the four adc
-            /// values), waits until the live value shows it, presses OK and waits for the result.
+            /// values), waits until the live value shows it, presses OK (twice: clicks it twice at
+            /// once, as a double click) and waits for the result.
             /// </summary>
-            public void Measure(FormTriggerCalibration cal, string live, string result, params int[] adc)
+            public void Measure(FormTriggerCalibration cal, string live, string result, int adc0, int adc1, int adc2, int adc3, bool twice = false)
             {
+                var adc = new[] { adc0, adc1, adc2, adc3 };
                 SetImage(image =>
                 {
                     for (var i = 0; i < adc.Length; i++)
@@ -278,7 +281,10 @@ namespace ToolServiceInterface.Tests.Forms
                 var shown = adc[live == "txtLiveValue1" ? 0 : live == "txtLiveValue3" ? 2 : 3].ToString();
                 Ui.WaitFor(() => Get<TextBox>(cal, live).Text == shown && Get<Button>(cal, "btnOK").Enabled);
                 System.Threading.Thread.Sleep(1000);
-                Press(cal, "btnOK");
+                if (twice)
+                    Ui.Invoke(() => { var ok = Get<Button>(cal, "btnOK"); ok.PerformClick(); ok.PerformClick(); });
+                else
+                    Press(cal, "btnOK");
                 Ui.WaitFor(() => Get<TextBox>(cal, result).Text != "" && Get<Button>(cal, "btnOK").Enabled);
             }
 
