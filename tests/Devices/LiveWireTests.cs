@@ -24,7 +24,7 @@ namespace ToolServiceInterface.Tests.Devices
         };
 
         [Fact]
-        public void WritesSerialAndCounterAndReadsThemBack()
+        public void WritesSerialAndCounterAndReadsThemBackThenRawBytesAtAnOffset()
         {
             var image = Path.GetTempFileName();
             File.WriteAllBytes(image, new byte[256]);
@@ -39,16 +39,8 @@ namespace ToolServiceInterface.Tests.Devices
             Assert.Equal("LW-42", read[1].Value);
             Assert.Equal(258u, read[2].Value);
             Assert.Equal(new byte[] { 0, 0, 1, 2 }, File.ReadAllBytes(image).Skip(152).Take(4));
-            File.Delete(image);
-        }
 
-        [Fact]
-        public void WritesRawBytesAtADestinationOffset()
-        {
-            var image = Path.GetTempFileName();
-            File.WriteAllBytes(image, new byte[256]);
-            Environment.SetEnvironmentVariable("TMASVC_IMAGE", image);
-            var tool = new LiveWireTransducer(NullLogger.Instance, "/dev/ttyUSB_tsi7", true);
+            // A raw write at a destination offset takes the source from its start.
             var buffer = new byte[256];
             new byte[] { 1, 2, 3, 4 }.CopyTo(buffer, 0);
 

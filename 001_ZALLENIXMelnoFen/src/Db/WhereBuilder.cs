@@ -263,14 +263,11 @@ namespace ZALLENIX.MelnoFen.Db {
                         for (var index = 1; parameters.ContainsKey(sqlParamId) && !Equals(parameters[sqlParamId], m_expressionValue); index++) {
                             sqlParamId = baseParamId + index;
                         }
-                    }
-                    result = string.Format("{0} {1} {2}", fieldName, simpleOperation, sqlParamId);
-
-                    if (parameters != null && m_constExpressionValue == null) {
                         if (!parameters.ContainsKey(sqlParamId)) {
                             parameters.Add(sqlParamId, m_expressionValue);
                         }
                     }
+                    result = string.Format("{0} {1} {2}", fieldName, simpleOperation, sqlParamId);
                 }
                 return result;
             }
