@@ -127,7 +127,8 @@ namespace ToolServiceInterface.Tests.Devices
             using var device = DeviceStandIn.Serial("tegen2", new byte[2816], "--skew 3");
             var tool = new TeGen2Transducer(NullLogger.Instance, device.Address, true, false);
             var torque = new List<int>();
-            tool.MeasurementDataReceived += (s, e) => { lock (torque) torque.AddRange(e.Measurements.Select(m => m.TorqueDigits)); };
+            // A subscriber that takes 10 ms lets the next frames arrive before the rest of the split frame is read.
+            tool.MeasurementDataReceived += (s, e) => { lock (torque) torque.AddRange(e.Measurements.Select(m => m.TorqueDigits)); Thread.Sleep(10); };
 
             tool.SetMeasureMode(true);
             Thread.Sleep(1500);
