@@ -486,8 +486,7 @@ namespace ZenteZa
             // x64 Programme
             if (progFilesDir.Exists)
             {
-                var progSubDirs = progFilesDir.GetDirectories();
-                foreach (var di in progSubDirs)
+                foreach (var di in progFilesDir.GetDirectories())
                     GetExecutableVersions(di, ref executableList);
             }
 
@@ -495,8 +494,7 @@ namespace ZenteZa
             progFilesDir = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\Contoso Works");
             if (progFilesDir.Exists)
             {
-                var progSubDirs = progFilesDir.GetDirectories();
-                foreach (var di in progSubDirs)
+                foreach (var di in progFilesDir.GetDirectories())
                     GetExecutableVersions(di, ref executableList);
             }
 
@@ -534,8 +532,7 @@ namespace ZenteZa
             var subDirs = di.GetDirectories();
             for (i = 0; i < subDirs.Length; i++)
             {
-                var sdi = subDirs[i];
-                GetExecutableVersions(sdi, ref list);
+                GetExecutableVersions(subDirs[i], ref list);
             }
         }
 

@@ -71,8 +71,7 @@ public class FeatureInfo
         }
         else
         {
-            DateTime dte = ExpirationDate.Value;
-            sb.Append(dte.ToShortDateString().PadRight(11));
+            sb.Append(ExpirationDate.Value.ToShortDateString().PadRight(11));
         }
         sb.Append("|");
         return sb.ToString();
