@@ -4,6 +4,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Linq;
+using Microsoft.VisualBasic;
 
 namespace ZALLENIX.MelnoFen
 {
@@ -93,7 +94,7 @@ namespace ZALLENIX.MelnoFen
                         {
                             // The offset is shown as four hex digits and is cut to its last four
                             // digits, so it wraps after 0xFFFF.
-                            sb.Append(lineHeader + VbReplacement.Right("0000" + VbReplacement.Hex(j * 16), 4) + ": ");
+                            sb.Append(lineHeader + Strings.Right("0000" + Conversion.Hex(j * 16), 4) + ": ");
                         }
                         // jede Zeile ausdrucken
                         sb.Append(BitConverter.ToString(byteArray, j * 16, 16).Replace("-", " "));
@@ -109,7 +110,7 @@ namespace ZALLENIX.MelnoFen
                         }
                         else
                         {
-                            sb.Append(lineHeader + VbReplacement.Right("0000" + VbReplacement.Hex(byteArray.Length / 16 * 16), 4) + ": ");
+                            sb.Append(lineHeader + Strings.Right("0000" + Conversion.Hex(byteArray.Length / 16 * 16), 4) + ": ");
                         }
                         // j already equals Length/16 after the loop, so this starts right after
                         // the last full row.
@@ -166,7 +167,7 @@ namespace ZALLENIX.MelnoFen
                         }
                         else
                         {
-                            sb.Append(lineHeader + VbReplacement.Right("0000" + VbReplacement.Hex(j * 16 + offset), 4) + ": ");
+                            sb.Append(lineHeader + Strings.Right("0000" + Conversion.Hex(j * 16 + offset), 4) + ": ");
                         }
                         // jede Zeile ausdrucken
                         sb.Append(BitConverter.ToString(byteArray, j * 16 + offset, 16).Replace("-", " "));
@@ -182,7 +183,7 @@ namespace ZALLENIX.MelnoFen
                         }
                         else
                         {
-                            sb.Append(lineHeader + VbReplacement.Right("0000" + VbReplacement.Hex(length / 16 * 16 + offset), 4) + ": ");
+                            sb.Append(lineHeader + Strings.Right("0000" + Conversion.Hex(length / 16 * 16 + offset), 4) + ": ");
                         }
                         sb.Append(BitConverter.ToString(byteArray, j * 16 + offset, r).Replace("-", " "));
                         for (var i = 1; i <= 16 - r; i++)
@@ -219,7 +220,7 @@ namespace ZALLENIX.MelnoFen
             var loopTo = inp.Length - 1;
             for (i = 0; i <= loopTo; i++)
             {
-                var a = VbReplacement.Asc(inp[i]);
+                var a = Strings.Asc(inp[i]);
                 // This keeps printable ASCII from 32 to 126 and everything above 159. Control
                 // characters from 0 to 31 and 127 to 159 become '.'.
                 if (a > 31 & a < 127 | a > 159)
@@ -245,7 +246,7 @@ namespace ZALLENIX.MelnoFen
             var loopTo = inp.Length - 1;
             for (i = 0; i <= loopTo; i++)
             {
-                var a = VbReplacement.Asc(inp[i]);
+                var a = Strings.Asc(inp[i]);
                 // Only 0-9, A-Z and a-z are kept. Every other character, including '.', becomes
                 // '_', so any extension is replaced as well.
                 if (a > 47 & a < 58 | a > 64 & a < 91 | a > 96 & a < 123)
@@ -275,7 +276,7 @@ namespace ZALLENIX.MelnoFen
             // character is dropped.
             while (i < input.Length & !ende)
             {
-                a = VbReplacement.Asc(input[i]);
+                a = Strings.Asc(input[i]);
                 if (a > 31 & a < 127 | a > 159)
                 {
                     sb.Append(input[i]);
