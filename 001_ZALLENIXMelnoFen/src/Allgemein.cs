@@ -52,8 +52,8 @@ namespace ZALLENIX.MelnoFen
             // before the dump.
             if (enc == null)
             {
-                byte[] stmp = Encoding.ASCII.GetBytes(input);
-                return HexString(ref stmp, ref lineHeader, ref noOffset);
+                byte[] bytes = Encoding.ASCII.GetBytes(input);
+                return HexString(ref bytes, ref lineHeader, ref noOffset);
             }
             else
             {
@@ -217,8 +217,7 @@ namespace ZALLENIX.MelnoFen
         {
             char[] inp = input.ToCharArray();
             int i;
-            var loopTo = inp.Length - 1;
-            for (i = 0; i <= loopTo; i++)
+            for (i = 0; i <= inp.Length - 1; i++)
             {
                 var a = Strings.Asc(inp[i]);
                 // This keeps printable ASCII from 32 to 126 and everything above 159. Control
@@ -243,8 +242,7 @@ namespace ZALLENIX.MelnoFen
         {
             char[] inp = input.ToCharArray();
             int i;
-            var loopTo = inp.Length - 1;
-            for (i = 0; i <= loopTo; i++)
+            for (i = 0; i <= inp.Length - 1; i++)
             {
                 var a = Strings.Asc(inp[i]);
                 // Only 0-9, A-Z and a-z are kept. Every other character, including '.', becomes
@@ -300,10 +298,10 @@ namespace ZALLENIX.MelnoFen
             string AppPath = string.Empty;
             if (Assembly.GetEntryAssembly() != null)
             {
-                string a = Assembly.GetEntryAssembly().Location;
+                string location = Assembly.GetEntryAssembly().Location;
                 // This cuts at the last backslash, so it only works with Windows-style paths. A
                 // Location without a backslash throws.
-                AppPath = a.Substring(0, a.LastIndexOf("\\"));
+                AppPath = location.Substring(0, location.LastIndexOf("\\"));
             }
             return AppPath;
         }
@@ -318,8 +316,8 @@ namespace ZALLENIX.MelnoFen
         {
             var stackTrace = new StackTrace();
             var stackFrames = stackTrace.GetFrames();
-            var webAssembly = stackFrames.FirstOrDefault(c => (Assembly.GetAssembly(c.GetMethod().DeclaringType).FullName ?? "") != (Assembly.GetExecutingAssembly().FullName ?? "")).GetMethod().DeclaringType;
-            return Assembly.GetAssembly(webAssembly);
+            var callerType = stackFrames.FirstOrDefault(c => (Assembly.GetAssembly(c.GetMethod().DeclaringType).FullName ?? "") != (Assembly.GetExecutingAssembly().FullName ?? "")).GetMethod().DeclaringType;
+            return Assembly.GetAssembly(callerType);
         }
 
         /// <summary>
@@ -432,14 +430,11 @@ namespace ZALLENIX.MelnoFen
             // Each of the count blocks of size bytes is reversed in place. For example, size 4
             // turns 01 02 03 04 into 04 03 02 01.
             byte[] tmp = new byte[size];
-            var loopTo = count - 1;
-            for (i = 0; i <= loopTo; i++)
+            for (i = 0; i <= count - 1; i++)
             {
-                var loopTo1 = size - 1;
-                for (j = 0; j <= loopTo1; j++)
+                for (j = 0; j <= size - 1; j++)
                     tmp[j] = byteArray[offset + j + i * size];
-                var loopTo2 = size - 1;
-                for (j = 0; j <= loopTo2; j++)
+                for (j = 0; j <= size - 1; j++)
                     byteArray[offset + j + i * size] = tmp[size - 1 - j];
             }
         }
