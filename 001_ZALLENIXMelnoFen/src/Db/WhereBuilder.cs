@@ -484,7 +484,7 @@ namespace ZALLENIX.MelnoFen.Db {
         }
 
         public string Generate(KeyValueParameters parameters) {
-            var queue = new Stack<string>();
+            var stack = new Stack<string>();
 
             #region check if we use different operations in expression
 
@@ -511,41 +511,39 @@ namespace ZALLENIX.MelnoFen.Db {
                 if (instruction.InstructionType == Instruction.EInstructionType.Operand) {
                     var simpleExpression = (SimpleExpression)instruction;
                     string translatedExpression = simpleExpression.Generate(parameters);
-                    queue.Push(translatedExpression);
+                    stack.Push(translatedExpression);
                 } else if (instruction.InstructionType == Instruction.EInstructionType.Operation) {
                     var operationInstruction = (OperationInstruction)instruction;
 
                     string operation = operationInstruction.Generate();
 
                     string expression;
-                    if (m_instructions.Count > 3 && queue.Count >= 2) {
-                        string leftOperand = queue.Pop();
-                        string rightOperand = queue.Pop();
+                    if (m_instructions.Count > 3 && stack.Count >= 2) {
+                        string leftOperand = stack.Pop();
+                        string rightOperand = stack.Pop();
 
                         if (duplicateOperations && operationInstruction.Operation != EOperation.And) {
                             expression = string.Format("({0} {1} {2})", rightOperand, operation, leftOperand);
                         } else {
                             expression = string.Format("{0} {1} {2}", rightOperand, operation, leftOperand);
                         }
-                    } else if (m_instructions.Count == 3 && queue.Count == 2) {
-                        string leftOperand = queue.Pop();
-                        string rightOperand = queue.Pop();
+                    } else if (m_instructions.Count == 3 && stack.Count == 2) {
+                        string leftOperand = stack.Pop();
+                        string rightOperand = stack.Pop();
 
                         expression = string.Format("{0} {1} {2}", rightOperand, operation, leftOperand);
                     } else if (m_instructions.Count == 1 &&
-                               queue.Count == 1) {
-                        expression = queue.Pop();
+                               stack.Count == 1) {
+                        expression = stack.Pop();
                     } else {
                         throw new ArgumentException("Wrong expression construction");
                     }
 
-                    queue.Push(expression);
+                    stack.Push(expression);
                 }
             }
 
-            var result = queue.Pop();
-
-            return result;
+            return stack.Pop();
         }
 
         public void UseValuesInsteadOfParameters(bool set, ConvertDataValueToStringHandler dbConvertor) {
