@@ -191,7 +191,7 @@ namespace ZALLENIX.MelnoFen.Db
 				}
 				else
 				{
-					sqlFieldNames += m_TableNamesBuilder.GetFieldName(item.FieldName, (DataTypeInfo)item.DataTypeInfo, true);
+					sqlFieldNames += m_TableNamesBuilder.GetFieldName(item.FieldName, item.DataTypeInfo, true);
 				}
 			}
 
