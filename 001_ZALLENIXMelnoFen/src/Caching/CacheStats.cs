@@ -101,7 +101,7 @@ namespace ZALLENIX.MelnoFen.Caching
         /// Logs one block of statistics between two separator lines and returns commits plus
         /// rollbacks. It blocks for about 100 ms while it samples system CPU load.
         /// </summary>
-        public long Print<C, Q>(IActionNotification actionNotification, Dictionary<int, C> clients, Queue<Q> q, int numberOfCacheEntries)
+        public long Print<C, Q>(IActionNotification actionNotification, Dictionary<int, C> clients, Queue<Q> queue, int numberOfCacheEntries)
         {
             actionNotification.Log(@"==========================================================================", ELogLevels.Info);
             actionNotification.Log($@"Connected Controllers: {clients.Count}", ELogLevels.Info);
@@ -118,7 +118,7 @@ namespace ZALLENIX.MelnoFen.Caching
             }
             actionNotification.Log($@"Number of Channels: {ChannelIds.Count}", ELogLevels.Info);
             actionNotification.Log($@"Commits: {CommitsCount}; Rollbacks: {RollbacksCount}", ELogLevels.Info);
-            actionNotification.Log($@"Entries in Cache: {numberOfCacheEntries}; Entries in Queue: {q.Count}", ELogLevels.Info);
+            actionNotification.Log($@"Entries in Cache: {numberOfCacheEntries}; Entries in Queue: {queue.Count}", ELogLevels.Info);
 
             var totalExecutions = CommitsCount + RollbacksCount;
             // Each average below is skipped when there are no executions, so nothing divides by
