@@ -10,19 +10,19 @@ namespace ToolServiceInterface
     internal class TriggerCaliDefinitions
     {
         /// <summary>
-        /// Adds an Int32 field on the "switch" chip, using obj as both ValueID and ItemNr.
+        /// Adds an Int32 field on the "switch" chip, using valueId as both ValueID and ItemNr.
         /// </summary>
-        private void AddSwitchDef(List<DataFieldDefinition> apiResult, int obj, string name)
+        private void AddSwitchDef(List<DataFieldDefinition> apiResult, int valueId, string name)
         {
             var dataFieldDefinition = new DataFieldDefinition
             {
-                ValueID = obj,
+                ValueID = valueId,
                 Chip = "switch",
                 CopyToNew = null,
                 DataLength = null,
                 DataType = TrdMemoryDataType.Int32,
                 GroupNr = null,
-                ItemNr = obj,
+                ItemNr = valueId,
                 KeepInRepairMode = null,
                 MemoryAddress = 0,
                 UserLevel = null,
@@ -36,17 +36,17 @@ namespace ToolServiceInterface
         /// Adds an Int32 field on the "adc" chip. Its ids are numbered separately from the switch
         /// ids, so adc 3 and switch 3 can both exist.
         /// </summary>
-        private void AddAdcDef(List<DataFieldDefinition> apiResult, int obj, string name)
+        private void AddAdcDef(List<DataFieldDefinition> apiResult, int valueId, string name)
         {
             var dataFieldDefinition = new DataFieldDefinition
             {
-                ValueID = obj,
+                ValueID = valueId,
                 Chip = "adc",
                 CopyToNew = null,
                 DataLength = null,
                 DataType = TrdMemoryDataType.Int32,
                 GroupNr = null,
-                ItemNr = obj,
+                ItemNr = valueId,
                 KeepInRepairMode = null,
                 MemoryAddress = 0,
                 UserLevel = null,
