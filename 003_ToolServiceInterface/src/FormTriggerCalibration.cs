@@ -50,12 +50,12 @@ namespace ToolServiceInterface
         private EnumProcess m_State = EnumProcess.Initialization;
 
         /// <summary>
-        /// m_Mark1 runs the trigger loop, m_Mark2 the button 1 loop and m_Mark3 the button 2 loop.
-        /// Each loop returns when its flag is false.
+        /// m_PollTrigger runs the trigger loop, m_PollPushB1 the button 1 loop and m_PollPushB2 the
+        /// button 2 loop. Each loop returns when its flag is false.
         /// </summary>
-        private bool m_Mark1 = true;
-        private bool m_Mark2 = true;
-        private bool m_Mark3 = true;
+        private bool m_PollTrigger = true;
+        private bool m_PollPushB1 = true;
+        private bool m_PollPushB2 = true;
         /// <summary>
         /// The readings and limits below are set only by CheckPlausibility. ProcessSwitchData turns
         /// them into switch-limit fields.
@@ -102,7 +102,7 @@ namespace ToolServiceInterface
 
         /// <summary>
         /// These are ring buffers of the last ten live readings: trigger 1, trigger 2, button 1 and
-        /// button 2 in that order. Each is filled by the polling loop of its m_Mark flag.
+        /// button 2 in that order. Each is filled by the polling loop of its m_Poll flag.
         /// </summary>
         private uint[] m_LiveData1 = new uint[10];
         private uint[] m_LiveData2 = new uint[10];
@@ -156,9 +156,9 @@ namespace ToolServiceInterface
         /// </summary>
         private void CancelOrClose()
         {
-            m_Mark1 = false;
-            m_Mark2 = false;
-            m_Mark3 = false;
+            m_PollTrigger = false;
+            m_PollPushB1 = false;
+            m_PollPushB2 = false;
 
             Invoke(new Action(() => { Close(); }));
         }
@@ -471,15 +471,15 @@ namespace ToolServiceInterface
                     int k = 0;
                     while (true)
                     {
-                        if (!m_Mark1)
+                        if (!m_PollTrigger)
                             return;
 
                         // ReadMemory and the textbox updates run on the UI thread through Invoke.
-                        // The task drives the loop; m_Mark1 is checked again inside, as it may
+                        // The task drives the loop; m_PollTrigger is checked again inside, as it may
                         // be cleared while the read is queued.
                         Invoke(new Action(() =>
                         {
-                            if (!m_Mark1) return;
+                            if (!m_PollTrigger) return;
                             var onNewProgress = new Progress<int>(newVal => { });
                             m_AsyncExecCancelSource = new CancellationTokenSource();
                             var cToken = m_AsyncExecCancelSource.Token;
@@ -535,14 +535,14 @@ namespace ToolServiceInterface
                     int k = 0;
                     while (true)
                     {
-                        if (!m_Mark2)
+                        if (!m_PollPushB1)
                             return;
 
                         // Reads key 2 for button 1 into m_LiveData3, using the same ring counting
                         // as the trigger loop.
                         Invoke(new Action(() =>
                         {
-                            if (!m_Mark2) return;
+                            if (!m_PollPushB1) return;
                             var onNewProgress = new Progress<int>(newVal => { });
                             m_AsyncExecCancelSource = new CancellationTokenSource();
                             var cToken = m_AsyncExecCancelSource.Token;
@@ -591,13 +591,13 @@ namespace ToolServiceInterface
                     int k = 0;
                     while (true)
                     {
-                        if (!m_Mark3) return;
+                        if (!m_PollPushB2) return;
 
                         // Reads key 3 for button 2 into m_LiveData4, using the same ring counting
                         // as the trigger loop.
                         Invoke(new Action(() =>
                         {
-                            if (!m_Mark3) return;
+                            if (!m_PollPushB2) return;
                             var onNewProgress = new Progress<int>(newVal => { });
                             m_AsyncExecCancelSource = new CancellationTokenSource();
                             var cToken = m_AsyncExecCancelSource.Token;
@@ -704,10 +704,10 @@ namespace ToolServiceInterface
                     try
                     {
                         // All three polling flags start out true. Clearing them here keeps every
-                        // loop from running until BeginCalibration sets m_Mark1 and starts one.
-                        m_Mark1 = false;
-                        m_Mark2 = false;
-                        m_Mark3 = false;
+                        // loop from running until BeginCalibration sets m_PollTrigger and starts one.
+                        m_PollTrigger = false;
+                        m_PollPushB1 = false;
+                        m_PollPushB2 = false;
 
                         DisableSteps();
                         txtInstruction.Text = Resources.Start_calibration;
@@ -793,9 +793,9 @@ namespace ToolServiceInterface
                                 // Starts the trigger polling loop that RTrigger, MTrigger and
                                 // PTrigger sample. The state then advances to BeforeRTrigger
                                 // without waiting for OK.
-                                m_Mark1 = true;
-                                m_Mark2 = false;
-                                m_Mark3 = false;
+                                m_PollTrigger = true;
+                                m_PollPushB1 = false;
+                                m_PollPushB2 = false;
                                 UpdateLiveValue1And2();
 
                                 m_State++;
@@ -852,9 +852,9 @@ namespace ToolServiceInterface
                     try
                     {
                         m_Log.Log("Process begins: Release the start switch.");
-                        m_Mark1 = true;
-                        m_Mark2 = false;
-                        m_Mark3 = false;
+                        m_PollTrigger = true;
+                        m_PollPushB1 = false;
+                        m_PollPushB2 = false;
 
                         // OK is disabled before this handler returns and stays disabled until the
                         // measurement succeeds (EnableButtons) or restarts the step, so a second
@@ -933,9 +933,9 @@ namespace ToolServiceInterface
                     try
                     {
                         m_Log.Log("Process begins: Press the star switch to the middle.");
-                        m_Mark1 = true;
-                        m_Mark2 = false;
-                        m_Mark3 = false;
+                        m_PollTrigger = true;
+                        m_PollPushB1 = false;
+                        m_PollPushB2 = false;
 
                         DisableButtonsAfterOk();
                         Task.Run(() =>
@@ -986,9 +986,9 @@ namespace ToolServiceInterface
                     try
                     {
                         m_Log.Log("Process begins: Press the start switch to the end.");
-                        m_Mark1 = true;
-                        m_Mark2 = false;
-                        m_Mark3 = false;
+                        m_PollTrigger = true;
+                        m_PollPushB1 = false;
+                        m_PollPushB2 = false;
 
                         DisableButtonsAfterOk();
                         Task.Run(() =>
@@ -1024,9 +1024,9 @@ namespace ToolServiceInterface
                                             // BeforeRPushButton1 and Calibration is called
                                             // directly, so step 2's prompt appears without another
                                             // OK.
-                                            m_Mark1 = false;
-                                            m_Mark2 = true;
-                                            m_Mark3 = false;
+                                            m_PollTrigger = false;
+                                            m_PollPushB1 = true;
+                                            m_PollPushB2 = false;
                                             UpdateLiveValue3();
 
                                             m_State++;
@@ -1076,9 +1076,9 @@ namespace ToolServiceInterface
                     try
                     {
                         m_Log.Log("Process begins: Release the button #1.");
-                        m_Mark1 = false;
-                        m_Mark2 = true;
-                        m_Mark3 = false;
+                        m_PollTrigger = false;
+                        m_PollPushB1 = true;
+                        m_PollPushB2 = false;
 
                         DisableButtonsAfterOk();
                         Task.Run(() =>
@@ -1129,9 +1129,9 @@ namespace ToolServiceInterface
                     try
                     {
                         m_Log.Log("Process begins: Press the button #1.");
-                        m_Mark1 = false;
-                        m_Mark2 = true;
-                        m_Mark3 = false;
+                        m_PollTrigger = false;
+                        m_PollPushB1 = true;
+                        m_PollPushB2 = false;
 
                         DisableButtonsAfterOk();
                         Task.Run(() =>
@@ -1162,9 +1162,9 @@ namespace ToolServiceInterface
 
                                             // Polling moves from button 1 to button 2, and step
                                             // 3's prompt is shown straight away as after step 1.
-                                            m_Mark1 = false;
-                                            m_Mark2 = false;
-                                            m_Mark3 = true;
+                                            m_PollTrigger = false;
+                                            m_PollPushB1 = false;
+                                            m_PollPushB2 = true;
                                             UpdateLiveValue4();
 
                                             m_State++;
@@ -1214,9 +1214,9 @@ namespace ToolServiceInterface
                     try
                     {
                         m_Log.Log("Process begins: Release the button #2.");
-                        m_Mark1 = false;
-                        m_Mark2 = false;
-                        m_Mark3 = true;
+                        m_PollTrigger = false;
+                        m_PollPushB1 = false;
+                        m_PollPushB2 = true;
 
                         DisableButtonsAfterOk();
                         Task.Run(() =>
@@ -1266,9 +1266,9 @@ namespace ToolServiceInterface
                     try
                     {
                         m_Log.Log("Process begins: Press the button #2.");
-                        m_Mark1 = false;
-                        m_Mark2 = false;
-                        m_Mark3 = true;
+                        m_PollTrigger = false;
+                        m_PollPushB1 = false;
+                        m_PollPushB2 = true;
 
                         DisableButtonsAfterOk();
                         Task.Run(() =>
@@ -1301,9 +1301,9 @@ namespace ToolServiceInterface
                                             EnableButtons();
                                             btnRepeat3.Visible = false;
 
-                                            m_Mark1 = false;
-                                            m_Mark2 = false;
-                                            m_Mark3 = false;
+                                            m_PollTrigger = false;
+                                            m_PollPushB1 = false;
+                                            m_PollPushB2 = false;
                                             txtInstruction.Text = Resources.Calibration_is_completed__save_;
 
                                             Update();
