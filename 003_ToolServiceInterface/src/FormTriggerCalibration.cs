@@ -415,8 +415,8 @@ namespace ToolServiceInterface
 ";
             msg += Resources.Calibration_is_off_;
 
-            DialogResult message = MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            if (message == DialogResult.OK) { CancelOrClose(); }
+            DialogResult result = MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            if (result == DialogResult.OK) { CancelOrClose(); }
         }
 
         /// <summary>
@@ -436,8 +436,8 @@ namespace ToolServiceInterface
 ";
             msg += Resources.Calibration_is_off_;
 
-            DialogResult message = MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            if (message == DialogResult.OK) { CancelOrClose(); }
+            DialogResult result = MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            if (result == DialogResult.OK) { CancelOrClose(); }
         }
 
         /// <summary>
@@ -623,10 +623,10 @@ namespace ToolServiceInterface
                         }));
                         if (k == 10) k = 0;
 
-                        uint value2b = 0;
-                        uint.TryParse(txtLiveValue4.Text, out value2b);
+                        uint value2 = 0;
+                        uint.TryParse(txtLiveValue4.Text, out value2);
 
-                        m_LiveData4[k] = value2b;
+                        m_LiveData4[k] = value2;
                     }
                 });
             }
@@ -1095,8 +1095,8 @@ namespace ToolServiceInterface
 
                                     // Button 1's reading travels in the first argument. The second
                                     // is a zero placeholder that this state does not read.
-                                    uint value2b = 0;
-                                    bool ifPlausible = CheckPlausibility(sender, e, m_State, value1ofPushButton1Mean, value2b);
+                                    uint value2 = 0;
+                                    bool ifPlausible = CheckPlausibility(sender, e, m_State, value1ofPushButton1Mean, value2);
                                     if (ifPlausible)
                                     {
                                         Invoke(new Action(() =>
@@ -1146,8 +1146,8 @@ namespace ToolServiceInterface
                                 {
                                     uint value1ofPushButton1Mean = Convert.ToUInt32(Math.Round(Mean(m_LiveData3), 0));
 
-                                    uint value2b = 0;
-                                    bool ifPlausible = CheckPlausibility(sender, e, m_State, value1ofPushButton1Mean, value2b);
+                                    uint value2 = 0;
+                                    bool ifPlausible = CheckPlausibility(sender, e, m_State, value1ofPushButton1Mean, value2);
 
                                     if (ifPlausible)
                                     {
@@ -1229,16 +1229,16 @@ namespace ToolServiceInterface
 
                                 if (ifStable)
                                 {
-                                    uint value2bofPushButton2Mean = Convert.ToUInt32(Math.Round(Mean(m_LiveData4), 0));
+                                    uint value2ofPushButton2Mean = Convert.ToUInt32(Math.Round(Mean(m_LiveData4), 0));
 
-                                    uint value1a = 0;
-                                    bool ifPlausible = CheckPlausibility(sender, e, m_State, value1a, value2bofPushButton2Mean);
+                                    uint value1 = 0;
+                                    bool ifPlausible = CheckPlausibility(sender, e, m_State, value1, value2ofPushButton2Mean);
 
                                     if (ifPlausible)
                                     {
                                         Invoke(new Action(() =>
                                         {
-                                            txtPushB2Released.Text = $"{value2bofPushButton2Mean}";
+                                            txtPushB2Released.Text = $"{value2ofPushButton2Mean}";
                                             txtPushB2Released.BackColor = Color.LightGreen;
 
                                             EnableButtons();
@@ -1281,16 +1281,16 @@ namespace ToolServiceInterface
 
                                 if (ifStable)
                                 {
-                                    uint value2bofPushButton2Mean = Convert.ToUInt32(Math.Round(Mean(m_LiveData4), 0));
+                                    uint value2ofPushButton2Mean = Convert.ToUInt32(Math.Round(Mean(m_LiveData4), 0));
 
-                                    uint value1a = 0;
-                                    bool ifPlausible = CheckPlausibility(sender, e, m_State, value1a, value2bofPushButton2Mean);
+                                    uint value1 = 0;
+                                    bool ifPlausible = CheckPlausibility(sender, e, m_State, value1, value2ofPushButton2Mean);
 
                                     if (ifPlausible)
                                     {
                                         Invoke(new Action(() =>
                                         {
-                                            txtPushB2Pressed.Text = $"{value2bofPushButton2Mean}";
+                                            txtPushB2Pressed.Text = $"{value2ofPushButton2Mean}";
                                             txtPushB2Pressed.BackColor = Color.LightGreen;
                                             grpStep3.BackColor = Color.MediumSeaGreen;
 
@@ -1426,10 +1426,10 @@ namespace ToolServiceInterface
 
             var cToken = m_AsyncExecCancelSource.Token;
 
-            Dictionary<int, ToolMemoryField> NewSwitchLimitCheck = new Dictionary<int, ToolMemoryField>();
+            Dictionary<int, ToolMemoryField> newSwitchLimitCheck = new Dictionary<int, ToolMemoryField>();
             try
             {
-                NewSwitchLimitCheck = m_TeldeviaInterface.ReadMemory(m_SwitchLimitDefinitions, cToken, onNewProgress);
+                newSwitchLimitCheck = m_TeldeviaInterface.ReadMemory(m_SwitchLimitDefinitions, cToken, onNewProgress);
             }
             catch (Exception ex)
             {
@@ -1438,11 +1438,11 @@ namespace ToolServiceInterface
                 ifChanged = true;
             }
 
-            if (NewSwitchLimitCheck.Count != 0)
+            if (newSwitchLimitCheck.Count != 0)
             {
-                var rslt = CompareTool(m_SwitchLimitRead, NewSwitchLimitCheck);
+                var isSameTool = CompareTool(m_SwitchLimitRead, newSwitchLimitCheck);
 
-                if (!rslt)
+                if (!isSameTool)
                 {
                     ifChanged = true;
                 }
@@ -1471,36 +1471,36 @@ namespace ToolServiceInterface
         /// </summary>
         private bool LoadTwoValuesAndCheck()
         {
-            bool ifT2G1V1 = true;
-            bool ifT1G2V1 = true;
+            bool isStableTimeSet = true;
+            bool isButtonsStateSet = true;
             foreach (var entry in m_ButtonStateRead)
             {
                 if (entry.Key == 0)
                 {
-                    string strT2G1V1 = entry.Value.Value?.ToString();
-                    if ((strT2G1V1 == "") || (strT2G1V1 == "0") || entry.Value.Value == null)
+                    string stableTime = entry.Value.Value?.ToString();
+                    if ((stableTime == "") || (stableTime == "0") || entry.Value.Value == null)
                     {
-                        ifT2G1V1 = false;
+                        isStableTimeSet = false;
                     }
                 }
                 
                 if (entry.Key == 31)
                 {
-                    string strT1G2V1 = entry.Value.Value?.ToString();
-                    if ((strT1G2V1 == "") || (strT1G2V1 == "0") || entry.Value.Value == null)
+                    string buttonsState = entry.Value.Value?.ToString();
+                    if ((buttonsState == "") || (buttonsState == "0") || entry.Value.Value == null)
                     {
-                        ifT1G2V1 = false;
+                        isButtonsStateSet = false;
                     }
                 }
             }
 
-            return ifT2G1V1 || ifT1G2V1;
+            return isStableTimeSet || isButtonsStateSet;
         }
 
         public bool Compare(Dictionary<int, ToolMemoryField> dictionary1, Dictionary<int, ToolMemoryField> dictionary2)
         {
             var content = "";
-            var rslt = "";
+            var logText = "";
 
             m_Log.Log("Verification of the written data:");
 
@@ -1525,11 +1525,11 @@ namespace ToolServiceInterface
                                     if (entry.Value.Value != entrynew.Value.Value)
                                     {
                                         ifEqual = false;
-                                        var tov1 = entry.Value.Value != null ? entry.Value.Value : "NULL";
-                                        rslt += $@"Difference: Field {entry.Value.ValueName}: expected: {tov1}, actual: {entrynew.Value.Value}";
-                                        rslt += "\r\n";
+                                        var expected = entry.Value.Value != null ? entry.Value.Value : "NULL";
+                                        logText += $@"Difference: Field {entry.Value.ValueName}: expected: {expected}, actual: {entrynew.Value.Value}";
+                                        logText += "\r\n";
 
-                                        content += string.Format(Resources.Difference____0_Field__1___expected___2___actual___3_, Environment.NewLine, entry.Value.ValueName, tov1, entrynew.Value.Value);
+                                        content += string.Format(Resources.Difference____0_Field__1___expected___2___actual___3_, Environment.NewLine, entry.Value.ValueName, expected, entrynew.Value.Value);
                                         content += "\r\n";
                                     }
                                 }
@@ -1548,11 +1548,11 @@ namespace ToolServiceInterface
                                     else
                                     {
                                         ifEqual = false;
-                                        var tov1 = entrynew.Value.Value != null ? entrynew.Value.Value : "NULL";
-                                        rslt += $@"Difference: Field {entry.Value.ValueName}: expected: {entry.Value.Value}, actual: {tov1}";
-                                        rslt += "\r\n";
+                                        var actual = entrynew.Value.Value != null ? entrynew.Value.Value : "NULL";
+                                        logText += $@"Difference: Field {entry.Value.ValueName}: expected: {entry.Value.Value}, actual: {actual}";
+                                        logText += "\r\n";
 
-                                        content += string.Format(Resources.Difference____0_Field__1___expected___2___actual___3_, Environment.NewLine, entry.Value.ValueName, entry.Value.Value, tov1);
+                                        content += string.Format(Resources.Difference____0_Field__1___expected___2___actual___3_, Environment.NewLine, entry.Value.ValueName, entry.Value.Value, actual);
                                         content += "\r\n";
                                     }
                                 }                                
@@ -1562,7 +1562,7 @@ namespace ToolServiceInterface
 
                     if (!ifEqual)
                     {
-                        m_Log.Log(rslt, LogLevelEnum.Error);
+                        m_Log.Log(logText, LogLevelEnum.Error);
                         MessageBox.Show(content, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
@@ -1633,11 +1633,11 @@ namespace ToolServiceInterface
                     if (!ifEqual)
                     {
                         var content = "The tool has been exchanged. Calibration failed.";
-                        var addition = Resources.The_tool_has_been_exchanged__Calibration_failed_;
+                        var message = Resources.The_tool_has_been_exchanged__Calibration_failed_;
 
                         m_Log.Log(content, LogLevelEnum.Error);
 
-                        MessageBox.Show(addition, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
                 else if (dictionary1.Count == 0 && dictionary2.Count == 0)
@@ -1664,7 +1664,6 @@ namespace ToolServiceInterface
             double sum = 0;
             var mean = Mean(data);
 
-            double aad = 0;
             for (var i = 0; i < data.Length; i++)
             {
                 // data[i] is promoted to double before the subtraction, so readings below the mean
@@ -1672,9 +1671,7 @@ namespace ToolServiceInterface
                 sum += Math.Abs(data[i] - mean);
             }
 
-            aad = data.Length == 0 ? 0 : sum / data.Length;
-
-            return aad;
+            return data.Length == 0 ? 0 : sum / data.Length;
         }
 
         /// <summary>
@@ -1819,8 +1816,8 @@ namespace ToolServiceInterface
                         // limit of 3700, and 1000 gives a trigger 2 lower limit of 500. The later
                         // trigger steps require trigger 1 to read lower and trigger 2 higher than
                         // the values stored here.
-                        m_MaxValueTrigger1Released = (uint)(m_ValueTrigger1Released) + 500;
-                        m_MinValueTrigger2Released = (uint)(m_ValueTrigger2Released) - 500;
+                        m_MaxValueTrigger1Released = m_ValueTrigger1Released + 500;
+                        m_MinValueTrigger2Released = m_ValueTrigger2Released - 500;
 
                         ifPlausible = true;
                     }
@@ -1966,7 +1963,7 @@ namespace ToolServiceInterface
                                 m_MinValueTrigger1Pressed = value1 - 300;
 
                                 // Trigger-value limits for the pressed-value of trigger 2: Note, due to the formers min/max a value of 500 is the range.
-                                var diff40ofdifferenceT2 = value2 - m_ValueTrigger2Released;
+                                var travelTrigger2 = value2 - m_ValueTrigger2Released;
                                
                                 m_ValueTrigger2Pressed = value2;
                                 // Without a middle measurement, trigger 2's middle point is placed
@@ -1974,7 +1971,7 @@ namespace ToolServiceInterface
                                 // bands as a measured one. Example: released 1000 and pressed 2000
                                 // give a middle of 1400, released ending at 1389 and pressed
                                 // 1411–2500.
-                                m_ValueTrigger2Middle = Convert.ToUInt32(Math.Round(m_ValueTrigger2Released + diff40ofdifferenceT2 * 0.4, 0));
+                                m_ValueTrigger2Middle = Convert.ToUInt32(Math.Round(m_ValueTrigger2Released + travelTrigger2 * 0.4, 0));
                                 m_MaxValueTrigger2Released = m_ValueTrigger2Middle - 10 - 1;
                                 m_MinValueTrigger2Middle = m_ValueTrigger2Middle - 10;
                                 m_MaxValueTrigger2Middle = m_ValueTrigger2Middle + 10;
@@ -2111,8 +2108,8 @@ namespace ToolServiceInterface
             m_Log.Log("Button Last Saved Values clicked.");
 
             using FormTriggerCalibrationValue lastCaliValue = new FormTriggerCalibrationValue(m_Log, m_TeldeviaInterface, m_ButtonStateRead, m_SwitchLimitRead);
-            var ifOk = lastCaliValue.ShowDialog();
-            if (ifOk == DialogResult.OK)
+            var result = lastCaliValue.ShowDialog();
+            if (result == DialogResult.OK)
             {
                 m_ButtonStateRead = lastCaliValue.ButtonStateRead;
                 m_SwitchLimitRead = lastCaliValue.SwitchLimitRead;
