@@ -185,10 +185,10 @@ namespace ToolServiceInterface
             foreach (DataFieldDefinition def in m_DefinitionsConvertToKoNo)
             {
                 // A missing group or item becomes 0 here.
-                var @group = (uint)def.GroupNr.GetValueOrDefault();
-                var @item = (uint)def.ItemNr.GetValueOrDefault();
+                var group = (uint)def.GroupNr.GetValueOrDefault();
+                var item = (uint)def.ItemNr.GetValueOrDefault();
 
-                def.MemoryAddress = ConvertGroupAndItemToKoNo(@group, @item);
+                def.MemoryAddress = ConvertGroupAndItemToKoNo(group, item);
                 def.ValueID = def.MemoryAddress;
                 def.GroupNr = null;
                 def.ItemNr = null;
@@ -204,7 +204,7 @@ namespace ToolServiceInterface
         /// </summary>
         private int ConvertGroupAndItemToKoNo(uint group, uint item)
         {
-            return (int)((@group - 1) << 4 | (item - 1));
+            return (int)((group - 1) << 4 | (item - 1));
         }
 
         /// <summary>
@@ -443,10 +443,10 @@ namespace ToolServiceInterface
 
                 // The read fields are copied into new ToolMemoryField objects, so editing the
                 // write set does not change the dictionary returned by ReadMemory.
-                var fieldDictionary1 = fieldDictionary.ToDictionary(entry => entry.Key, entry => new ToolMemoryField(entry.Value.Value, entry.Value.ValueName));
+                var writeDictionary = fieldDictionary.ToDictionary(entry => entry.Key, entry => new ToolMemoryField(entry.Value.Value, entry.Value.ValueName));
 
-                fieldDictionary1.First().Value.Value = value;
-                m_TeldeviaInterface.WriteMemory(m_KoNo48Definition, fieldDictionary1, ct, progress);
+                writeDictionary.First().Value.Value = value;
+                m_TeldeviaInterface.WriteMemory(m_KoNo48Definition, writeDictionary, ct, progress);
 
                 do
                 {
@@ -464,8 +464,8 @@ namespace ToolServiceInterface
                             value = Convert.ToUInt32(fieldDictionary.First().Value.Value);
                             if ((value & flag) != 0)
                             {
-                                Thread.Sleep(500);
-                                retryTimeoutMs -= 500;
+                                Thread.Sleep(SERVO_CHECK_INTERVAL);
+                                retryTimeoutMs -= SERVO_CHECK_INTERVAL;
                             }
                             else
                             {
@@ -523,10 +523,10 @@ namespace ToolServiceInterface
                     return false;
                 }
 
-                var fieldDictionary1 = fieldDictionary.ToDictionary(entry => entry.Key, entry => new ToolMemoryField(entry.Value.Value, entry.Value.ValueName));
+                var writeDictionary = fieldDictionary.ToDictionary(entry => entry.Key, entry => new ToolMemoryField(entry.Value.Value, entry.Value.ValueName));
 
-                fieldDictionary1.First().Value.Value = content;
-                m_TeldeviaInterface.WriteMemory(m_EncoderEepromDefinition, fieldDictionary1, ct, progress);
+                writeDictionary.First().Value.Value = content;
+                m_TeldeviaInterface.WriteMemory(m_EncoderEepromDefinition, writeDictionary, ct, progress);
                 ret = true;
             }
             else
@@ -557,9 +557,9 @@ namespace ToolServiceInterface
             m_AsyncExecCancelSource = new CancellationTokenSource();
             var ct = m_AsyncExecCancelSource.Token;
 
-            var field1 = new Dictionary<int, ToolMemoryField> { { 0, new ToolMemoryField(content, "") } };
+            var writeDictionary = new Dictionary<int, ToolMemoryField> { { 0, new ToolMemoryField(content, "") } };
 
-            m_TeldeviaInterface.WriteMemory(m_EncoderEepromDefinition, field1, ct, progress);
+            m_TeldeviaInterface.WriteMemory(m_EncoderEepromDefinition, writeDictionary, ct, progress);
 
             var fieldDictionary = m_TeldeviaInterface.ReadMemory(m_EncoderEepromDefinition, ct, progress);
 
@@ -603,9 +603,9 @@ namespace ToolServiceInterface
             m_AsyncExecCancelSource = new CancellationTokenSource();
             var ct = m_AsyncExecCancelSource.Token;
 
-            var field1 = new Dictionary<int, ToolMemoryField> { { 0, new ToolMemoryField(content, "") } };
+            var writeDictionary = new Dictionary<int, ToolMemoryField> { { 0, new ToolMemoryField(content, "") } };
 
-            m_TeldeviaInterface.WriteMemory(m_EncoderEepromDefinition, field1, ct, progress);
+            m_TeldeviaInterface.WriteMemory(m_EncoderEepromDefinition, writeDictionary, ct, progress);
             ret = true;
 
             return ret;
@@ -630,23 +630,23 @@ namespace ToolServiceInterface
 
             if (fieldDictionary.Count != 0)
             {
-                var fieldDictionary1 = fieldDictionary.ToDictionary(entry => entry.Key, entry => new ToolMemoryField(entry.Value.Value, entry.Value.ValueName));
+                var writeDictionary = fieldDictionary.ToDictionary(entry => entry.Key, entry => new ToolMemoryField(entry.Value.Value, entry.Value.ValueName));
 
-                foreach (var entry in fieldDictionary1)
+                foreach (var entry in writeDictionary)
                 {
                     foreach (var item in defaultValue)
                     {
-                        var temp = item.ValueID.ToString();
+                        var valueIdText = item.ValueID.ToString();
 
-                        if (temp.Length < 3)
+                        if (valueIdText.Length < 3)
                             continue;
 
                         // The ValueID is read as decimal digits. The last two digits are the item
                         // and the rest are the group, so ValueID 1104 splits into group 11, item
                         // 4, which is KO 163. IDs with fewer than three digits are skipped.
-                        var item1 = Convert.ToUInt16(temp.Substring(temp.Length - 2));
-                        var group = Convert.ToUInt16(temp.Substring(0, temp.Length - 2));
-                        var koNo = ConvertGroupAndItemToKoNo(group, item1);
+                        var itemNr = Convert.ToUInt16(valueIdText.Substring(valueIdText.Length - 2));
+                        var group = Convert.ToUInt16(valueIdText.Substring(0, valueIdText.Length - 2));
+                        var koNo = ConvertGroupAndItemToKoNo(group, itemNr);
 
                         if (koNo != entry.Key)
                             continue;
@@ -667,7 +667,7 @@ namespace ToolServiceInterface
 
                 // The whole KO range up to 480 is written back, including fields that kept the
                 // value read above.
-                m_TeldeviaInterface.WriteMemory(m_DefinitionsConvertToKoNoTill480, fieldDictionary1, ct, progress);
+                m_TeldeviaInterface.WriteMemory(m_DefinitionsConvertToKoNoTill480, writeDictionary, ct, progress);
                 ret = true;
             }
             else
@@ -838,33 +838,33 @@ namespace ToolServiceInterface
                 }
 
                 ret = true;
-                ulong value1 = 0;
-                ulong value2 = 0;
+                ulong errorWord1 = 0;
+                ulong errorWord2 = 0;
 
                 foreach (var entry in fieldDictionary)
                 {
                     if (entry.Key == SERVO_KO_ERROR_WORD_1)
                     {
-                        value1 = Convert.ToUInt64(entry.Value.Value);
+                        errorWord1 = Convert.ToUInt64(entry.Value.Value);
                     }
 
                     if (entry.Key == SERVO_KO_ERROR_WORD_2)
                     {
-                        value2 = Convert.ToUInt64(entry.Value.Value);
+                        errorWord2 = Convert.ToUInt64(entry.Value.Value);
                     }
                 }
 
                 // Word 112 forms the low 32 bits and word 113 the high 32 bits. Word 1 = 0x20 and
                 // word 2 = 0x1 give 0x0000000100000020. That matches "Angle not plausible" (0x20)
                 // and the table entry for bit 32.
-                var value3 = value1;
-                value3 |= (value2 << 32);
+                var errorWord = errorWord1;
+                errorWord |= (errorWord2 << 32);
 
                 for (var i = 0; i < m_ServoErrors.Count(); i++)
                 {
                     // Every table entry is a single bit, so this test is true exactly when that
                     // bit is set in the combined word.
-                    if ((m_ServoErrors[i].Error & value3) == m_ServoErrors[i].Error)
+                    if ((m_ServoErrors[i].Error & errorWord) == m_ServoErrors[i].Error)
                     {
                         m_Log.Log($"Servo error [0x{m_ServoErrors[i].Number:X4}] - {m_ServoErrors[i].Text}", LogLevelEnum.Error);
                         errorString += $"{(errorString == "" ? "" : " / ")}0x{m_ServoErrors[i].Number:X4} - {m_ServoErrors[i].Text}";
@@ -907,10 +907,10 @@ namespace ToolServiceInterface
                     return false;
                 }
 
-                var fieldDictionary1 = fieldDictionary.ToDictionary(entry => entry.Key, entry => new ToolMemoryField(entry.Value.Value, entry.Value.ValueName));
+                var writeDictionary = fieldDictionary.ToDictionary(entry => entry.Key, entry => new ToolMemoryField(entry.Value.Value, entry.Value.ValueName));
 
-                fieldDictionary1.First().Value.Value = 1;
-                m_TeldeviaInterface.WriteMemory(m_KoNo26Definition, fieldDictionary1, ct, progress);
+                writeDictionary.First().Value.Value = SERVO_START_MOT_ID;
+                m_TeldeviaInterface.WriteMemory(m_KoNo26Definition, writeDictionary, ct, progress);
 
                 m_Log.Log($"Check MotId ready flag", LogLevelEnum.Info);
 
@@ -931,8 +931,8 @@ namespace ToolServiceInterface
                             var value = Convert.ToUInt32(fieldDictionary.First().Value.Value);
                             if (value == 0 || (value & SDO_MOT_ID_MASK) != 0)
                             {
-                                Thread.Sleep(500);
-                                retryTimeoutMs -= 500;
+                                Thread.Sleep(SERVO_CHECK_INTERVAL);
+                                retryTimeoutMs -= SERVO_CHECK_INTERVAL;
                             }
                             else
                             {
@@ -1007,22 +1007,22 @@ namespace ToolServiceInterface
 
             foreach (var field in m_WriteValue)
             {
-                foreach (var trdToFqEntry in defaultValue)
+                foreach (var defaultEntry in defaultValue)
                 {
                     foreach (var def in m_Definitions)
                     {
-                        if (trdToFqEntry.ValueID != field.Key || field.Key != def.ValueID)
+                        if (defaultEntry.ValueID != field.Key || field.Key != def.ValueID)
                             continue;
 
                         switch (def.DataType)
                         {
                             case TrdMemoryDataType.String:
-                                field.Value.Value = trdToFqEntry.DefaultValue.Trim();
+                                field.Value.Value = defaultEntry.DefaultValue.Trim();
                                 break;
                             case TrdMemoryDataType.Int32:
-                                if (trdToFqEntry.DefaultValue.Trim() != "")
+                                if (defaultEntry.DefaultValue.Trim() != "")
                                 {
-                                    field.Value.Value = Convert.ToUInt32(trdToFqEntry.DefaultValue.Trim());
+                                    field.Value.Value = Convert.ToUInt32(defaultEntry.DefaultValue.Trim());
                                 }
 
                                 break;
@@ -1035,9 +1035,9 @@ namespace ToolServiceInterface
                                 break;
                         }
 
-                        if (trdToFqEntry.ValueID == 6101)
+                        if (defaultEntry.ValueID == 6101)
                         {
-                            defaultSn = trdToFqEntry.DefaultValue.Trim();
+                            defaultSn = defaultEntry.DefaultValue.Trim();
                         }
                     }
                 }
@@ -1189,10 +1189,10 @@ namespace ToolServiceInterface
         #region "Functions Controls"
 
         /// <summary>
-        /// message goes to the log and germanyMessage to the dialog. Update() repaints at once
+        /// message goes to the log and localizedMessage to the dialog. Update() repaints at once
         /// because the calling step blocks the UI thread. Warnings are logged at error level.
         /// </summary>
-        private void SetStatus(string message, string germanyMessage, EnumStatus status)
+        private void SetStatus(string message, string localizedMessage, EnumStatus status)
         {
             switch (status)
             {
@@ -1216,7 +1216,7 @@ namespace ToolServiceInterface
                     throw new NotImplementedException($"Case for status {status} not implemented!");
             }
 
-            txtCalibrationState.Text = germanyMessage;
+            txtCalibrationState.Text = localizedMessage;
             Update();
         }
 
@@ -1720,7 +1720,7 @@ namespace ToolServiceInterface
                         // The defaults are fetched before the tool is touched, so a material
                         // number without defaults fails here. A 404 arrives as an ApiException
                         // inside the AggregateException thrown by .Result.
-                        var dataFieldDefinition =
+                        var defaultValues =
                         m_ApiClient.DefaultDataValueAsync(Environment.UserName, materialNo).Result;
 
                         EncoderCalibration();
