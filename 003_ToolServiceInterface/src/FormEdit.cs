@@ -618,10 +618,10 @@ namespace ToolServiceInterface
                     if (regEx != null)
                     {
                         var regex = new System.Text.RegularExpressions.Regex(regEx);
-                        var defString = Convert.ToString(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value, CultureInfo.InvariantCulture);
-                        if (defString != null)
+                        var valueText = Convert.ToString(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value, CultureInfo.InvariantCulture);
+                        if (valueText != null)
                         {
-                            var match = regex.Match(defString);
+                            var match = regex.Match(valueText);
                             if (!(match.Success))
                             {
                                 dgvEdit[(int)ColumnIdxEnum.ColumnValue, i].Style.ForeColor = Color.Red;
@@ -658,11 +658,11 @@ namespace ToolServiceInterface
         {
             foreach (var keyValueBefore in value)
             {
-                foreach (var value1 in m_Value)
+                foreach (var edited in m_Value)
                 {
-                    if (keyValueBefore.Key == value1.Key)
+                    if (keyValueBefore.Key == edited.Key)
                     {
-                        keyValueBefore.Value.Value = value1.Value.Value;
+                        keyValueBefore.Value.Value = edited.Value.Value;
                     }
                 }
             }
@@ -675,7 +675,7 @@ namespace ToolServiceInterface
         private void btnOK_Click(object sender, EventArgs e)
         {
             m_Log.Log("Button Ok Clicked.", LogLevelEnum.lvInfo);
-            if (WriteValueBacKFromFormEdit())
+            if (WriteValueBackFromFormEdit())
             {
                 m_Log.Log("Value accepted.", LogLevelEnum.lvInfo);
 
@@ -723,13 +723,13 @@ namespace ToolServiceInterface
         /// and the loop goes on, so fields before and after it are still written to m_Value. An
         /// unknown data type leaves the field unchanged without making the result false.
         /// </summary>
-        private bool WriteValueBacKFromFormEdit()
+        private bool WriteValueBackFromFormEdit()
         {
             var success = true;
-            var dataGriRows = dgvEdit.Rows.Count;
+            var dataGridRows = dgvEdit.Rows.Count;
             if (CheckValueBeforeWritingBack())
             {
-                for (var i = 0; i <= dataGriRows - 1; i++)
+                for (var i = 0; i <= dataGridRows - 1; i++)
                 {
                     int.TryParse(dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnFieldNumber)].Value.ToString(), out var valueId);
                     foreach (var value in m_Value)
@@ -777,8 +777,8 @@ namespace ToolServiceInterface
                                             case TrdMemoryDataType.Raw:
                                                 // Reverses the grid's byte format: "0A-FF" becomes
                                                 // {0x0A, 0xFF}.
-                                                var array = ((string)dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value).Split('-').Select(b => Convert.ToByte(b, 16)).ToArray();
-                                                value.Value.Value = array;
+                                                var bytes = ((string)dgvEdit.Rows[i].Cells[((int)ColumnIdxEnum.ColumnValue)].Value).Split('-').Select(b => Convert.ToByte(b, 16)).ToArray();
+                                                value.Value.Value = bytes;
                                                 break;
                                             default:
                                                 MessageBox.Show($"{Properties.Resources.Field_number_} {value.Key}.\r\n{Properties.Resources.This_data_type_defined_in_the_DataFieldDefinitionAsync_for_this_group_cannot_be_recognized_}", MessageBoxCaption, MessageBoxButtons.OK,
@@ -822,10 +822,10 @@ namespace ToolServiceInterface
             if (regEx != null)
             {
                 var regex = new System.Text.RegularExpressions.Regex(regEx);
-                var defString = Convert.ToString(editedValue, CultureInfo.InvariantCulture);
-                if (defString != null)
+                var valueText = Convert.ToString(editedValue, CultureInfo.InvariantCulture);
+                if (valueText != null)
                 {
-                    var match = regex.Match(defString);
+                    var match = regex.Match(valueText);
                     if (!(match.Success))
                     {
                         check = false;
@@ -1249,10 +1249,10 @@ namespace ToolServiceInterface
             var row2 = 0;
             string? modDate1 = null;
             string? modDate2 = null;
-            string? manuDate = null;
+            string? lastModificationDate = null;
             var row1FieldFound = false;
             var row2FieldFound = false;
-            var manuFieldFound = false;
+            var lastModificationDateFound = false;
             try
             {
                 // Index 0 is the field passed to the helpers as lastModificationDate, index 1 the
@@ -1270,10 +1270,10 @@ namespace ToolServiceInterface
                         // field does.
                         if (valueId == configList[0])
                         {
-                            manuFieldFound = true;
+                            lastModificationDateFound = true;
                             if (CheckValue(i))
                             {
-                                manuDate = (string)dgvEdit.Rows[i].Cells[(int)ColumnIdxEnum.ColumnValue].Value;
+                                lastModificationDate = (string)dgvEdit.Rows[i].Cells[(int)ColumnIdxEnum.ColumnValue].Value;
                             }
                         }
 
@@ -1312,7 +1312,7 @@ namespace ToolServiceInterface
                                 if(m_SpecialSettings.IsStringFactoryDefaultValue(modDate2))
                                 {
                                     // set manufacturing date to mod_date_2 or to current time
-                                    SetManufacturingDateFromNowOrLastServiceDate(manuFieldFound, manuDate, row1);
+                                    SetManufacturingDateFromNowOrLastServiceDate(lastModificationDateFound, lastModificationDate, row1);
                                 }
                                 else
                                 {
@@ -1333,7 +1333,7 @@ namespace ToolServiceInterface
                             else
                             {
                                 // set manufacturing date to current time
-                                SetManufacturingDateFromNowOrLastServiceDate(manuFieldFound, manuDate, row1);
+                                SetManufacturingDateFromNowOrLastServiceDate(lastModificationDateFound, lastModificationDate, row1);
                             }
                         }
                     }
@@ -1347,7 +1347,7 @@ namespace ToolServiceInterface
                             {
                                 if (m_SpecialSettings.IsStringFactoryDefaultValue(modDate1))
                                 {
-                                    SetManufacturingDateExactFromNowOrLastServiceDate(manuFieldFound, manuDate, row2);
+                                    SetManufacturingDateExactFromNowOrLastServiceDate(lastModificationDateFound, lastModificationDate, row2);
                                 }
                                 else
                                 {
@@ -1372,7 +1372,7 @@ namespace ToolServiceInterface
                             else
                             {
                                 // set manufacturing date(exact)to mod_date_1 or to current time
-                                SetManufacturingDateExactFromNowOrLastServiceDate(manuFieldFound, manuDate, row2);
+                                SetManufacturingDateExactFromNowOrLastServiceDate(lastModificationDateFound, lastModificationDate, row2);
                             }
                         }
                     }
@@ -1397,10 +1397,10 @@ namespace ToolServiceInterface
             if (regEx != null)
             {
                 var regex = new System.Text.RegularExpressions.Regex(regEx);
-                var defString = Convert.ToString(dgvEdit.Rows[row].Cells[((int)ColumnIdxEnum.ColumnValue)].Value, CultureInfo.InvariantCulture);
-                if (defString != null)
+                var valueText = Convert.ToString(dgvEdit.Rows[row].Cells[((int)ColumnIdxEnum.ColumnValue)].Value, CultureInfo.InvariantCulture);
+                if (valueText != null)
                 {
-                    var match = regex.Match(defString);
+                    var match = regex.Match(valueText);
                     if (match.Success)
                     {
                         check = true;
@@ -1610,8 +1610,8 @@ namespace ToolServiceInterface
                         {
                             // A JSON array at the top level fails this cast and is reported as a
                             // file error.
-                            var jArray = (JObject)JToken.ReadFrom(jsonTextReader);
-                            jsonFile = jArray["rows"]?.ToArray();
+                            var jObject = (JObject)JToken.ReadFrom(jsonTextReader);
+                            jsonFile = jObject["rows"]?.ToArray();
                         }
                     }
                 }
@@ -1830,13 +1830,13 @@ namespace ToolServiceInterface
         /// as whole seconds since 1970-01-01 ("1970-01-02 00:00:00" gives 86400). A null original
         /// gets a null value, which the import skips. Only the types in the switch are exported;
         /// others show a message and are written with a null value. A row that fails to convert
-        /// is shown and returns false, with no "rows" in obj.
+        /// is shown and returns false, with no "rows" in tsipar.
         /// </summary>
-        private bool BuildTsiparFile(ref JObject obj)
+        private bool BuildTsiparFile(ref JObject tsipar)
         {
             try
             {
-                var row = new JArray();
+                var rows = new JArray();
                 var dataGridRows = dgvEdit.Rows.Count;
                 for (int i = 0; i <= dataGridRows - 1; i++)
                 {
@@ -1891,10 +1891,10 @@ namespace ToolServiceInterface
 
                             }
 
-                            row.Add(jsonRowObj);
+                            rows.Add(jsonRowObj);
                             break;
                         }
-                        else if ( itemNumber == definition.ItemNr && (ushort)groupNumber == 90 && definition.GroupNr == null)
+                        else if ( itemNumber == definition.ItemNr && groupNumber == 90 && definition.GroupNr == null)
                         {
                             // if the data with item number only exist, then this data belongs together with this line
                             var jsonRowObj = new JObject();
@@ -1921,13 +1921,13 @@ namespace ToolServiceInterface
 
                             }
 
-                            row.Add(jsonRowObj);
+                            rows.Add(jsonRowObj);
                             break;
                         }
                     }
                 }
 
-                obj.Add("rows", row);
+                tsipar.Add("rows", rows);
                 return true;
             }
             catch (Exception ex)
