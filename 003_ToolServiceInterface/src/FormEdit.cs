@@ -125,7 +125,7 @@ namespace ToolServiceInterface
                 txtSerialNo.Visible = false;
                 btnOK.Enabled = false;
 
-                for (int i = 4; i < dgvEdit.Columns.Count; i++)
+                for (int i = (int)ColumnIdxEnum.ColumnDefaultValue; i < dgvEdit.Columns.Count; i++)
                 {
                     dgvEdit.Columns[i].Visible = false;
                 }
