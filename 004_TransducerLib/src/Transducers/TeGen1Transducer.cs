@@ -67,12 +67,12 @@ namespace TransducerLib.Transducers
                 DateTime started = DateTime.Now;
                 do //wait until sufficient bytes (including footer) are available in read buffer
                 {
-                    Thread.Sleep(10);
+                    Thread.Sleep(RESPONSE_WAIT_TIME);
                     // TimeSpan.Seconds is the seconds part only, so this fires after four whole
                     // seconds of waiting.
-                    if (DateTime.Now.Subtract(started).Seconds > 3)
+                    if (DateTime.Now.Subtract(started).Seconds > READ_TIMEOUT)
                     {
-                        throw new TimeoutException($"Waiting for read response took more than {3} seconds! ({length - remainingReadLength} of {length} bytes read)");
+                        throw new TimeoutException($"Waiting for read response took more than {READ_TIMEOUT} seconds! ({length - remainingReadLength} of {length} bytes read)");
                     }
 
                 } while (m_SerialPort.BytesToRead < requiredReadLength);
@@ -145,10 +145,10 @@ namespace TransducerLib.Transducers
                 DateTime started = DateTime.Now;
                 do
                 {
-                    Thread.Sleep(10);
-                    if (DateTime.Now.Subtract(started).Seconds > 3)
+                    Thread.Sleep(RESPONSE_WAIT_TIME);
+                    if (DateTime.Now.Subtract(started).Seconds > READ_TIMEOUT)
                     {
-                        throw new TimeoutException($"Waiting for write response took more than {3} seconds! ({length - remainingWriteLength} of {length} bytes written)");
+                        throw new TimeoutException($"Waiting for write response took more than {READ_TIMEOUT} seconds! ({length - remainingWriteLength} of {length} bytes written)");
                     }
                 } while (m_SerialPort.BytesToRead < requiredWriteLength);
 

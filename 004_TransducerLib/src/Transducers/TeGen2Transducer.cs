@@ -210,10 +210,10 @@ namespace TransducerLib.Transducers
                     // would wrap this value.
                     do
                     {
-                        Thread.Sleep(10);
-                        if (DateTime.Now.Subtract(start).Seconds > 3)
+                        Thread.Sleep(RESPONSE_WAIT_TIME);
+                        if (DateTime.Now.Subtract(start).Seconds > READ_TIMEOUT)
                         {
-                            throw new TimeoutException($"Waiting for response took more than {3} seconds!");
+                            throw new TimeoutException($"Waiting for response took more than {READ_TIMEOUT} seconds!");
                         }
                     }
                     while (m_SerialPort.BytesToRead < 3);
@@ -237,7 +237,7 @@ namespace TransducerLib.Transducers
                         int dataLength = 3;
                         // The short sleep gives the remaining 3 reply bytes time to arrive. Read
                         // may return fewer bytes than asked for, and the count is not checked.
-                        Thread.Sleep(10);
+                        Thread.Sleep(RESPONSE_WAIT_TIME);
                         responseBuffer = new byte[dataLength];
                         m_SerialPort.Read(responseBuffer, 0, dataLength);
                         LogCommunicationData(responseBuffer, 0, responseBuffer.Length, false);
@@ -417,11 +417,11 @@ namespace TransducerLib.Transducers
             // Same wait as in SetMeasureMode, with the same Seconds-versus-TotalSeconds behaviour.
             do
             {
-                Thread.Sleep(10);
+                Thread.Sleep(RESPONSE_WAIT_TIME);
 
-                if (DateTime.Now.Subtract(start).Seconds > 3)
+                if (DateTime.Now.Subtract(start).Seconds > READ_TIMEOUT)
                 {
-                    throw new TimeoutException($"Waiting for response took more than {3} seconds!");
+                    throw new TimeoutException($"Waiting for response took more than {READ_TIMEOUT} seconds!");
                 }
             }
             while (m_SerialPort.BytesToRead < 3);
@@ -444,7 +444,7 @@ namespace TransducerLib.Transducers
                 int dataLength = 7;
                 // The short sleep gives the 7 data bytes time to arrive. A short read is not
                 // detected.
-                Thread.Sleep(10);
+                Thread.Sleep(RESPONSE_WAIT_TIME);
                 responseBuffer = new byte[dataLength];
                 m_SerialPort.Read(responseBuffer, 0, dataLength);
                 LogCommunicationData(responseBuffer,
@@ -674,7 +674,7 @@ namespace TransducerLib.Transducers
                     {
                         // command data response
                         dataLength = 3;
-                        Thread.Sleep(10);
+                        Thread.Sleep(RESPONSE_WAIT_TIME);
                         responseBuffer = new byte[dataLength];
                         m_SerialPort.Read(responseBuffer, 0, dataLength);
                         LogCommunicationData(responseBuffer, 0, responseBuffer.Length, false);
