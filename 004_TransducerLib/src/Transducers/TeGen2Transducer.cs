@@ -274,16 +274,16 @@ namespace TransducerLib.Transducers
             // Measurement mode must be off during memory access, because the continuous stream
             // would mix with command replies. The same pause-and-resume pattern is used by every
             // memory method below.
-            bool rsume = MeasureMode;
+            bool resume = MeasureMode;
             // If the write throws, measurement mode is not switched back on.
-            if (rsume) SetMeasureMode(false);
+            if (resume) SetMeasureMode(false);
 
             m_Logger.Log(LogLevel.Debug, $"{nameof(WriteOffsetValue)}: {value}");
             // The range is checked on the full value, before it is stored in 16 bits.
             WriteInt16Value(2237, value, OffsetMin, OffsetMax);
 
             // Resumes only if the mode was running on entry.
-            if (rsume) SetMeasureMode(true);
+            if (resume) SetMeasureMode(true);
         }
 
         /// <summary>
@@ -298,8 +298,8 @@ namespace TransducerLib.Transducers
         public override void WriteGainValue(int value)
         {
             // Pauses measurement mode, as in WriteOffsetValue.
-            bool rsume = MeasureMode;
-            if (rsume) SetMeasureMode(false);
+            bool resume = MeasureMode;
+            if (resume) SetMeasureMode(false);
 
             // The logged mV/V figure is relative to the clockwise default 202632. A value of 0
             // would log Infinity here, but the range check that follows rejects it.
@@ -307,7 +307,7 @@ namespace TransducerLib.Transducers
             // The gain is stored as 3 bytes at 2234..2236.
             WriteInt24Value(2234, value, GainMin, GainMax);
 
-            if (rsume) SetMeasureMode(true);
+            if (resume) SetMeasureMode(true);
         }
 
         /// <summary>
@@ -321,8 +321,8 @@ namespace TransducerLib.Transducers
         public override void WriteShuntValue(int value)
         {
             // Pauses measurement mode, as in WriteOffsetValue.
-            bool rsume = MeasureMode;
-            if (rsume) SetMeasureMode(false);
+            bool resume = MeasureMode;
+            if (resume) SetMeasureMode(false);
 
             // 26214.4 is 65536 / 2.5, so the clockwise maximum of 65536 logs as 2.5 mV/V and the
             // default 26214 as about 1.0 mV/V.
@@ -330,7 +330,7 @@ namespace TransducerLib.Transducers
             // The shunt is stored as 3 bytes at 2239..2241.
             WriteInt24Value(2239, value, ShuntMin, ShuntMax);
 
-            if (rsume) SetMeasureMode(true);
+            if (resume) SetMeasureMode(true);
         }
 
         /// <summary>
@@ -343,14 +343,14 @@ namespace TransducerLib.Transducers
         {
             // Same pause and resume as the value writers. If the base read throws, the mode stays
             // off.
-            bool rsume = MeasureMode;
-            if (rsume) SetMeasureMode(false);
+            bool resume = MeasureMode;
+            if (resume) SetMeasureMode(false);
 
             // call base implementation       
             byte[] result = base.ReadMemoryRaw(offset, length, cancellationToken, progress);
 
             // Resumes only if the mode was running on entry.
-            if (rsume) SetMeasureMode(true);
+            if (resume) SetMeasureMode(true);
 
             return result;
         }
@@ -366,15 +366,15 @@ namespace TransducerLib.Transducers
         public override int WriteMemoryRaw(byte[] buffer, int sourceOffset, int destinationOffset, int length, CancellationToken cancellationToken, IProgress<int> progress)
         {
             // WriteInt16Value and WriteInt24Value also come through here. Because their callers
-            // already paused the mode, rsume is false for them and there is no nested toggle.
-            bool rsume = MeasureMode;
-            if (rsume) SetMeasureMode(false);
+            // already paused the mode, resume is false for them and there is no nested toggle.
+            bool resume = MeasureMode;
+            if (resume) SetMeasureMode(false);
 
             // call base implemenation
             int pos = base.WriteMemoryRaw(buffer, sourceOffset, destinationOffset, length, cancellationToken, progress);
 
             // Resumes only if the mode was running on entry.
-            if (rsume) SetMeasureMode(true);
+            if (resume) SetMeasureMode(true);
 
             return pos;
         }
@@ -401,10 +401,10 @@ namespace TransducerLib.Transducers
         public TeGen2Errors ReadErrorCode()
         {
             // pause measurement updates?
-            bool rsume = MeasureMode;
+            bool resume = MeasureMode;
             // Pauses the continuous stream so the 3-byte reply header is not mixed with
             // measurement frames.
-            if (rsume) SetMeasureMode(false);
+            if (resume) SetMeasureMode(false);
 
             // 0x67 is the read-error command. The remaining bytes are sent exactly as listed.
             byte[] cmdErrorRead = { 0x02, 0x67, 0x20, 0x00, 0x8E, 0x03 };   // PC7.C-67 Read Error Code
@@ -470,7 +470,7 @@ namespace TransducerLib.Transducers
             }
 
             // resume measurement updates?
-            if (rsume) SetMeasureMode(true);
+            if (resume) SetMeasureMode(true);
 
             // Reserved_00 is the initial value, but every path that reaches this line has
             // overwritten it.
