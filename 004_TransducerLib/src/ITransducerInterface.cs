@@ -84,13 +84,13 @@ namespace TransducerLib
         /// <summary>
         /// Controls transducer internal shunt signal generation
         /// </summary>
-        /// <param name="enable">TorqueMeasurementMode/Disable</param>
+        /// <param name="enable">Enable/Disable</param>
         void SetShuntSignal(bool enable);
 
         /// <summary>
         /// Controls continous transmission of measurement values
         /// </summary>
-        /// <param name="enable">TorqueMeasurementMode/Disable</param>
+        /// <param name="enable">Enable/Disable</param>
         void SetMeasureMode(bool enable, bool rawDataMode);
     }
 }

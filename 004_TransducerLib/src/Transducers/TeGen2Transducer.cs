@@ -103,7 +103,7 @@ namespace TransducerLib.Transducers
         /// </summary>
         public override bool MeasureMode => m_MeasureMode;
 
-        // TorqueMeasurementMode measurement mode
+        // Enable measurement mode
         private bool m_MeasureMode;
 
         // timer for polling measurement data
@@ -151,7 +151,7 @@ namespace TransducerLib.Transducers
         /// <summary>
         /// Enable or disable Torque and Angle Measurement mode (continuous data output every 200ms)
         /// </summary>
-        /// <param name="enable">TorqueMeasurementMode = 1, disable = 0</param>
+        /// <param name="enable">Enable = 1, disable = 0</param>
         /// <remarks>Do not send or accept any other command or response within measurement mode</remarks>
         public override void SetMeasureMode(bool enable)
         {
