@@ -217,11 +217,8 @@ namespace TransducerLib
 
             m_Log.LogDebug("<< " + reply);
 
-            object? teldeviaPacket = Newtonsoft.Json.JsonConvert.DeserializeObject
+            return Newtonsoft.Json.JsonConvert.DeserializeObject
                                     <ReplyContainer<T>>(reply);
-            var replyContainer = (ReplyContainer<T>?)teldeviaPacket;
-
-            return replyContainer;
         }
 
         /// <summary>
@@ -361,22 +358,22 @@ namespace TransducerLib
         /// <param name="value">The data to write.</param>
         public void WriteTimkoValue(string device, string chip, int item, uint value)
         {
-            var readReq = new TeldeviaMessages.TimkoRequest(device,
+            var writeReq = new TeldeviaMessages.TimkoRequest(device,
                                         GetNextMessageID(), chip, item, value, "write");
-            SendRequest(readReq);
+            SendRequest(writeReq);
             var reply = ReceiveReply<TeldeviaMessages.CommandReplyBase>();
 
             // Each Timko write is followed by a save request with its own id before returning.
-            WriteTimoSaveRequest(device, GetNextMessageID());
+            WriteTimkoSaveRequest(device, GetNextMessageID());
 
         }
 
-        private void WriteTimoSaveRequest(string device,int id) {
+        private void WriteTimkoSaveRequest(string device,int id) {
 
             // The save request passes the device name as the chip and item 0 with value 0.
-            var readReq = new TeldeviaMessages.TimkoRequest(device,
+            var saveReq = new TeldeviaMessages.TimkoRequest(device,
                                         id, device, 0, 0, "write");
-            SendRequest(readReq);
+            SendRequest(saveReq);
             var reply = ReceiveReply<TeldeviaMessages.CommandReplyBase>();
         }
 
@@ -505,11 +502,11 @@ namespace TransducerLib
         /// </summary>
         internal void SendCloseRequest()
         {
-            var Closeeelib = new TeldeviaMessages.CloseDeviceRequest("tim",
+            var closeReq = new TeldeviaMessages.CloseDeviceRequest("tim",
                                             GetNextMessageID(),
                                             m_LastChip,
                                             0, 0);
-            SendRequest(Closeeelib);
+            SendRequest(closeReq);
 
             ReplyContainer<TeldeviaMessages.CommandReplyBase>? closeElibReply = ReceiveReply<TeldeviaMessages.CommandReplyBase>();
         }
