@@ -295,7 +295,7 @@ namespace TransducerLib
                             else if (definition is { GroupNr: null, ItemNr: not null } 
                                 && definition.Chip == null)
                             {
-                                m_TeldeviaClient.WriteCounter((int)definition.ItemNr.Value,
+                                m_TeldeviaClient.WriteCounter(definition.ItemNr.Value,
                                                           Convert.ToUInt32(valueToWrite.Value?.Value));
                                 fieldCounter++;
                             }
@@ -441,7 +441,7 @@ namespace TransducerLib
 
 
             // Returns an empty type only for a null input value.
-            return returnString;;
+            return returnString;
         }
 
         /// <summary>
