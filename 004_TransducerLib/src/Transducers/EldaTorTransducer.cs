@@ -129,7 +129,7 @@ namespace TransducerLib.Transducers
             try
             {
                 // This command is sent before any word write here and in WriteValue.
-                ExecuteCommand("IW_7800" + 36 + "CF742", ref resultText, 0);
+                ExecuteCommand("IW_780036CF742", ref resultText, 0);
                 for (int i = EEPROM_WRITE_OFFSET + destinationOffset / 2; i < EEPROM_WRITE_OFFSET + (destinationOffset + length) / 2; i++)
                 {
                     // Word 943 (byte offset 30 to 31) is not written from the buffer; instead the CRC
