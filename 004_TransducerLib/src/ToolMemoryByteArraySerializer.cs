@@ -175,8 +175,7 @@ internal static class ToolMemoryByteArraySerializer
         tmp[1] = buffer[(2 + offset)];
         tmp[2] = buffer[(1 + offset)];
         tmp[3] = buffer[(0 + offset)];
-        float ret = BitConverter.ToSingle(tmp, 0);
-        return ret;
+        return BitConverter.ToSingle(tmp, 0);
     }
 
     private static void SetFloat(int offset, float value, ref byte[] buffer)
@@ -190,8 +189,7 @@ internal static class ToolMemoryByteArraySerializer
     private static short GetInt16(int offset, byte[] buffer)
     {
         // Big-endian with sign. Example: 0xFF 0x38 gives -200.
-        short temp = (short)((((int)buffer[(0 + offset)]) << 8) | ((int)buffer[(1 + offset)]));
-        return Convert.ToInt16(temp);
+        return (short)((buffer[(0 + offset)] << 8) | buffer[(1 + offset)]);
     }
 
     internal static void SetInt16(int offset, short value, ref byte[] buffer)
@@ -218,13 +216,11 @@ internal static class ToolMemoryByteArraySerializer
     /// </summary>
     internal static UInt16 GetUInt16(int offset, byte[] buffer, bool swap = true)
     {
-        UInt16 temp = buffer[swap? offset : (1 + offset)];
-        UInt16 temp2 = buffer[swap?(1 + offset) : offset];
+        UInt16 highByte = buffer[swap? offset : (1 + offset)];
+        UInt16 lowByte = buffer[swap?(1 + offset) : offset];
 
-        temp = Convert.ToUInt16(temp << 8);
-        UInt16 temp3 = Convert.ToUInt16(temp | temp2);
-
-        return temp3;
+        highByte = Convert.ToUInt16(highByte << 8);
+        return Convert.ToUInt16(highByte | lowByte);
     }
 
     internal static void SetUInt16(int offset, UInt16 value, ref byte[] buffer, bool swap = true)
@@ -257,18 +253,16 @@ internal static class ToolMemoryByteArraySerializer
     /// </summary>
     private static UInt32 GetUInt32(int offset, byte[] buffer, bool swap = true)
     {
-        UInt32 temp = buffer[swap ? offset : (3 + offset)];
-        UInt32 temp2 = buffer[swap ? (1 + offset) : (2 + offset)];
-        UInt32 temp3 = buffer[swap ? (2 + offset) : (1 + offset)];
-        UInt32 temp4 = buffer[swap ? (3 + offset) : offset];
+        UInt32 byte3 = buffer[swap ? offset : (3 + offset)];
+        UInt32 byte2 = buffer[swap ? (1 + offset) : (2 + offset)];
+        UInt32 byte1 = buffer[swap ? (2 + offset) : (1 + offset)];
+        UInt32 byte0 = buffer[swap ? (3 + offset) : offset];
 
-        temp = temp << 24;
-        temp2 = temp2 << 16;
-        temp3 = temp3 << 8;
+        byte3 = byte3 << 24;
+        byte2 = byte2 << 16;
+        byte1 = byte1 << 8;
 
-        UInt32 retVal = temp | temp2 | temp3 | temp4;
-
-        return retVal;
+        return byte3 | byte2 | byte1 | byte0;
     }
 
     private static void SetUInt32(int offset, UInt32 value, ref byte[] buffer, bool swap = true)
@@ -283,8 +277,7 @@ internal static class ToolMemoryByteArraySerializer
     {
         // NULs are trimmed first, then whitespace. Padding is removed, and so are leading and
         // trailing spaces.
-        string ret = Encoding.ASCII.GetString(buffer, offset, length).Trim('\0').Trim();
-        return ret;
+        return Encoding.ASCII.GetString(buffer, offset, length).Trim('\0').Trim();
     }
 
     private static void SetString(int offset, int length, string value, ref byte[] buffer)
