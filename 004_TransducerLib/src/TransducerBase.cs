@@ -86,9 +86,7 @@ public abstract class TransducerBase : ITransducerInterface, IToolMemoryInterfac
                 throw; //throw after loading memory
         }
 
-        var retVal = ToolMemoryByteArraySerializer.Deserialize(definitions, buffer);
-
-        return retVal;
+        return ToolMemoryByteArraySerializer.Deserialize(definitions, buffer);
     }
 
     public virtual int WriteMemory(List<DataFieldDefinition> definitions, Dictionary<int, ToolMemoryField> writeValues, CancellationToken cancellationToken, IProgress<int> percentDone)
