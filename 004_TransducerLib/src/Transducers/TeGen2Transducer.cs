@@ -713,7 +713,6 @@ namespace TransducerLib.Transducers
                 byte[] newData = new byte[newBytes];
 
                 // discard data
-                newData = new byte[newBytes];
                 m_SerialPort.Read(newData, 0, newBytes);
                 discarded += newBytes;
 
