@@ -29,9 +29,7 @@ namespace ToolServiceInterface
         /// <param name="groupId">The Group Id corresponding the the Database.</param>
         internal List<int> GetCrcList(int groupId)
         {
-            var list = GetIgnoreVerificationFieldList(groupId);
-
-            return list;
+            return GetIgnoreVerificationFieldList(groupId);
         }
 
         /// <summary>
@@ -304,7 +302,7 @@ namespace ToolServiceInterface
         /// </summary>
         internal bool IsStringFactoryDefaultValue(string inputString)
         {
-            var validated = false;
+            var isDefault = false;
 
             // The left side is null only when inputString is null, because Trim never returns
             // null.
@@ -317,15 +315,15 @@ namespace ToolServiceInterface
                     inputString == "" | inputString == "{NULL}" | inputString == "0" | inputString == "1970-01-01 00:00:00"
                     | inputString == "Mdat" | inputString == "Cdat" | inputString == "65535" | inputString == "4294967295")
                 {
-                    validated = true;
+                    isDefault = true;
                 }
             }
             else
             {
-                validated = true;
+                isDefault = true;
             }
 
-            return validated;
+            return isDefault;
         }
     }
 }

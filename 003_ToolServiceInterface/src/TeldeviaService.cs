@@ -137,9 +137,9 @@ namespace ToolServiceInterface
                     {
                         if (item.Key == configList[3])
                         {
-                            string sSericeDate;
-                            CreateMessage_LastRepDate(out sSericeDate);
-                            item.Value.Value = sSericeDate;
+                            string serviceDate;
+                            CreateLastRepairDate(out serviceDate);
+                            item.Value.Value = serviceDate;
                         }
                     }
                 }
@@ -152,7 +152,7 @@ namespace ToolServiceInterface
         /// <returns>
         /// void
         /// </returns>
-        internal void CreateMessage_LastRepDate(out string dateOfLastRepair)
+        internal void CreateLastRepairDate(out string dateOfLastRepair)
         {
             DateTimeFormatInfo dfi = DateTimeFormatInfo.CurrentInfo;
             System.Globalization.Calendar cal = dfi.Calendar;
@@ -542,7 +542,7 @@ namespace ToolServiceInterface
                 // they are cleared unconditionally.
                 if (IsDependentCounterCheckRequired(idList))
                 {
-                    if (IfDependentCounterActive(resource))
+                    if (IsDependentCounterActive(resource))
                     {
                         SetDependentCounter(ref resource, idList);
                     }
@@ -561,7 +561,7 @@ namespace ToolServiceInterface
         /// This method check if one of the dependent counters (<c>501</c>, <c>502</c>, <c>503</c>, <c>504</c>, <c>505</c>, <c>506</c>) is 
         /// active. A dependent counter is active if it has a value in the collection of resources.
         /// </summary>
-        private bool IfDependentCounterActive(Dictionary<int, ToolMemoryField> resource)
+        private bool IsDependentCounterActive(Dictionary<int, ToolMemoryField> resource)
         {
             bool result = false;
 
@@ -617,11 +617,11 @@ namespace ToolServiceInterface
                                 }
                                 else
                                 {
-                                    string msgType = string.Format(Properties.Resources.The_type_of_the_parameter_with_field_nr___0__which_is_defined_in_the_LdrcResetFieldList_is_not_implemented_in_the_software_, kp.Key);
+                                    string message = string.Format(Properties.Resources.The_type_of_the_parameter_with_field_nr___0__which_is_defined_in_the_LdrcResetFieldList_is_not_implemented_in_the_software_, kp.Key);
                                     m_Log.Log($"The type of the parameter with field nr. {kp.Key} which is defined in the LdrcResetFieldList is not implemented in the software.", LogLevelEnum.ERROR, "");
                                     // The error is both logged and shown in a modal box, so this
                                     // reset blocks the UI thread until the box is closed.
-                                    _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 }
                             }
                         }
@@ -648,16 +648,16 @@ namespace ToolServiceInterface
                         string? list = item.LdrcResetFieldList;
                         if (list is not null)
                         {
-                            string[] newSnArr = list.Split(',');
-                            for (int i = 0; i < newSnArr.Length; i++)
+                            string[] parts = list.Split(',');
+                            for (int i = 0; i < parts.Length; i++)
                             {
-                                newSnArr[i] = newSnArr[i].Trim();
+                                parts[i] = parts[i].Trim();
                                 // Empty pieces from doubled or trailing commas are skipped. A
                                 // non-numeric piece makes int.Parse throw, and the catch then
                                 // drops the numbers parsed before it, so no counter is reset.
-                                if (newSnArr[i] != "")
+                                if (parts[i] != "")
                                 {
-                                    resetFieldList.Add(int.Parse(newSnArr[i]));
+                                    resetFieldList.Add(int.Parse(parts[i]));
                                 }
                             }
                         }
@@ -667,18 +667,18 @@ namespace ToolServiceInterface
                 // The caller then skips the counter reset.
                 if (resetFieldList.Count == 0)
                 {
-                    string msgType = "LdrcResetFieldList is not predefined in the DB for this group.";
-                    m_Log.Log(msgType, LogLevelEnum.ERROR, "");
-                    msgType = Properties.Resources.LdrcResetFieldList_is_not_predefined_in_the_DB_for_this_group_;
-                    _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    string message = "LdrcResetFieldList is not predefined in the DB for this group.";
+                    m_Log.Log(message, LogLevelEnum.ERROR, "");
+                    message = Properties.Resources.LdrcResetFieldList_is_not_predefined_in_the_DB_for_this_group_;
+                    _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             catch (Exception ex)
             {
-                string msgType = $"LdrcResetFieldList is incorrectly defined in the DB for this group.\r\n\r\n{ex}";
-                m_Log.Log(msgType, LogLevelEnum.ERROR, "");
-                msgType = Properties.Resources.LdrcResetFieldList_is_incorrectly_defined_in_the_DB_for_this_group_ + "\r\n\r\n" + ex;
-                _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                string message = $"LdrcResetFieldList is incorrectly defined in the DB for this group.\r\n\r\n{ex}";
+                m_Log.Log(message, LogLevelEnum.ERROR, "");
+                message = Properties.Resources.LdrcResetFieldList_is_incorrectly_defined_in_the_DB_for_this_group_ + "\r\n\r\n" + ex;
+                _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 resetFieldList.Clear();
             }
             return resetFieldList;
@@ -716,13 +716,13 @@ namespace ToolServiceInterface
                         string? list = item.SpecialFunctionFieldList;
                         if (list is not null)
                         {
-                            string[] newSnArr = list.Split(',');
-                            for (int i = 0; i < newSnArr.Length; i++)
+                            string[] parts = list.Split(',');
+                            for (int i = 0; i < parts.Length; i++)
                             {
-                                newSnArr[i] = newSnArr[i].Trim();
-                                if (newSnArr[i] != "")
+                                parts[i] = parts[i].Trim();
+                                if (parts[i] != "")
                                 {
-                                    specialFunctionFieldList.Add(int.Parse(newSnArr[i]));
+                                    specialFunctionFieldList.Add(int.Parse(parts[i]));
                                 }
                             }
                         }
@@ -730,27 +730,27 @@ namespace ToolServiceInterface
                 }
                 if (specialFunctionFieldList.Count == 0)
                 {
-                    string msgType = "SpecialFunctionFieldList is not predefined in the DB for this group.";
-                    m_Log.Log(msgType, LogLevelEnum.ERROR, "");
-                    msgType = Properties.Resources.SpecialFunctionFieldList_is_not_predefined_in_the_DB_for_this_group_;
-                    _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    string message = "SpecialFunctionFieldList is not predefined in the DB for this group.";
+                    m_Log.Log(message, LogLevelEnum.ERROR, "");
+                    message = Properties.Resources.SpecialFunctionFieldList_is_not_predefined_in_the_DB_for_this_group_;
+                    _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else if (specialFunctionFieldList.Count < DefinedLengthOfSpecialFunctionFieldList)
                 {
-                    string msgType = "SpecialFunctionFieldList is incompletely defined in the DB for this group.";
-                    m_Log.Log(msgType, LogLevelEnum.ERROR, "");
-                    msgType = Properties.Resources.SpecialFunctionFieldList_is_incompletely_defined_in_the_DB_for_this_group_;
-                    _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    string message = "SpecialFunctionFieldList is incompletely defined in the DB for this group.";
+                    m_Log.Log(message, LogLevelEnum.ERROR, "");
+                    message = Properties.Resources.SpecialFunctionFieldList_is_incompletely_defined_in_the_DB_for_this_group_;
+                    _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                     specialFunctionFieldList = new List<int>();
                 }
             }
             catch (Exception ex)
             {
-                string msgType = $"SpecialFunctionFieldList is incorrectly defined in the DB for this group.\r\n\r\n{ex}";
-                m_Log.Log(msgType, LogLevelEnum.ERROR, "");
-                msgType = Properties.Resources.SpecialFunctionFieldList_is_incorrectly_defined_in_the_DB_for_this_group_ + "\r\n\r\n" + ex;
-                _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                string message = $"SpecialFunctionFieldList is incorrectly defined in the DB for this group.\r\n\r\n{ex}";
+                m_Log.Log(message, LogLevelEnum.ERROR, "");
+                message = Properties.Resources.SpecialFunctionFieldList_is_incorrectly_defined_in_the_DB_for_this_group_ + "\r\n\r\n" + ex;
+                _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Unlike the LDRC list, a parse failure here discards any numbers already parsed.
                 specialFunctionFieldList = new List<int>();
             }
@@ -775,13 +775,13 @@ namespace ToolServiceInterface
                         string? list = item.OverallCounterResetFieldList;
                         if (list is not null)
                         {
-                            string[] newSnArr = list.Split(',');
-                            for (int i = 0; i < newSnArr.Length; i++)
+                            string[] parts = list.Split(',');
+                            for (int i = 0; i < parts.Length; i++)
                             {
-                                newSnArr[i] = newSnArr[i].Trim();
-                                if (newSnArr[i] != "")
+                                parts[i] = parts[i].Trim();
+                                if (parts[i] != "")
                                 {
-                                    overallCounterResetFieldList.Add(int.Parse(newSnArr[i]));
+                                    overallCounterResetFieldList.Add(int.Parse(parts[i]));
                                 }
                             }
                         }
@@ -790,17 +790,17 @@ namespace ToolServiceInterface
                 }
                 if (overallCounterResetFieldList.Count == 0)
                 {
-                    string msgType = "OverallCounterResetFieldList is not predefined in the DB for this group.";
-                    m_Log.Log(msgType, LogLevelEnum.ERROR, "");
-                    msgType = Properties.Resources.OverallCounterResetFieldList_is_not_predefined_in_the_DB_for_this_group_;
-                    _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    string message = "OverallCounterResetFieldList is not predefined in the DB for this group.";
+                    m_Log.Log(message, LogLevelEnum.ERROR, "");
+                    message = Properties.Resources.OverallCounterResetFieldList_is_not_predefined_in_the_DB_for_this_group_;
+                    _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else if (overallCounterResetFieldList.Count < 2)
                 {
-                    string msgType = "OverallCounterResetFieldList is incompletely defined in the DB for this group.";
-                    m_Log.Log(msgType, LogLevelEnum.ERROR, "");
-                    msgType = Properties.Resources.OverallCounterResetFieldList_is_incompletely_defined_in_the_DB_for_this_group_;
-                    _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    string message = "OverallCounterResetFieldList is incompletely defined in the DB for this group.";
+                    m_Log.Log(message, LogLevelEnum.ERROR, "");
+                    message = Properties.Resources.OverallCounterResetFieldList_is_incompletely_defined_in_the_DB_for_this_group_;
+                    _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                     overallCounterResetFieldList = new List<int>();
                 }
@@ -808,10 +808,10 @@ namespace ToolServiceInterface
             catch (Exception ex)
             {
 
-                string msgType = $"OverallCounterResetFieldList is incorrectly defined in the DB for this group.\r\n\r\n{ex}";
-                m_Log.Log(msgType, LogLevelEnum.ERROR, "");
-                msgType = Properties.Resources.OverallCounterResetFieldList_is_incorrectly_defined_in_the_DB_for_this_group_ + "\r\n\r\n" + ex;
-                _ = MessageBox.Show(msgType, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                string message = $"OverallCounterResetFieldList is incorrectly defined in the DB for this group.\r\n\r\n{ex}";
+                m_Log.Log(message, LogLevelEnum.ERROR, "");
+                message = Properties.Resources.OverallCounterResetFieldList_is_incorrectly_defined_in_the_DB_for_this_group_ + "\r\n\r\n" + ex;
+                _ = MessageBox.Show(message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // A parse failure discards any partial list, so the counter methods see an empty
                 // list and do nothing.
                 overallCounterResetFieldList = new List<int>();
