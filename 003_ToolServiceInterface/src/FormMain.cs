@@ -984,13 +984,13 @@ namespace ToolServiceInterface
             {
                 foreach (KeyValuePair<int, ToolMemoryField> valueDest in m_TargetRead)
                 {
-                    foreach (TransducerLib.Models.DataFieldDefinition pair in m_Definitions)
+                    foreach (TransducerLib.Models.DataFieldDefinition definition in m_Definitions)
                     {
-                        if (pair.ValueID == valueOri.Key && pair.ValueID == valueDest.Key)
+                        if (definition.ValueID == valueOri.Key && definition.ValueID == valueDest.Key)
                         {
-                            if (pair.CopyToNew != null)
+                            if (definition.CopyToNew != null)
                             {
-                                if ((bool)pair.CopyToNew)
+                                if ((bool)definition.CopyToNew)
                                 {
                                     if (valueOri.Value.Value != null)
                                     {
@@ -1024,50 +1024,50 @@ namespace ToolServiceInterface
             List<TransducerLib.Models.DataFieldDefinition> definitions = new List<TransducerLib.Models.DataFieldDefinition>();
 
             ICollection<ApiDataFieldDefinition> data = m_ApiClient.DataFieldDefinitionAsync(Environment.UserName, groupId).Result;
-            foreach (ApiDataFieldDefinition sourceOrTargetData in data)
+            foreach (ApiDataFieldDefinition apiDefinition in data)
             {
-                if (sourceOrTargetData.DataType != null)
+                if (apiDefinition.DataType != null)
                 {
-                    TransducerLib.Models.DataFieldDefinition definition1 = new TransducerLib.Models.DataFieldDefinition
+                    TransducerLib.Models.DataFieldDefinition definition = new TransducerLib.Models.DataFieldDefinition
                     {
-                        ValueID = sourceOrTargetData.ValueID,
-                        ValueName = sourceOrTargetData.ValueName,
-                        UserLevel = sourceOrTargetData.UserLevel,
-                        CopyToNew = sourceOrTargetData.CopyToNew == 1,
-                        DataLength = sourceOrTargetData.DataLength,
-                        MemoryAddress = sourceOrTargetData.MemoryAddress ?? 0,
-                        GroupNr = sourceOrTargetData.GroupNr,
-                        ItemNr = sourceOrTargetData.ItemNr,
-                        Chip = sourceOrTargetData.Chip,
-                        ValidationRegEx= sourceOrTargetData.ValidationRegEx
+                        ValueID = apiDefinition.ValueID,
+                        ValueName = apiDefinition.ValueName,
+                        UserLevel = apiDefinition.UserLevel,
+                        CopyToNew = apiDefinition.CopyToNew == 1,
+                        DataLength = apiDefinition.DataLength,
+                        MemoryAddress = apiDefinition.MemoryAddress ?? 0,
+                        GroupNr = apiDefinition.GroupNr,
+                        ItemNr = apiDefinition.ItemNr,
+                        Chip = apiDefinition.Chip,
+                        ValidationRegEx= apiDefinition.ValidationRegEx
                     };
 
                     // The value is checked against DataFieldDefinitionDataType but cast to
                     // TrdMemoryDataType, so both enums must use the same numeric values. One
                     // unknown value aborts the whole definition load through the exception below.
-                    if (Enum.IsDefined(typeof(DataFieldDefinitionDataType), sourceOrTargetData.DataType))
-                        definition1.DataType = (TrdMemoryDataType)sourceOrTargetData.DataType;
+                    if (Enum.IsDefined(typeof(DataFieldDefinitionDataType), apiDefinition.DataType))
+                        definition.DataType = (TrdMemoryDataType)apiDefinition.DataType;
                     else
-                        throw new NotImplementedException($"DataType {sourceOrTargetData.DataType} is not known!");
+                        throw new NotImplementedException($"DataType {apiDefinition.DataType} is not known!");
 
                     // && binds tighter than ||. For TELDEVIA a field is kept when it has a group or
                     // item number, and for any other protocol when it has a memory address.
                     // MemoryAddress is tested on the database record, so a missing address is not
                     // mistaken for the 0 stored above.
-                    if ((sourceOrTargetData.GroupNr != null || sourceOrTargetData.ItemNr != null) && m_CommunicationProtocol == "TELDEVIA" || sourceOrTargetData.MemoryAddress != null && m_CommunicationProtocol != "TELDEVIA")
+                    if ((apiDefinition.GroupNr != null || apiDefinition.ItemNr != null) && m_CommunicationProtocol == "TELDEVIA" || apiDefinition.MemoryAddress != null && m_CommunicationProtocol != "TELDEVIA")
                     {
-                        definitions.Add(definition1);
+                        definitions.Add(definition);
                     }
                     else
                     {
-                        m_Log.Log($"Definition of field {sourceOrTargetData.ValueID} ){sourceOrTargetData.ValueName}) is not used.", LogLevelEnum.LOG_TRACE);
+                        m_Log.Log($"Definition of field {apiDefinition.ValueID} ){apiDefinition.ValueName}) is not used.", LogLevelEnum.LOG_TRACE);
                     }
                 }
                 else
                 {
-                    String strLog = $"DataType for ValueID {sourceOrTargetData.ValueID} of MaterialGroupId {groupId} is missing!";
+                    String strLog = $"DataType for ValueID {apiDefinition.ValueID} of MaterialGroupId {groupId} is missing!";
                     m_Log.Log(strLog, LogLevelEnum.LOG_WARNING);
-                    strLog = string.Format(Properties.Resources.DataType_for_ValueID__0__of_MaterialGroupId__1__is_missing_, sourceOrTargetData.ValueID, groupId);
+                    strLog = string.Format(Properties.Resources.DataType_for_ValueID__0__of_MaterialGroupId__1__is_missing_, apiDefinition.ValueID, groupId);
                     MessageBox.Show(strLog, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
@@ -1136,7 +1136,7 @@ namespace ToolServiceInterface
                 bool initializationOk = InitializationCommMethods();
                 if (initializationOk)
                 {
-                    if (IsIdentNrOrSerialNrEmpty())
+                    if (IsIdentNrAndSerialNrPresent())
                     {
                         if (CheckSourceAndTargetTools(sender, e))
                         {
@@ -1275,11 +1275,11 @@ namespace ToolServiceInterface
                 ICollection<MaterialDataset> data = m_ApiClient.MaterialDatasetAsync(Environment.UserName, 0).Result;
                 if (data != null)
                 {
-                    foreach (var group in data)
+                    foreach (var dataset in data)
                     {
-                        if (group.MatNo != null)
+                        if (dataset.MatNo != null)
                         {
-                            if (group.MatNo == targetIdentNr)
+                            if (dataset.MatNo == targetIdentNr)
                             {
                                 resultOfIdentNrInDb = true;
                                 break;
@@ -1294,7 +1294,7 @@ namespace ToolServiceInterface
         /// Returns true when both numbers were found in m_TargetRead, and false after a warning
         /// when either is missing.
         /// </summary>
-        private bool IsIdentNrOrSerialNrEmpty()
+        private bool IsIdentNrAndSerialNrPresent()
         {
             bool returnResult = true;
             String identNr = null, serialNr = null;
@@ -1444,21 +1444,21 @@ namespace ToolServiceInterface
                                     if (item1.Value.Value != item2.Value.Value)
                                     {
                                         sourceEqualsTarget = false;
-                                        Object vlaue1 = item1.Value.Value != null ? item1.Value.Value : "NULL";
+                                        Object value1 = item1.Value.Value != null ? item1.Value.Value : "NULL";
                                         if (!verificationOfWrittenData)
                                         {
                                             String type1 = item1.Value.Value?.GetType() != null ? item1.Value.Value.GetType().ToString() : "Null";
                                             m_Log.Log($"Object of the FieldNumber: {item1.Key} are different, " +
-                                                      $"Value1: {vlaue1}:,\tDataType: {type1}, " +
+                                                      $"Value1: {value1}:,\tDataType: {type1}, " +
                                                       $"\tValue2: {item2.Value.Value}, \tDataType: {item2.Value.Value?.GetType()}", LogLevelEnum.LOG_TRACE);
                                         }
                                         else
                                         {
                                             String msg = "Difference: \r\n";
                                             String msgEnglish = msg;
-                                            msg = msgEnglish + $"Field {item1.Key}: expected: {vlaue1}, actual: {item2.Value.Value}";
+                                            msg = msgEnglish + $"Field {item1.Key}: expected: {value1}, actual: {item2.Value.Value}";
                                             m_Log.Log(msg, LogLevelEnum.LOG_ERROR);
-                                            msg = string.Format(Properties.Resources.Difference____0_Field__1___expected___2___actual___3_, "\r\n", item1.Key, vlaue1, item2.Value.Value);
+                                            msg = string.Format(Properties.Resources.Difference____0_Field__1___expected___2___actual___3_, "\r\n", item1.Key, value1, item2.Value.Value);
                                             MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         }
                                     }
@@ -2327,11 +2327,11 @@ namespace ToolServiceInterface
                 {
                     if (m_MaterialDatasetGroup != null)
                     {
-                        foreach (var group in m_MaterialDatasetGroup)
+                        foreach (var dataset in m_MaterialDatasetGroup)
                         {
-                            if (group.MatNo != null)
+                            if (dataset.MatNo != null)
                             {
-                                if (group.MatNo == identNr.Trim()) 
+                                if (dataset.MatNo == identNr.Trim()) 
                                 {
                                     resultOfIdentNr = true;
                                     return resultOfIdentNr;
@@ -2451,8 +2451,8 @@ namespace ToolServiceInterface
                                 {
                                     this.Cursor = Cursors.Default;
                                     this.Update();
-                                    FormTriggerCalibration FormTriggerCalibration = new FormTriggerCalibration(m_Log, m_TeldeviaInterface, identNrCali);
-                                    if (FormTriggerCalibration.ShowDialog() == DialogResult.Cancel)
+                                    FormTriggerCalibration frmTriggerCalibration = new FormTriggerCalibration(m_Log, m_TeldeviaInterface, identNrCali);
+                                    if (frmTriggerCalibration.ShowDialog() == DialogResult.Cancel)
                                     {
                                         GotoTeldeviaInitialState();
                                     }
@@ -2499,8 +2499,8 @@ namespace ToolServiceInterface
             {
                 if (m_Definitions != null)
                 {
-                    FormEncoderCalibration FormEncoderCalibration = new FormEncoderCalibration(m_ApiClient, m_Log, m_TeldeviaInterface, m_MaterialDatasetGroup, m_SourceRead, m_SpecialFunctionFieldList, m_Definitions, m_LogWrapper);
-                    if (FormEncoderCalibration.ShowDialog() == DialogResult.Cancel)
+                    FormEncoderCalibration frmEncoderCalibration = new FormEncoderCalibration(m_ApiClient, m_Log, m_TeldeviaInterface, m_MaterialDatasetGroup, m_SourceRead, m_SpecialFunctionFieldList, m_Definitions, m_LogWrapper);
+                    if (frmEncoderCalibration.ShowDialog() == DialogResult.Cancel)
                     {
                         GotoTeldeviaInitialState();
                     }
