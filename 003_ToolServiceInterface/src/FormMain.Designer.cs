@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 
 namespace ToolServiceInterface {
-    partial class FormMain : global::System.Windows.Forms.Form
+    partial class FormMain : Form
     {
         /// <summary>
         /// Required designer variable.

@@ -19,7 +19,7 @@ using ZALLENIX.MelnoFen;
 
 namespace ToolServiceInterface
 {
-    public partial class FormMain : global::System.Windows.Forms.Form
+    public partial class FormMain : Form
     {
         private FormMain.EnumUserLevel m_UserLevel = FormMain.EnumUserLevel.UserLevel0;
         /// <summary>
@@ -251,7 +251,7 @@ namespace ToolServiceInterface
 
                 ButtonsEnable(FormMain.EnumButtonsEnable.Standard);
 
-                global::System.String[] ports = global::System.IO.Ports.SerialPort.GetPortNames();
+                string[] ports = SerialPort.GetPortNames();
                 for (int i = 0; i < ports.Count(); i++)
                     cmbComPort.Items.Add(ports[i]);
                 // The saved value is a list index, so it names whatever port now sits at that
@@ -514,7 +514,7 @@ namespace ToolServiceInterface
             bool initializationOk = true;
             try
             {
-                global::System.String[] ports = global::System.IO.Ports.SerialPort.GetPortNames();
+                string[] ports = SerialPort.GetPortNames();
 
                 bool instanceChanged = false;
 
@@ -673,8 +673,6 @@ namespace ToolServiceInterface
         /// </summary>
         private bool ReadInitialization()
         {
-            bool initializationOk = true;
-
             this.PrgProgressBar.Value = 0;
             this.PrgProgressBar.ForeColor = Color.Green;
 
@@ -698,9 +696,7 @@ namespace ToolServiceInterface
                     break;
             }
 
-            initializationOk = this.InitializationCommMethods();
-
-            return initializationOk;
+            return this.InitializationCommMethods();
         }
 
         /// <summary>
@@ -808,13 +804,12 @@ namespace ToolServiceInterface
                         }
                         catch (TransducerLib.Exceptions.TransducerMemoryChecksumException ex)
                         {
-                            TransducerLib.Exceptions.TransducerMemoryChecksumException mex = ex;
-                            m_Log.Log(mex, LogLevelEnum.LOG_ERROR);
-                            MessageBox.Show(mex.Message, MessageBoxCaption, MessageBoxButtons.OK,MessageBoxIcon.Warning);
+                            m_Log.Log(ex, LogLevelEnum.LOG_ERROR);
+                            MessageBox.Show(ex.Message, MessageBoxCaption, MessageBoxButtons.OK,MessageBoxIcon.Warning);
                             // A checksum error is not fatal: the user is told, and any recovered
                             // data is used as if it had been read normally.
-                            if (mex.RecoveredData != null)
-                                m_SourceRead = mex.RecoveredData;
+                            if (ex.RecoveredData != null)
+                                m_SourceRead = ex.RecoveredData;
                         }
 
                         if (m_SourceRead.Count != 0)
@@ -865,12 +860,11 @@ namespace ToolServiceInterface
                         }
                         catch (TransducerLib.Exceptions.TransducerMemoryChecksumException ex)
                         {
-                            TransducerLib.Exceptions.TransducerMemoryChecksumException mex = ex;
-                            m_Log.Log(mex, LogLevelEnum.LOG_ERROR);
-                            MessageBox.Show(mex.Message, MessageBoxCaption, MessageBoxButtons.OK,
+                            m_Log.Log(ex, LogLevelEnum.LOG_ERROR);
+                            MessageBox.Show(ex.Message, MessageBoxCaption, MessageBoxButtons.OK,
                                 MessageBoxIcon.Warning);
-                            if (mex.RecoveredData != null)
-                                m_TargetRead = mex.RecoveredData;
+                            if (ex.RecoveredData != null)
+                                m_TargetRead = ex.RecoveredData;
                         }
 
                         if (m_TargetRead.Count != 0)
@@ -923,12 +917,11 @@ namespace ToolServiceInterface
                         }
                         catch (TransducerLib.Exceptions.TransducerMemoryChecksumException ex)
                         {
-                            TransducerLib.Exceptions.TransducerMemoryChecksumException mex = ex;
-                            m_Log.Log(mex, LogLevelEnum.LOG_ERROR);
-                            MessageBox.Show(mex.Message, MessageBoxCaption, MessageBoxButtons.OK,
+                            m_Log.Log(ex, LogLevelEnum.LOG_ERROR);
+                            MessageBox.Show(ex.Message, MessageBoxCaption, MessageBoxButtons.OK,
                                 MessageBoxIcon.Warning);
-                            if (mex.RecoveredData != null)
-                                m_TargetCheck = mex.RecoveredData;
+                            if (ex.RecoveredData != null)
+                                m_TargetCheck = ex.RecoveredData;
                         }
 
                         // The state returns to Source only when the read-back produced data.
@@ -1455,8 +1448,7 @@ namespace ToolServiceInterface
                                         else
                                         {
                                             String msg = "Difference: \r\n";
-                                            String msgEnglish = msg;
-                                            msg = msgEnglish + $"Field {item1.Key}: expected: {value1}, actual: {item2.Value.Value}";
+                                            msg += $"Field {item1.Key}: expected: {value1}, actual: {item2.Value.Value}";
                                             m_Log.Log(msg, LogLevelEnum.LOG_ERROR);
                                             msg = string.Format(Properties.Resources.Difference____0_Field__1___expected___2___actual___3_, "\r\n", item1.Key, value1, item2.Value.Value);
                                             MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -1491,8 +1483,7 @@ namespace ToolServiceInterface
                                                 else
                                                 {
                                                     String msg = "Difference: \r\n";
-                                                    String msgEnglish = msg;
-                                                    msg = msgEnglish + $"Field {item1.Key}: expected: {item1.Value.Value}, actual: {item2.Value.Value}";
+                                                    msg += $"Field {item1.Key}: expected: {item1.Value.Value}, actual: {item2.Value.Value}";
                                                     m_Log.Log(msg, LogLevelEnum.LOG_ERROR);
                                                     msg = string.Format(Properties.Resources.Difference____0_Field__1___expected___2___actual___3_, "\r\n", item1.Key, item1.Value.Value, item2.Value.Value);
                                                     MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -1574,8 +1565,7 @@ namespace ToolServiceInterface
             else
             {
                 String msg = "Difference: \r\n";
-                String msgEnglish = msg;
-                msg = msgEnglish + $"Field {item1.Key}: expected: {item1.Value.Value}, actual: {valueAfter}";
+                msg += $"Field {item1.Key}: expected: {item1.Value.Value}, actual: {valueAfter}";
                 m_Log.Log(msg, LogLevelEnum.LOG_ERROR);
                 msg = string.Format(Properties.Resources.Difference____0_Field__1___expected___2___actual___3_, "\r\n", item1.Key, item1.Value.Value, valueAfter);
                 MessageBox.Show(msg, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -1656,8 +1646,7 @@ namespace ToolServiceInterface
                 if (item.Key == 804 || item.Key == 805 || item.Key == 806)
                 {
                     uint motorValue = Convert.ToUInt32(item.Value.Value);
-                    Int32 motorValueI32 = (Int32)motorValue;
-                    item.Value.Value = motorValueI32;
+                    item.Value.Value = (Int32)motorValue;
                 }
             }
         }
@@ -1710,7 +1699,7 @@ namespace ToolServiceInterface
             // 804 to 806 end up holding the signed values.
             if (m_GroupId == 16)
             {
-                Dictionary<int, ToolMemoryField> motorDictionary = new Dictionary<int, ToolMemoryField>();
+                Dictionary<int, ToolMemoryField> motorDictionary;
                 // Fresh ToolMemoryField objects are needed because
                 // PrepareMinusValueToWrite804To806 overwrites Value in place. This way
                 // m_TargetRead keeps the values it held before this step.
@@ -1719,7 +1708,7 @@ namespace ToolServiceInterface
                 List<TransducerLib.Models.DataFieldDefinition> definitionOf3Fields = new List<TransducerLib.Models.DataFieldDefinition>();
                 PrepareMinusValueToWrite804To806(ref motorDictionary, ref definitionOf3Fields, m_Definitions);
 
-                var writeMotorRet = writer.WriteMemory(definitionOf3Fields, motorDictionary, token, currentProgress);
+                writer.WriteMemory(definitionOf3Fields, motorDictionary, token, currentProgress);
 
                 m_Log.Log("Motor Parameters with filed nr. 804, 805, 806 were written.", LogLevelEnum.LOG_DETAILED);
             }
@@ -1952,8 +1941,7 @@ namespace ToolServiceInterface
                     };
 
                     NewAssignedDataRevision.AssignedDataValues = new List<AssignedDataValue>();
-                    var myDictionary = dictionary;
-                    foreach (var valueOri in myDictionary)
+                    foreach (var valueOri in dictionary)
                     {
                         string stringOri;
                         ValuesProcessingForShowingInDb(valueOri, out stringOri);
@@ -2075,8 +2063,7 @@ namespace ToolServiceInterface
                         while (enumerator.MoveNext())
                         {
                             string[] strLine = (string[])enumerator.Current;
-                            string[] strNewLine = strLine;
-                            dgvSource.Rows.Add(strNewLine);
+                            dgvSource.Rows.Add(strLine);
                         }
                     }
                     else
@@ -2085,8 +2072,7 @@ namespace ToolServiceInterface
                         while (enumerator.MoveNext())
                         {
                             string[] strLine = (string[])enumerator.Current;
-                            string[] strNewLine = strLine;
-                            dgvTarget.Rows.Add(strNewLine);
+                            dgvTarget.Rows.Add(strLine);
                         }
                     }
                 }
@@ -2436,7 +2422,7 @@ namespace ToolServiceInterface
                         bool initializationOk = InitializationCommMethods();
                         if (initializationOk)
                         {
-                            Dictionary<int, ToolMemoryField> CaliSourceRead = new Dictionary<int, ToolMemoryField>();
+                            Dictionary<int, ToolMemoryField> CaliSourceRead;
 
                             // Reads with the last argument false, as the DestSecond state does.
                             CaliSourceRead = await m_TeldeviaInterface.ReadMemoryAsync(m_Definitions, token, currentProgress, false); //read all trigger calibration parameters
