@@ -129,7 +129,7 @@ namespace ToolServiceInterface
         {
             this.InitializeComponent();
 
-            Microsoft.Extensions.Logging.ILoggerFactory factory = new Microsoft.Extensions.Logging.LoggerFactory();
+            ILoggerFactory factory = new LoggerFactory();
 
             factory.AddProvider(new ZallenixLogProvider(m_Log));
 

@@ -13,11 +13,11 @@ namespace ToolServiceInterface
     public class SpecialSettings
     {
         private readonly ICollection<MaterialGroup> m_Groups;
-        private readonly ZALLENIX.MelnoFen.LogBuch m_Log;
+        private readonly LogBuch m_Log;
 
         private const string MessageBoxCaption = @"Tool Service Interface";
 
-        public SpecialSettings(ICollection<MaterialGroup> groups, ZALLENIX.MelnoFen.LogBuch log)
+        public SpecialSettings(ICollection<MaterialGroup> groups, LogBuch log)
         {
             m_Groups = groups;
             m_Log = log;
